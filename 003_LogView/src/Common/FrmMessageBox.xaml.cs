@@ -1,0 +1,58 @@
+using System.Windows;
+
+namespace LogView.Common
+{
+    /// <summary>
+    /// The program's message box. ShowDialog returns true for OK or Yes, false for No or closing.
+    /// </summary>
+    public partial class FrmMessageBox : Window
+    {
+        public FrmMessageBox(string msg)
+            : this(msg, "LogView PRIVITIA", MessageBoxButton.OK)
+        {
+        }
+
+        public FrmMessageBox(string msg, string caption)
+            : this(msg, caption, MessageBoxButton.OK)
+        {
+        }
+
+        /// <summary>
+        /// buttons: OK shows one button; YesNo (and the other choices) show Yes and No.
+        /// </summary>
+        public FrmMessageBox(string msg, string caption, MessageBoxButton buttons)
+        {
+            InitializeComponent();
+            txtMessage.Text = msg;
+            Title = caption;
+            if (buttons == MessageBoxButton.OK)
+            {
+                btnYes.Content = Language.Language.Default.OK;
+                btnNo.Visibility = Visibility.Collapsed;
+            }
+            else
+            {
+                btnYes.Content = Language.Language.Default.Yes;
+                btnNo.Content = Language.Language.Default.No;
+            }
+
+            // The main window owns the box when it is created on the main window's thread;
+            // reader threads show theirs centred on the screen.
+            Window main = Application.Current == null ? null : Application.Current.MainWindow;
+            if (main != null && main.CheckAccess() && main.IsVisible)
+                Owner = main;
+            else
+                WindowStartupLocation = WindowStartupLocation.CenterScreen;
+        }
+
+        private void btnYes_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+
+        private void btnNo_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = false;
+        }
+    }
+}
