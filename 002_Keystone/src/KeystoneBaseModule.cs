@@ -186,13 +186,13 @@ namespace Keystone
             return HandleStatus("ReadEeprom", status, out errorMessage, out StackTraceIfError);
         }
         /// <summary>
-        /// Uses the same read command as ReadEeprom; the RAM name only differs in the error text.
+        /// Reads RAM with the ReadRam command (05), in chunks of at most 64 bytes like ReadEeprom.
         /// </summary>
         public void ReadRam(ushort startAddress, Byte numberOfBytes, out List<byte> ramEntries)
         {
             ramEntries = new List<byte>();
             Open();
-            Status status = _generalKmpCommands.ReadEeprom(startAddress, numberOfBytes, ramEntries);
+            Status status = _generalKmpCommands.ReadRam(startAddress, numberOfBytes, ramEntries);
             HandleStatus("ReadRam", status);
             Close();
         }
@@ -200,7 +200,7 @@ namespace Keystone
         {
             ramEntries = new List<byte>();
             Open();
-           Status status = _generalKmpCommands.ReadEeprom(startAddress, numberOfBytes, ramEntries);
+           Status status = _generalKmpCommands.ReadRam(startAddress, numberOfBytes, ramEntries);
             Close();
             return HandleStatus("ReadRam", status, out errorMessage, out StackTraceIfError);
         }

@@ -398,7 +398,7 @@ namespace Keystone.Meters
                 Open();
 
                 Status status = _jsonToKmp.GetData(request, out answer);
-                rslt = HandleStatus("GetLogConfiguration", status, out ErrorMessage, out StackTraceIfError);
+                rslt = HandleStatus("GetData", status, out ErrorMessage, out StackTraceIfError);
 
                 // Close runs on both the success and the exception path, so the port is not left
                 // open after this call.
@@ -658,11 +658,11 @@ namespace Keystone.Meters
 
              public const string ElementsOn_Light_half_seg = "431012344008a04020AA0AC0AAAA0AC0AAAA0AC0AAAA0AC0AAA1000000A1000000A1000000A1000000";
               
-             public const string ElementsOn_Light_C0_C2 = "431012344008a04020FFFFFFFF00000000FFFFFFFF00000000FFFFFFFF00000000FFFFFFFF000000001b";
+             public const string ElementsOn_Light_C0_C2 = "431012344008a04020FFFFFFFF00000000FFFFFFFF00000000FFFFFFFF00000000FFFFFFFF00000000";
 
              public const string ElementsOn_NoLight_half_seg = "431012344008a040205D0550BA5D0550BA5D0550BA5D0550BA43000000430000004300000043000000";
 
-             public const string ElementsOn_NoLight_C0_C2 = "431012344008a04020FFFFFFFF00000000FFFFFFFF00000000FFFFFFFF00000000FFFFFFFF000000001b";
+             public const string ElementsOn_NoLight_C0_C2 = "431012344008a04020FFFFFFFF00000000FFFFFFFF00000000FFFFFFFF00000000FFFFFFFF00000000";
              
              /// <summary>
              /// All pattern bytes are 0xFF here and all are 0x00 in ElementsOff. The other entries

@@ -384,7 +384,7 @@ namespace Keystone.Protocol.Apl
         public Status GetRegister(List<ushort> registerIds, List<byte> values)
         {
             //The guidelines tells us that we cannot ask for more than 10 registers at the time, so we have to make multiple requests.
-            int requests = (1 + (registerIds.Count / 10));
+            int requests = (1 + ((registerIds.Count - 1) / 10));
 
 
             List<AplFrame> frames = new List<AplFrame>();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO.Ports;
+using System.Linq;
 using System.Threading;
 using Keystone.Protocol.Dll;
 using Keystone.Protocol.Frame;
@@ -177,9 +178,10 @@ namespace Keystone.Protocol.Apl
                 {
                     Logger.Info("There was a timeout after {0} retries ", _retryCounter);
                     _retryCounter++;
-                    // The error handler enqueued this timeout. Dequeuing it here drops it from
-                    // ErrorList, although LastError still holds it.
-                    KmpFrame e = ErrorList.Dequeue();
+                    // The error handler enqueued this timeout. It is dropped from ErrorList here,
+                    // although LastError still holds it.
+                    KmpFrame e = _lastError;
+                    ErrorList = new Queue<KmpFrame>(ErrorList.Where(x => x != e));
                     Logger.Info("The timeout was of type: {0} ", e.FrameError);
 
                     //If retries are enabled, the user will get a callback after every timeout.

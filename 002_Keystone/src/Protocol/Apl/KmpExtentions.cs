@@ -17,7 +17,7 @@ namespace Keystone.Protocol.Apl
         /// <param name="startIndex">Index in the array to start from.</param>
         ///  <param name="isBigEndian">should the Bytes be reversed endianess</param>
         /// <returns>a uint</returns>
-        public static uint ToUInt(this List<Byte> list, int startIndex, bool isBigEndian)
+        public static uint ToUInt(this List<Byte> list, int startIndex, bool isBigEndian = true)
         {
             // Exactly four bytes are read from startIndex. BitConverter uses the machine's byte
             // order, which is little-endian on .NET Framework, so reversing yields big-endian: 00
@@ -36,7 +36,7 @@ namespace Keystone.Protocol.Apl
         /// <param name="startIndex">where to start.</param>
         ///  <param name="isBigEndian">if true then the bytes will be re-ordered.</param>
         /// <returns>an ushort</returns>
-        public static ushort ToUShort(this List<Byte> list, int startIndex, bool isBigEndian)
+        public static ushort ToUShort(this List<Byte> list, int startIndex, bool isBigEndian = true)
         {
             // Two bytes are read here; with isBigEndian set, 01 02 becomes 258.
             List<byte> t = list.GetRange(startIndex, 2);

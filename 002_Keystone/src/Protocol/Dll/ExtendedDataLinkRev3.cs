@@ -69,7 +69,7 @@ namespace Keystone.Protocol.Dll
         public override void ReceiveAsync(DataLinkController context, Frame.KmpFrame frame)
         {
             //If the framelength is less then this we have to throw it away
-            if (frame.Responce.Count < 8)
+            if (frame.Responce.Count < 10)
             {
                 frame.FrameError = Frame.FrameError.NotKmpFrame;
                 context.OnPhlError(frame);
@@ -150,8 +150,8 @@ namespace Keystone.Protocol.Dll
                         frame.AplResponce.ToFrame(frame.Responce.GetRange(8, (frame.Responce.Count - 8) - 2));
                         break;
                     }
-                // Access on its own sets no status, and unless an earlier check failed the frame
-                // is still passed on.
+                // Access on its own sets no status, so the controller reports the frame as an
+                // error (Nack).
                 case ExtendedStatusRev3.Access:
                     {
                         break;

@@ -29,5 +29,10 @@ namespace Keystone.Protocol.Phl
         /// </summary>
         /// <value><c>true</c> if [caught eof]; otherwise, <c>false</c>.</value>
         bool CaughtEof { get; set; }
+
+        /// <summary>
+        /// How the caught frame ended: EOF, or InvalidCtrl for a control byte that is no escape character.
+        /// </summary>
+        FrameState FrameState { get; }
     }
 }

@@ -134,7 +134,7 @@ namespace Keystone.Utilities.Log
             stringBuilder.Append(((Protocol.Apl.Command)frame[8]).ToString().PadRight(20));
             stringBuilder.Append(" |");
 
-            var parameters = System.BitConverter.ToString(frame.GetRange(8, frame.Count - 11).ToArray());
+            var parameters = System.BitConverter.ToString(frame.GetRange(9, frame.Count - 11).ToArray());
             var parList = PartitionParameters(parameters, 20);
             foreach (string s in parList)
             {

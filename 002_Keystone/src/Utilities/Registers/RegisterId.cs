@@ -145,15 +145,8 @@
         /// </summary>
         StatusControl=253, // Fremfløb Alarm
         
-        /// <summary>
-        /// This shares value 252 with GPK4, so both names compare equal. Turning 252 back into a
-        /// name with ToString or in a switch cannot tell them apart.
-        /// </summary>
-        TypeNummer=252, // TypeNummer
+        TypeNummer=254, // TypeNummer
 
-        /// <summary>
-        /// 254 has no name, and this one is 255.
-        /// </summary>
         DispBitMap=255, // Display Bitmaps
 
         /// <summary>
