@@ -143,9 +143,10 @@ namespace Mideno.PRIVITIA.Protocol
         /// <returns></returns>
         public bool SetComPort(string comPort, int BaudRate, int Retries, double TimeoutInMilliseconds)
         {
+            bool blnResult;
             try
             {
-                SetComPort(comPort, BaudRate);
+                blnResult = SetComPort(comPort, BaudRate);
                 
                 // Zero for the timeout or for the retries selects the defaults of 3265 ms and 4
                 // attempts, the same rule the constructor uses. The timers are rebuilt here so
@@ -167,7 +168,7 @@ namespace Mideno.PRIVITIA.Protocol
             }
 
 
-            return true;
+            return blnResult;
         }
 
         /// <returns></returns>
@@ -472,12 +473,10 @@ namespace Mideno.PRIVITIA.Protocol
         /// <param name="arrCommBuffer"></param>
         protected void send_data(List<byte> arrCommBuffer)
         {
-            WriteToFile(arrCommBuffer, "KMPCommand:");
-
-
             int RandonNumber = 0;
             try
             {
+                WriteToFile(arrCommBuffer, "KMPCommand:");
 
 
                 for (int i = 1; i <= this.m_intRetries; i++)
@@ -520,12 +519,10 @@ namespace Mideno.PRIVITIA.Protocol
             bool Status = true;
             ErrorMessage = "";
 
-            WriteToFile(arrCommBuffer, "KMPCommand:");
-
-
             int RandonNumber = 0;
             try
             {
+                WriteToFile(arrCommBuffer, "KMPCommand:");
 
 
                 for (int i = 1; i <= this.m_intRetries; i++)
@@ -756,7 +753,7 @@ namespace Mideno.PRIVITIA.Protocol
         }        
     }
 
-    class KMPControlCharacters
+    public class KMPControlCharacters
     {
         public KMPControlCharacters()
         { }

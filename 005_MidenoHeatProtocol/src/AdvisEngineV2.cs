@@ -1,3 +1,5 @@
+using Mideno.PRIVITIA.Protocol;
+
 namespace Mideno.Heat.Protocol
 {
   /// <summary>
