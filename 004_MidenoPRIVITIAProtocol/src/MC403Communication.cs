@@ -123,8 +123,7 @@ namespace Mideno.PRIVITIA.Protocol
                 // Line settings are fixed at 8 data bits, no parity and two stop bits. Only the
                 // baud rate varies, and the two-argument overload uses 1200.
                 m_objSerialPort = new SerialPort(m_ComPort, BaudRate, Parity.None, 8, StopBits.Two);  
-                // DTR is raised whenever the port is open.
-                m_objSerialPort.DtrEnable = true;
+                // DTR is raised whenever the port is open (see OpenPort).
                 m_objSerialPort.DataReceived += new SerialDataReceivedEventHandler(this.m_objSerialPort_DataReceived);
             
             }
@@ -209,7 +208,7 @@ namespace Mideno.PRIVITIA.Protocol
         {
             try
             {
-                m_objSerialPort.Open();
+                OpenPort();
             }
             catch (Exception)
             {
@@ -223,7 +222,7 @@ namespace Mideno.PRIVITIA.Protocol
             try
             {
                 ErrorMessage = "";
-                m_objSerialPort.Open();
+                OpenPort();
                 return true;
             }
             catch (Exception ex)
@@ -232,6 +231,22 @@ namespace Mideno.PRIVITIA.Protocol
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Opens the port, then raises DTR. A pseudo-terminal (the stand-in meter's line on Linux) has
+        /// no DTR line and refuses it with an IOException; such a port is used without DTR.
+        /// </summary>
+        private void OpenPort()
+        {
+            m_objSerialPort.Open();
+            try
+            {
+                m_objSerialPort.DtrEnable = true;
+            }
+            catch (System.IO.IOException)
+            {
+            }
         }
 
         public void Close()
