@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.IO.Ports;
 using LogView.Templates;
-using Meter_Comm;
 namespace LogView.Common
 {
     /// <summary>

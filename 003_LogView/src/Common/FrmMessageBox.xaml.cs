@@ -27,13 +27,13 @@ namespace LogView.Common
             Title = caption;
             if (buttons == MessageBoxButton.OK)
             {
-                btnYes.Content = Language.Language.Default.OK;
+                btnYes.Content = LogView.Common.Language.Language.Default.OK;
                 btnNo.Visibility = Visibility.Collapsed;
             }
             else
             {
-                btnYes.Content = Language.Language.Default.Yes;
-                btnNo.Content = Language.Language.Default.No;
+                btnYes.Content = LogView.Common.Language.Language.Default.Yes;
+                btnNo.Content = LogView.Common.Language.Language.Default.No;
             }
 
             // The main window owns the box when it is created on the main window's thread;

@@ -20,7 +20,7 @@ namespace LogView.Common
                 File.Copy(source, current, true);
             else if (File.Exists(current))
                 File.Delete(current);
-            Language.Language.Default.Load(current);
+            Language.Language.Default.LoadTexts(current);
         }
     }
 }

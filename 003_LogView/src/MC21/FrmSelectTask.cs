@@ -27,7 +27,7 @@ namespace LogView.MC21
         public void LocalizeMe()
         {
             Headline.Content = clsMain.MeterName;
-            btnConnectNewMeter.Content = LogView.Language.Language.Default.ConnectNewMeter + "   ";
+            btnConnectNewMeter.Content = LogView.Common.Language.Language.Default.ConnectNewMeter + "   ";
             // Dropping the cached list forces TabDataSource to rebuild with the current language
             // strings and the current ShowYearLog setting.
             tabDataSource = null;
@@ -42,15 +42,15 @@ namespace LogView.MC21
                 if ((tabDataSource == null))
                 {
                     tabDataSource = new List<clsTab>();
-                    tabDataSource.Add(new clsTab(LogView.Language.Language.Default.MeterDetails));
-                    tabDataSource.Add(new clsTab(LogView.Language.Language.Default.IntervalLog));
-                    tabDataSource.Add(new clsTab(LogView.Language.Language.Default.DailyLog));
-                    tabDataSource.Add(new clsTab(LogView.Language.Language.Default.MonthlyLog));
+                    tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.MeterDetails));
+                    tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.IntervalLog));
+                    tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.DailyLog));
+                    tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.MonthlyLog));
                     if (clsMain.ShowYearLog)
                     {
-                        tabDataSource.Add(new clsTab(LogView.Language.Language.Default.YearlyLog));
+                        tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.YearlyLog));
                     }
-                    tabDataSource.Add(new clsTab(LogView.Language.Language.Default.InfoLog));
+                    tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.InfoLog));
                 }
                 return tabDataSource;
             }

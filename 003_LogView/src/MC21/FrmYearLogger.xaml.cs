@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using LogView.Templates;
-using MC21Communication;
 using System.Threading;
 
 namespace LogView.MC21

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Data;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
@@ -8,7 +9,6 @@ using System.Threading;
 using System.Windows.Threading;
 using LogView.Templates;
 using LogView.Common;
-using DocumentFormat.OpenXml.Packaging;
 
 namespace LogView.MC302
 {
@@ -58,31 +58,31 @@ namespace LogView.MC302
 
         public void LocalizeMe()
         {
-            dtpFrom.ToolTip = LogView.Language.Language.Default.From;
-            dtpTo.ToolTip = LogView.Language.Language.Default.To;
+            dtpFrom.ToolTip = LogView.Common.Language.Language.Default.From;
+            dtpTo.ToolTip = LogView.Common.Language.Language.Default.To;
 
-            btnRead.Content = LogView.Language.Language.Default.Read;
-            btnSelectAll.Content = LogView.Language.Language.Default.SelectAll;
-            btnSelectNone.Content = LogView.Language.Language.Default.SelectNone;
-            btnSave.Content = LogView.Language.Language.Default.Save_;
-            btnLoad.Content = LogView.Language.Language.Default.Load;
+            btnRead.Content = LogView.Common.Language.Language.Default.Read;
+            btnSelectAll.Content = LogView.Common.Language.Language.Default.SelectAll;
+            btnSelectNone.Content = LogView.Common.Language.Language.Default.SelectNone;
+            btnSave.Content = LogView.Common.Language.Language.Default.Save_;
+            btnLoad.Content = LogView.Common.Language.Language.Default.Load;
 
             // Header order sets column order: Id, Date, then the registers. This method appends,
             // so a second call would duplicate the headers.
             headerList.Add("Id");
-            headerList.Add(LogView.Language.Language.Default.Date);
+            headerList.Add(LogView.Common.Language.Language.Default.Date);
             
-            rcbE1.Caption = LogView.Language.Language.Default.E1;
-            headerList.Add(LogView.Language.Language.Default.E1);
+            rcbE1.Caption = LogView.Common.Language.Language.Default.E1;
+            headerList.Add(LogView.Common.Language.Language.Default.E1);
 
-            rcbE3.Caption = LogView.Language.Language.Default.E3;
-            headerList.Add(LogView.Language.Language.Default.E3);
+            rcbE3.Caption = LogView.Common.Language.Language.Default.E3;
+            headerList.Add(LogView.Common.Language.Language.Default.E3);
 
-            rcbV1.Caption = LogView.Language.Language.Default.V1;
-            headerList.Add(LogView.Language.Language.Default.V1);
+            rcbV1.Caption = LogView.Common.Language.Language.Default.V1;
+            headerList.Add(LogView.Common.Language.Language.Default.V1);
 
-            rcbInfo.Caption = LogView.Language.Language.Default.Info;
-            headerList.Add(LogView.Language.Language.Default.Info);
+            rcbInfo.Caption = LogView.Common.Language.Language.Default.Info;
+            headerList.Add(LogView.Common.Language.Language.Default.Info);
 
             // The unit headers start as a plain copy and get units in UpdateUnits.
             foreach (string h in headerList)
@@ -148,7 +148,7 @@ namespace LogView.MC302
 
                 if (!IsAnyRCBChecked())
                 {
-                    FrmMessageBox msg = new FrmMessageBox(LogView.Language.Language.Default.SelectOneOrMoreRegisters, LogView.Language.Language.Default.SelectRegisters);
+                    FrmMessageBox msg = new FrmMessageBox(LogView.Common.Language.Language.Default.SelectOneOrMoreRegisters, LogView.Common.Language.Language.Default.SelectRegisters);
                     msg.ShowDialog();
                     return;
                 }
@@ -158,7 +158,7 @@ namespace LogView.MC302
                 if (btnSave.IsEnabled)
                 {
                     btnSave.IsEnabled = false;
-                    FrmMessageBox msg = new FrmMessageBox(LogView.Language.Language.Default.DoYouWishToSaveTheData + "\r\n" + LogView.Language.Language.Default.BeforeYouLoadANewSetOfData, LogView.Language.Language.Default.SaveData, MessageBoxButton.YesNo);
+                    FrmMessageBox msg = new FrmMessageBox(LogView.Common.Language.Language.Default.DoYouWishToSaveTheData + "\r\n" + LogView.Common.Language.Language.Default.BeforeYouLoadANewSetOfData, LogView.Common.Language.Language.Default.SaveData, MessageBoxButton.YesNo);
                     bool? bYes = msg.ShowDialog();
 
                     if (bYes != null && (bool)bYes)
@@ -412,7 +412,7 @@ namespace LogView.MC302
                 }
                 if (bConnectionLost)
                 {
-                    FrmMessageBox msg = new FrmMessageBox(LogView.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Language.Language.Default.Error);
+                    FrmMessageBox msg = new FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
                     msg.ShowDialog();
 
                     blnFinishedReading = true;
@@ -507,7 +507,7 @@ namespace LogView.MC302
                 {
                     if (!dataFoundInPreviousRead)
                     {
-                        FrmMessageBox msg = new FrmMessageBox(LogView.Language.Language.Default.ThereIsNoDataForTheSelectedDays);
+                        FrmMessageBox msg = new FrmMessageBox(LogView.Common.Language.Language.Default.ThereIsNoDataForTheSelectedDays);
                         msg.ShowDialog();
                     }
 
@@ -595,12 +595,12 @@ namespace LogView.MC302
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
 
-            clsCommon.SaveData(m_DLDS, clsMain.DataDir, btnSave, m_DLDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Language.Language.Default.DailyLog, clsMain.MeterNameShort + "DayLog");
+            clsCommon.SaveData(m_DLDS, clsMain.DataDir, btnSave, m_DLDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog, clsMain.MeterNameShort + "DayLog");
         }
 
         private void btnLoad_Click(object sender, RoutedEventArgs e)
         {
-            if (clsCommon.LoadData(ucData, m_DLDS, clsMain.DataDir, btnSave, m_DLDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Language.Language.Default.DailyLog, clsMain.MeterNameShort + "DayLog"))
+            if (clsCommon.LoadData(ucData, m_DLDS, clsMain.DataDir, btnSave, m_DLDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog, clsMain.MeterNameShort + "DayLog"))
             {
                 Progress = 0;
                 UpdateUnits();

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Input;
 using LogView.Common;
-using MC302Communication;
 using LogView.Common.Language;
 using LogView.Templates;
 using System.Windows.Threading;

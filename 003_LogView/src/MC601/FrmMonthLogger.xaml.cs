@@ -278,7 +278,7 @@ namespace LogView.MC601
 
 
                 // read data in a background thread, so the UI is available during the read
-                if (backgroundThread == null || backgroundThread.ThreadState == ThreadState.Stopped)
+                if (backgroundThread == null || backgroundThread.ThreadState == System.Threading.ThreadState.Stopped)
                 {
                     backgroundThread = new Thread(new ThreadStart(ReadData));
                     // The thread is STA because it can open FrmMessageBox dialogs, and WPF windows

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using LogView.Common;
-using MC602Communication;
 using LogView.Templates;
 using System.Windows.Threading;
 

@@ -186,7 +186,7 @@ namespace LogView.MC603 {
 			Headline.Content = clsMain.MeterName;
 
 			// Button to Connect New Meter
-			btnConnectNewMeter.Content = LogView.Language.Language.Default.ConnectNewMeter + "   ";
+			btnConnectNewMeter.Content = LogView.Common.Language.Language.Default.ConnectNewMeter + "   ";
 
 			// Tab Items as Buttons
 			tabDataSource = null; // localize tabDataSource every language change
@@ -207,40 +207,40 @@ namespace LogView.MC603 {
 					tabDataSource = new List<clsTab>();
 
 					// meter details
-					tabDataSource.Add(new clsTab(LogView.Language.Language.Default.MeterDetails));
+					tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.MeterDetails));
 					
 					// interval
-					tabDataSource.Add(new clsTab(LogView.Language.Language.Default.IntervalLog));
+					tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.IntervalLog));
 					
 					// year log
-					tabDataSource.Add(new clsTab(LogView.Language.Language.Default.YearlyLog));
+					tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.YearlyLog));
 					
 					// month log
-					tabDataSource.Add(new clsTab(LogView.Language.Language.Default.MonthlyLog));
+					tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.MonthlyLog));
 					
 					// day log
-					tabDataSource.Add(new clsTab(LogView.Language.Language.Default.DailyLog));
+					tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.DailyLog));
 
 					// hour log
-					tabDataSource.Add(new clsTab(LogView.Language.Language.Default.HourlyLog));
+					tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.HourlyLog));
 					
 					// minute log 1
-					tabDataSource.Add(new clsTab(LogView.Language.Language.Default.MinuteLog1));
+					tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.MinuteLog1));
 					
 					// minute log 2
-					tabDataSource.Add(new clsTab(LogView.Language.Language.Default.MinuteLog2));
+					tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.MinuteLog2));
 					
 					// info log
-					tabDataSource.Add(new clsTab(LogView.Language.Language.Default.InfoLog));
+					tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.InfoLog));
 					
 					// configuration log
-					tabDataSource.Add(new clsTab(LogView.Language.Language.Default.ConfigurationLog));
+					tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.ConfigurationLog));
 
 					// success audit log
-					tabDataSource.Add(new clsTab(LogView.Language.Language.Default.SWSuccessLog));
+					tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.SWSuccessLog));
 					
 					// progress audit log
-					tabDataSource.Add(new clsTab(LogView.Language.Language.Default.SWAttemptLog));
+					tabDataSource.Add(new clsTab(LogView.Common.Language.Language.Default.SWAttemptLog));
 				}
 
 				return tabDataSource;

@@ -6,12 +6,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using Communication;
 using LogView.Common;
 using LogView.Common.Language;
 using LogView.Properties;
 using LogView.Templates;
-using MC801Communication;
 using Microsoft.Win32;
 
 namespace LogView.MC801

@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using System.Collections.Generic;
 using System.Windows.Controls;
+using System.Windows;
 using System.Windows.Threading;
 using System.Threading;
 using System.Windows.Input;

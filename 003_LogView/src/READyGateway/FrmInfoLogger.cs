@@ -1,13 +1,5 @@
-using Abt.Controls.SciChart;
-using Abt.Controls.SciChart.Model.DataSeries;
-using Abt.Controls.SciChart.Visuals;
-using Abt.Controls.SciChart.Visuals.Annotations;
-using Abt.Controls.SciChart.Visuals.Axes;
-using Abt.Controls.SciChart.Visuals.RenderableSeries;
 using LogView.Common;
 using LogView.Common.Language;
-using LogView.CustomControl;
-using LogView.Model;
 using LogView.Templates;
 using System;
 using System.CodeDom.Compiler;

@@ -21,7 +21,7 @@ namespace LogView.Common.Language
 
         Language()
         {
-            Load(CurrentFile);
+            LoadTexts(CurrentFile);
         }
 
         public static Language Default
@@ -42,7 +42,7 @@ namespace LogView.Common.Language
         /// Replaces the loaded texts with the "Name=Text" lines of a file (lines without '=' and
         /// lines starting with '#' are skipped); no file means English.
         /// </summary>
-        internal void Load(string fileName)
+        internal void LoadTexts(string fileName)
         {
             texts.Clear();
             if (fileName == null || !File.Exists(fileName))

@@ -1,0 +1,9 @@
+namespace LogView.MC801
+{
+    // Language.Default in this view means the program's texts, not FrameworkElement.Language
+    // (see LogView.Common.Language.LanguageName).
+    partial class FrmMonthLogger
+    {
+        private static new readonly LogView.Common.Language.LanguageName Language = LogView.Common.Language.LanguageName.Instance;
+    }
+}
