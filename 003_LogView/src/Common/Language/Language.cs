@@ -217,7 +217,9 @@ namespace LogView.Common.Language
         public string UnknownMeterType { get { return Text("UnknownMeterType", "Unknown meter type"); } }
         public string UnknownModule { get { return Text("UnknownModule", "Unknown module"); } }
         public string Update_ { get { return Text("Update_", "Update"); } }
-        public string Updating { get { return Text("Updating", "Updating logger settings ..."); } }
+        public string OpenFolder { get { return Text("OpenFolder", "Open folder"); } }
+        public string UsbDriverOfferedAtNextStart { get { return Text("UsbDriverOfferedAtNextStart", "The Mideno USB driver is offered again at the next start."); } }
+        public string ReadingLoggerSettings { get { return Text("ReadingLoggerSettings", "Reading the logger settings ..."); } }
         public string UserManual { get { return Text("UserManual", "User manual"); } }
         public string V1 { get { return Text("V1", "V1"); } }
         public string V1Reverse { get { return Text("V1Reverse", "V1 reverse"); } }
