@@ -15,7 +15,7 @@ namespace LogView
             // formatting.
             FrameworkElement.LanguageProperty.OverrideMetadata(
                 typeof(FrameworkElement), new FrameworkPropertyMetadata(
-                    XmlLanguage.GetLanguage(Properties.Settings.Default.Language)));
+                    XmlLanguage.GetLanguage(LogView.Properties.Settings.Default.Language)));
         }
     }
 }

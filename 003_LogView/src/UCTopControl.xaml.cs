@@ -17,6 +17,8 @@ namespace LogView
             // Button text comes from the current language resources; LocalizeMe can be called
             // again after a language change.
             LocalizeMe();
+            // Both buttons start with their default icons.
+            ChangeButtonImages();
         }
 
         //------------------------------------------------
