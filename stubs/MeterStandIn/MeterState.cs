@@ -171,8 +171,8 @@ namespace MeterStandIn
         /// <summary>
         /// The value a logger record dated t holds for a register that the data file does not give:
         /// date registers (unit 0x30) hold the record's date less (id mod 20)+1 days (1003 holds the date itself),
-        /// time registers (0x2F) the record's time; the hour counter (unit 0x2E) is the table value less the hours
-        /// from t to the clock; other counters (energy 01-04 and 05-08, volume 0x28, mass 0x2C) fall back at a
+        /// time registers (0x2F) the record's time; the hour counter 1004 is the table value less the hours
+        /// from t to the clock (other hour registers keep the table value); other counters (energy 01-04 and 05-08, volume 0x28, mass 0x2C) fall back at a
         /// steady rate, as if the table value had built up over ten years (value/87600 per hour); the rest
         /// (temperatures, flows, powers, pressures) vary around the table value by -2..+2 fiftieths, step k
         /// (1 = newest); info and bit fields keep the table value. An id that is not in the table gives 0.
@@ -188,7 +188,7 @@ namespace MeterStandIn
                 case 0x2F:
                     return ToKmpTime(t);
                 case 0x2E:
-                    return (ulong)Math.Max(0, (double)r.Value - Math.Floor(hours));
+                    return id == 1004 ? (ulong)Math.Max(0, (double)r.Value - Math.Floor(hours)) : r.Value;
                 case 0x01: case 0x02: case 0x03: case 0x04:
                 case 0x05: case 0x06: case 0x07: case 0x08:
                 case 0x28: case 0x2C:
