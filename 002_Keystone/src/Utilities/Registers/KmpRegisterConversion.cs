@@ -11,8 +11,7 @@ namespace Keystone.Utilities.Registers
             if (kmpRegister.RegisterType != RegisterType.Decimal)
                 throw new ArgumentException("Register does not contain decimal value");
 
-            // Only a negative exponent (bit 6) gives decimals.
-            var noDecimals = (kmpRegister.SignExponent & 0b01000000) != 0 ? kmpRegister.SignExponent & 0b00111111 : 0;
+            var noDecimals = kmpRegister.SignExponent & 0b00111111;
             return (byte) noDecimals;
         }
 
