@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace MeterStandIn
 {
-    public static class Kmp
+    static class Kmp
     {
         public const byte RequestStart = 0x80;
         public const byte ReplyStart = 0x40;

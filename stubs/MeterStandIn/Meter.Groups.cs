@@ -174,8 +174,9 @@ namespace MeterStandIn
                     s.FileData.Clear();
                     r.Add(s.SessionId != 0 && s.BlockSize != 0 ? (byte)0 : (byte)1);
                     return r;
-                case 0x04: // FileWrite: sess(4) blk(2) data -> 0, or 1 outside the session
+                case 0x04: // FileWrite: sess(4) blk(2) data -> 0, or 1 outside the session or the file's blocks
                     if (p.Count < 7) return null;
+                    session = session && (long)U16(p, 5) * s.BlockSize < s.FileSize;
                     if (session)
                     {
                         ushort blk = U16(p, 5);

@@ -25,7 +25,7 @@ namespace MeterStandIn
         public MeterState State { get; }
 
         /// <summary>The data file shipped next to the stand-in's assembly.</summary>
-        public static string DefaultDataFile
+        static string DefaultDataFile
         {
             get { return Path.Combine(Path.GetDirectoryName(typeof(Meter).Assembly.Location), "meter.txt"); }
         }
@@ -87,8 +87,15 @@ namespace MeterStandIn
                 for (int i = 0; i < n; i++)
                 {
                     byte[] reply = Receive(buffer[i]);
-                    if (reply != null)
+                    if (reply == null) continue;
+                    try
+                    {
                         _port.Write(reply, 0, reply.Length);
+                    }
+                    catch (IOException)
+                    {
+                        // Nobody on the other end any more: the reply is lost, as on a real line.
+                    }
                 }
             }
         }
@@ -97,7 +104,7 @@ namespace MeterStandIn
         /// Feeds one received byte to the frame parser; returns the wire reply once a request frame is
         /// complete (null while collecting, for bytes outside frames, bad frames and unknown commands).
         /// </summary>
-        public byte[] Receive(byte b)
+        byte[] Receive(byte b)
         {
             if (b == Kmp.RequestStart)
             {
@@ -128,7 +135,7 @@ namespace MeterStandIn
         /// Answers one de-stuffed request body (address or extended header, APL, CRC): the wire reply, or
         /// null when the CRC is wrong, the address is not the meter's or the command is unknown.
         /// </summary>
-        public byte[] Answer(List<byte> body)
+        byte[] Answer(List<byte> body)
         {
             if (body.Count < 4 || Kmp.Crc(body) != 0) return null;
             body.RemoveRange(body.Count - 2, 2);
@@ -155,7 +162,7 @@ namespace MeterStandIn
         }
 
         /// <summary>The CIDs whose replies carry the sub-command byte after the CID (AplFrame's list).</summary>
-        public static bool EchoesSubCommand(byte cid)
+        static bool EchoesSubCommand(byte cid)
         {
             return cid == 0x1E || cid == 0x1F || cid == 0x41 || cid == 0x43 || cid == 0x47 || cid == 0x48 || cid == 0xB8;
         }
