@@ -130,7 +130,11 @@ namespace Keystone.Protocol.Phl
             }
             if (done == null)
                 return;
-            Logger.Frame(raw, "Received this physical frame: ", FrameLayer.PHL);
+            // A bare ACK has no start and stop byte to show as a frame.
+            if (raw.Count > 1)
+                Logger.Frame(raw, "Received this physical frame: ", FrameLayer.PHL);
+            else
+                Logger.Info("Received a bare ACK");
             if (invalid)
             {
                 Logger.Warn("Got an invalid control character");
