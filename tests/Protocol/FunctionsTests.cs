@@ -124,7 +124,7 @@ namespace Tests.Protocol
         }
 
         [Fact]
-        public void ARequestIsRetriedWhenTheReplyIsLate()
+        public async Task ARequestIsRetriedWhenTheReplyIsLate()
         {
             using (var pty = new MeterPty())
             {
@@ -138,7 +138,7 @@ namespace Tests.Protocol
                     Thread.Sleep(450);
                 }
 
-                Assert.True(read.Result, error);
+                Assert.True(await read, error);
             }
         }
 
@@ -163,7 +163,7 @@ namespace Tests.Protocol
         }
 
         [Fact]
-        public void AReplyWithABadCrcIsAFailure()
+        public async Task AReplyWithABadCrcIsAFailure()
         {
             using (var pty = new MeterPty())
             {
@@ -179,7 +179,7 @@ namespace Tests.Protocol
                 Thread.Sleep(300);
                 f.Receive(reply);
 
-                Assert.False(read.Result);
+                Assert.False(await read);
                 Assert.Contains("CRC Error", error);
                 Assert.Empty(values);
             }

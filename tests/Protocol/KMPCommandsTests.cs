@@ -107,7 +107,7 @@ namespace Tests.Protocol
         }
 
         [Fact]
-        public void ReadEepromRejectsAReplyWithABadCrc()
+        public async Task ReadEepromRejectsAReplyWithABadCrc()
         {
             using (var pty = new MeterPty())
             {
@@ -122,8 +122,8 @@ namespace Tests.Protocol
                     Thread.Sleep(300);
                     kmp.Receive(reply);
 
-                    var ex = Assert.Throws<AggregateException>(() => read.Wait(5000));
-                    Assert.Equal("KMPCommand_read_eeprom_CRCError", ex.InnerException.Message);
+                    var ex = await Assert.ThrowsAsync<Exception>(() => read);
+                    Assert.Equal("KMPCommand_read_eeprom_CRCError", ex.Message);
                 }
                 finally
                 {
