@@ -613,14 +613,14 @@ namespace LogView.MC402
         #region Save & Load
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            LogView.Common.clsCommon.SaveData(m_DLDS, LogView.Common.clsMain.DataDir, btnSave, m_DLDS.Register.Rows.Count, LogView.Common.clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog, LogView.Common.clsMain.MeterNameShort + "DayLog");
+            LogView.Common.clsCommon.SaveData(m_DLDS, clsMain.DataDir, btnSave, m_DLDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog, clsMain.MeterNameShort + "DayLog");
         }
 
         private void btnLoad_Click(object sender, RoutedEventArgs e)
         {
             // After a file loads, units, INFO text and headers are rebuilt from the loaded
             // dataset.
-            if (LogView.Common.clsCommon.LoadData(ucData, m_DLDS, LogView.Common.clsMain.DataDir, btnSave, m_DLDS.Register.Rows.Count, LogView.Common.clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog, LogView.Common.clsMain.MeterNameShort + "DayLog"))
+            if (LogView.Common.clsCommon.LoadData(ucData, m_DLDS, clsMain.DataDir, btnSave, m_DLDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog, clsMain.MeterNameShort + "DayLog"))
             {
                 this.Progress = 0;
                 this.UpdateUnits();

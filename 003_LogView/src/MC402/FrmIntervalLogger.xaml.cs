@@ -503,6 +503,7 @@ namespace LogView.MC402
 
             m_SelectedRegisters.Clear();
             m_SelectedColumns.Clear();
+            m_RegidterTypes.Clear();
 
             return gotTheData;
         }
