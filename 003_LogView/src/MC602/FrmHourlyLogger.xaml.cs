@@ -305,9 +305,9 @@ namespace LogView.MC602
                             // temperature conversion are applied only to the displayed copy.
                             row.ItemArray = Registers_Temp[i].ItemArray;
                             row.INFO = clsUtils.InfoCodeToString(row.INFO);
-                            row.T1Avr = clsUtils.TemperatureCalculation(row.T1Avr);
-                            row.T2Avr = clsUtils.TemperatureCalculation(row.T2Avr);
-                            row.T3Avr = clsUtils.TemperatureCalculation(row.T3Avr);
+                            row.T1 = clsUtils.TemperatureCalculation(row.T1);
+                            row.T2 = clsUtils.TemperatureCalculation(row.T2);
+                            row.T3 = clsUtils.TemperatureCalculation(row.T3);
                             m_DLDS.Register.AddRegisterRow(row);
                             // The grid is rebound when the first row arrives so that it picks up
                             // the headers with units.
