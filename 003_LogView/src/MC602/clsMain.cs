@@ -34,7 +34,7 @@ namespace LogView.MC602
     }
 
     /// <summary>
-    /// FrmSelectTask sets it to "MULTICAL® 602" or "MULTICAL® 601+".
+    /// FrmSelectTask sets both names for the meter type chosen.
     /// </summary>
     public static string MeterName
     {
@@ -45,6 +45,7 @@ namespace LogView.MC602
     public static string MeterNameShort
     {
       get { return m_programNameShort; }
+      set { m_programNameShort = value; }
     }
 
     public static string DataDir
