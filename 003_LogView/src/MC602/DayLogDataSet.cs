@@ -34,6 +34,7 @@ namespace LogView.MC602
 
       public string INFO { get => GetText("INFO"); set => this["INFO"] = value; }
 
+      // The form converts these in every row, read or not, so an empty cell reads 0.
       public decimal T1Avr { get => IsNull("T1Avr") ? 0m : (decimal)this["T1Avr"]; set => this["T1Avr"] = value; }
       public decimal T2Avr { get => IsNull("T2Avr") ? 0m : (decimal)this["T2Avr"]; set => this["T2Avr"] = value; }
       public decimal T3Avr { get => IsNull("T3Avr") ? 0m : (decimal)this["T3Avr"]; set => this["T3Avr"] = value; }

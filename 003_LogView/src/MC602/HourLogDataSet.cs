@@ -33,6 +33,7 @@ namespace LogView.MC602
 
       public string INFO { get => GetText("INFO"); set => this["INFO"] = value; }
 
+      // The form converts these in every row, read or not, so an empty cell reads 0.
       public decimal T1 { get => IsNull("T1") ? 0m : (decimal)this["T1"]; set => this["T1"] = value; }
       public decimal T2 { get => IsNull("T2") ? 0m : (decimal)this["T2"]; set => this["T2"] = value; }
       public decimal T3 { get => IsNull("T3") ? 0m : (decimal)this["T3"]; set => this["T3"] = value; }
