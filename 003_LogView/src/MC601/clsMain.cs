@@ -237,7 +237,7 @@ namespace LogView.MC601
       }
       int first = Math.Max(hoursBack, 0) + 1;
       int last = hoursBack + HoursInWindow;
-      if (last >= first && first <= ushort.MaxValue - HoursInWindow)
+      if (last >= first)
       {
         startRecord = (ushort)first;
         count = (byte)(last - first + 1);
