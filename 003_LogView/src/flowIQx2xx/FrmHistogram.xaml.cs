@@ -280,7 +280,7 @@ namespace LogView.flowIQx2xx
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
             clsCommon.SaveData(m_HistDS, clsMain.DataDir, this.btnSave, m_HistDS.Register.Rows.Count,
-                (clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.IntervalLog), (clsMain.MeterNameShort + "Histogram"));
+                (clsMain.MeterNameShort + " Histogram"), (clsMain.MeterNameShort + "Histogram"));
         }
 
         /// <summary>
@@ -289,7 +289,7 @@ namespace LogView.flowIQx2xx
         private void btnLoad_Click(object sender, RoutedEventArgs e)
         {
             if (clsCommon.LoadData(ucData, m_HistDS, clsMain.DataDir, this.btnSave, m_HistDS.Register.Rows.Count,
-                (clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.IntervalLog), (clsMain.MeterNameShort + "Histogram"))) {
+                (clsMain.MeterNameShort + " Histogram"), (clsMain.MeterNameShort + "Histogram"))) {
                     // The header row after a load carries its own unit codes, so labels and
                     // headers follow the file.
                     UpdateUnits();

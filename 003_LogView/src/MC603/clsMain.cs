@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using Keystone.Meters;
+using Keystone.Utilities.Registers;
+using LogView.Properties;
+
+namespace LogView.MC603
+{
+  /// <summary>
+  /// Single shared holder of the progress values. Every meter request goes through the static
+  /// wrappers below, over Keystone's MC603 class (address 0x3F), which opens and closes the
+  /// port on each call.
+  /// </summary>
+  public class clsMain
+  {
+    /// <summary>
+    /// The values are the meter's logger type bytes (0..9) and index the select task's lists.
+    /// </summary>
+    public enum enumLoggerType
+    {
+      ConfigLog, InfoLog, YearLog, MonthLog, DayLog, HourLog, MinuteLog1, MinuteLog2, SuccessAuditLog, ProgressAuditLog
+    }
+
+    private static clsMain mainControl = null;
+    private static string m_programName = "Mideno MULTICAL 603";
+    private static string m_programNameShort = "MC603";
+    private static string m_DataDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Mideno\LogView\MC603";
+
+    public static clsMain Instance()
+    {
+      if (mainControl == null)
+      {
+        mainControl = new clsMain();
+      }
+      return mainControl;
+    }
+
+    private int m_ProgressBar = 0;
+    private int m_ProgressBarMax = 0;
+
+    private clsMain()
+    {
+    }
+
+    public static string MeterName
+    {
+      get { return m_programName; }
+    }
+
+    public static string MeterNameShort
+    {
+      get { return m_programNameShort; }
+    }
+
+    public static string DataDir
+    {
+      get { return m_DataDir; }
+    }
+
+    public int ProgressBar
+    {
+      get { return m_ProgressBar; }
+      set { m_ProgressBar = value; }
+    }
+
+    public int ProgressBarMax
+    {
+      get { return m_ProgressBarMax; }
+      set { m_ProgressBarMax = value; }
+    }
+
+    private static string currentComPort = "x";
+    private static MC603 m_meter = null;
+    private static MC603 meter
+    {
+      get
+      {
+        // Built on first use, so Instance() does no port work. A changed port setting is applied
+        // before the next meter call.
+        if (m_meter == null)
+        {
+          m_meter = new MC603("COM1", 1200, 3, 2000);
+        }
+        if (currentComPort != Settings.Default.AutodetectCOMPort)
+        {
+          string error;
+          currentComPort = Settings.Default.AutodetectCOMPort;
+          m_meter.SetComPort(currentComPort, out error);
+        }
+        return m_meter;
+      }
+    }
+
+    /// <summary>
+    /// The record count is the logger's depth. LoggerName and LoggerCode are the logger type's
+    /// name and number.
+    /// </summary>
+    public static bool GetLogConfiguration(enumLoggerType LoggerType, out ushort NumberOfRecordsInLogger, out List<ushort> RegisterIds, out string LoggerName, out string LoggerCode)
+    {
+      byte dueDateFormat1, dueDateFormat2, maxIntervalRecordsFormat, maxIntervalRecords, intervalFormat, interval;
+      ushort dueDate1, dueDate2;
+      string errorMessage, stackTraceIfError;
+      LoggerName = LoggerType.ToString();
+      LoggerCode = ((byte)LoggerType).ToString();
+      return meter.GetLogConfiguration((byte)LoggerType, out dueDateFormat1, out dueDate1, out dueDateFormat2, out dueDate2, out maxIntervalRecordsFormat, out maxIntervalRecords,
+        out intervalFormat, out interval, out NumberOfRecordsInLogger, out RegisterIds, out errorMessage, out stackTraceIfError);
+    }
+
+    /// <summary>
+    /// Entries back from the newest one (offset 0 = newest). One list per requested id, entry k
+    /// of each list belonging to record k.
+    /// </summary>
+    public static bool GetLogLastEntryPastAbs(enumLoggerType LoggerType, List<ushort> RegisterIds, ushort Offset, ushort NumberOfEntries, out List<List<KmpRegister>> Registers, out uint FirstLogId, out uint LatestLogId, out string ErrorMessage, out string StackTraceIfError)
+    {
+      ushort info;
+      return meter.GetLogLastEntryPastAbs((byte)LoggerType, RegisterIds, Offset, NumberOfEntries, out Registers, out FirstLogId, out LatestLogId, out info, out ErrorMessage, out StackTraceIfError);
+    }
+
+    /// <summary>
+    /// Entries from the absolute log id FromLogId into the past, laid out as GetLogLastEntryPastAbs.
+    /// </summary>
+    public static bool GetLogIdPastAbs(enumLoggerType LoggerType, List<ushort> RegisterIds, uint FromLogId, ushort NumberOfEntries, out List<List<KmpRegister>> Registers, out uint FirstLogId, out uint LatestLogId, out string ErrorMessage, out string StackTraceIfError)
+    {
+      ushort info;
+      return meter.GetLogIdPastAbs((byte)LoggerType, RegisterIds, FromLogId, NumberOfEntries, out Registers, out FirstLogId, out LatestLogId, out info, out ErrorMessage, out StackTraceIfError);
+    }
+
+    /// <summary>
+    /// Values and units in the order of the requested ids. The meter leaves out an id it does not
+    /// have, so a reply without every id counts as failed.
+    /// </summary>
+    public static bool GetData(List<ushort> RegisterIds, out List<decimal> Values, out List<byte> Units, out string ErrorMessage, out string StackTraceIfError)
+    {
+      Values = new List<decimal>();
+      Units = new List<byte>();
+      List<KmpRegister> registers;
+      if (!meter.GetData(RegisterIds, out registers, out ErrorMessage, out StackTraceIfError)) return false;
+
+      foreach (ushort id in RegisterIds)
+      {
+        KmpRegister register = registers.Find(r => r.RegisterId == id);
+        if (register == null)
+        {
+          ErrorMessage = "Register " + id + " missing in the reply";
+          return false;
+        }
+        Values.Add(register.ConvertToDecimal());
+        Units.Add(register.Unit);
+      }
+      return Values.Count > 0;
+    }
+
+    /// <summary>
+    /// Register 1001; one retry on failure (Keystone has no separate wake-up call).
+    /// </summary>
+    public static bool ReadSerialNo(out uint SerialNo)
+    {
+      SerialNo = 0;
+      List<ushort> registerIds = new List<ushort>() { (ushort)MC603Registers.RID_SerialNo };
+      List<decimal> values;
+      List<byte> units;
+      string errorMessage, stackTraceIfError;
+
+      try
+      {
+        bool ok = GetData(registerIds, out values, out units, out errorMessage, out stackTraceIfError);
+        if (!ok) ok = GetData(registerIds, out values, out units, out errorMessage, out stackTraceIfError);
+        // A value that does not fit a uint throws, and the catch turns that into false.
+        if (ok) SerialNo = Convert.ToUInt32(values[0]);
+        return ok;
+      }
+      catch { }
+      return false;
+    }
+  }
+}

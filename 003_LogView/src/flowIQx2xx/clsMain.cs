@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using Keystone.Meters;
+using Keystone.Utilities.Registers;
+using LogView.Properties;
+
+namespace LogView.flowIQx2xx
+{
+  /// <summary>
+  /// Single shared holder of the progress values. Every meter request goes through the static
+  /// wrappers below, over Keystone's flowIQx2xx class (address 0x3F), which opens and closes the
+  /// port on each call.
+  /// </summary>
+  public class clsMain
+  {
+    /// <summary>
+    /// The values are the meter's logger type bytes (0..13) and index the select task's lists.
+    /// </summary>
+    public enum enumLoggerType
+    {
+      ConfigLog, InfoLog, YearLog, MonthLog, DayLog, HourLog, MinuteLog1, MinuteLog2, SuccessAuditLog, ProgressAuditLog,
+      ServiceYearLog, ServiceMonthLog, AdjustLog, TamperLog
+    }
+
+    private static clsMain mainControl = null;
+    private static string m_programName = "Mideno flowIQx2xx";
+    private static string m_programNameShort = "flowIQx2xx";
+    private static string m_DataDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Mideno\LogView\flowIQx2xx";
+
+    public static clsMain Instance()
+    {
+      if (mainControl == null)
+      {
+        mainControl = new clsMain();
+      }
+      return mainControl;
+    }
+
+    private uint m_ProgressBar = 0;
+    private uint m_ProgressBarMax = 0;
+
+    private clsMain()
+    {
+    }
+
+    public static string MeterName
+    {
+      get { return m_programName; }
+    }
+
+    public static string MeterNameShort
+    {
+      get { return m_programNameShort; }
+    }
+
+    public static string DataDir
+    {
+      get { return m_DataDir; }
+    }
+
+    public static FrmSelectTask.flowIQx2xxMeterType MeterType { get; set; }
+
+    public uint ProgressBar
+    {
+      get { return m_ProgressBar; }
+      set { m_ProgressBar = value; }
+    }
+
+    public uint ProgressBarMax
+    {
+      get { return m_ProgressBarMax; }
+      set { m_ProgressBarMax = value; }
+    }
+
+    private static string currentComPort = "x";
+    private static flowIQx2xx m_meter = null;
+    private static flowIQx2xx meter
+    {
+      get
+      {
+        // Built on first use, so Instance() does no port work. A changed port setting is applied
+        // before the next meter call.
+        if (m_meter == null)
+        {
+          m_meter = new flowIQx2xx("COM1", 1200, 3, 2000);
+        }
+        if (currentComPort != Settings.Default.AutodetectCOMPort)
+        {
+          string error;
+          currentComPort = Settings.Default.AutodetectCOMPort;
+          m_meter.SetComPort(currentComPort, out error);
+        }
+        return m_meter;
+      }
+    }
+
+    /// <summary>
+    /// The record count is the logger's depth. LoggerName and LoggerCode are the logger type's
+    /// name and number.
+    /// </summary>
+    public static bool GetLogConfiguration(enumLoggerType LoggerType, out ushort NumberOfRecordsInLogger, out List<ushort> RegisterIds, out string LoggerName, out string LoggerCode)
+    {
+      byte dueDateFormat1, dueDateFormat2, maxIntervalRecordsFormat, maxIntervalRecords, intervalFormat, interval;
+      ushort dueDate1, dueDate2;
+      string errorMessage, stackTraceIfError;
+      LoggerName = LoggerType.ToString();
+      LoggerCode = ((byte)LoggerType).ToString();
+      return meter.GetLogConfiguration((byte)LoggerType, out dueDateFormat1, out dueDate1, out dueDateFormat2, out dueDate2, out maxIntervalRecordsFormat, out maxIntervalRecords,
+        out intervalFormat, out interval, out NumberOfRecordsInLogger, out RegisterIds, out errorMessage, out stackTraceIfError);
+    }
+
+    /// <summary>
+    /// Entries back from the newest one (offset 0 = newest). One list per requested id, entry k
+    /// of each list belonging to record k.
+    /// </summary>
+    public static bool GetLogLastEntryPastAbs(enumLoggerType LoggerType, List<ushort> RegisterIds, ushort Offset, ushort NumberOfEntries, out List<List<KmpRegister>> Registers, out uint FirstLogId, out uint LatestLogId, out string ErrorMessage, out string StackTraceIfError)
+    {
+      ushort info;
+      return meter.GetLogLastEntryPastAbs((byte)LoggerType, RegisterIds, Offset, NumberOfEntries, out Registers, out FirstLogId, out LatestLogId, out info, out ErrorMessage, out StackTraceIfError);
+    }
+
+    /// <summary>
+    /// Entries from the absolute log id FromLogId into the past, laid out as GetLogLastEntryPastAbs.
+    /// </summary>
+    public static bool GetLogIdPastAbs(enumLoggerType LoggerType, List<ushort> RegisterIds, uint FromLogId, ushort NumberOfEntries, out List<List<KmpRegister>> Registers, out uint FirstLogId, out uint LatestLogId, out string ErrorMessage, out string StackTraceIfError)
+    {
+      ushort info;
+      return meter.GetLogIdPastAbs((byte)LoggerType, RegisterIds, FromLogId, NumberOfEntries, out Registers, out FirstLogId, out LatestLogId, out info, out ErrorMessage, out StackTraceIfError);
+    }
+
+    /// <summary>
+    /// Values and units in the order of the requested ids. The meter leaves out an id it does not
+    /// have, so a reply without every id counts as failed.
+    /// </summary>
+    public static bool GetData(List<ushort> RegisterIds, out List<decimal> Values, out List<byte> Units, out string ErrorMessage, out string StackTraceIfError)
+    {
+      Values = new List<decimal>();
+      Units = new List<byte>();
+      List<KmpRegister> registers;
+      if (!meter.GetData(RegisterIds, out registers, out ErrorMessage, out StackTraceIfError)) return false;
+
+      foreach (ushort id in RegisterIds)
+      {
+        KmpRegister register = registers.Find(r => r.RegisterId == id);
+        if (register == null)
+        {
+          ErrorMessage = "Register " + id + " missing in the reply";
+          return false;
+        }
+        Values.Add(register.ConvertToDecimal());
+        Units.Add(register.Unit);
+      }
+      return Values.Count > 0;
+    }
+
+    /// <summary>
+    /// Register 1001; one retry on failure (Keystone has no separate wake-up call).
+    /// </summary>
+    public static bool ReadSerialNo(out uint SerialNo)
+    {
+      SerialNo = 0;
+      List<ushort> registerIds = new List<ushort>() { (ushort)flowIQx2xxRegisters.RID_SerialNo };
+      List<decimal> values;
+      List<byte> units;
+      string errorMessage, stackTraceIfError;
+
+      try
+      {
+        bool ok = GetData(registerIds, out values, out units, out errorMessage, out stackTraceIfError);
+        if (!ok) ok = GetData(registerIds, out values, out units, out errorMessage, out stackTraceIfError);
+        // A value that does not fit a uint throws, and the catch turns that into false.
+        if (ok) SerialNo = Convert.ToUInt32(values[0]);
+        return ok;
+      }
+      catch { }
+      return false;
+    }
+
+    /// <summary>
+    /// The limit registers share one unit and exponent: decimals is taken from the first one.
+    /// </summary>
+    public static bool GetHistogramLimits(out byte TypeCode, out byte RegNoStart, out List<decimal> Limits, out byte Decimals, out byte Unit, out string ErrorMessage, out string StackTraceIfError)
+    {
+      List<KmpRegister> registers;
+      Limits = new List<decimal>();
+      Decimals = Unit = 0;
+      bool ok = meter.GetHistogramLimits(out TypeCode, out RegNoStart, out registers, out ErrorMessage, out StackTraceIfError);
+      ToValues(registers, Limits, ref Decimals, ref Unit);
+      return ok && Limits.Count > 0;
+    }
+
+    public static bool GetHistogramValues(out byte TypeCode, out byte RegNoStart, out DateTime StartTime, out DateTime LastUpdateTime, out List<decimal> Values, out byte Decimals, out byte Unit, out string ErrorMessage, out string StackTraceIfError)
+    {
+      List<KmpRegister> registers;
+      Values = new List<decimal>();
+      Decimals = Unit = 0;
+      bool ok = meter.GetHistogramValues(out TypeCode, out RegNoStart, out StartTime, out LastUpdateTime, out registers, out ErrorMessage, out StackTraceIfError);
+      ToValues(registers, Values, ref Decimals, ref Unit);
+      return ok && Values.Count > 0;
+    }
+
+    private static void ToValues(List<KmpRegister> registers, List<decimal> values, ref byte decimals, ref byte unit)
+    {
+      foreach (KmpRegister register in registers) values.Add(register.ConvertToDecimal());
+      if (registers.Count > 0)
+      {
+        decimals = (byte)(registers[0].SignExponent & 0x3F);
+        unit = registers[0].Unit;
+      }
+    }
+
+    public static bool ClrHistogram(out string ErrorMessage, out string StackTraceIfError)
+    {
+      return meter.ClrHistogram(out ErrorMessage, out StackTraceIfError);
+    }
+  }
+}
