@@ -70,8 +70,8 @@ namespace LogView.MC603
     }
 
     private static string currentComPort = "x";
-    private static MC603 m_meter = null;
-    private static MC603 meter
+    private static Keystone.Meters.MC603 m_meter = null;
+    private static Keystone.Meters.MC603 meter
     {
       get
       {
@@ -79,7 +79,7 @@ namespace LogView.MC603
         // before the next meter call.
         if (m_meter == null)
         {
-          m_meter = new MC603("COM1", 1200, 3, 2000);
+          m_meter = new Keystone.Meters.MC603("COM1", 1200, 3, 2000);
         }
         if (currentComPort != Settings.Default.AutodetectCOMPort)
         {

@@ -73,8 +73,8 @@ namespace LogView.flowIQx2xx
     }
 
     private static string currentComPort = "x";
-    private static flowIQx2xx m_meter = null;
-    private static flowIQx2xx meter
+    private static Keystone.Meters.flowIQx2xx m_meter = null;
+    private static Keystone.Meters.flowIQx2xx meter
     {
       get
       {
@@ -82,7 +82,7 @@ namespace LogView.flowIQx2xx
         // before the next meter call.
         if (m_meter == null)
         {
-          m_meter = new flowIQx2xx("COM1", 1200, 3, 2000);
+          m_meter = new Keystone.Meters.flowIQx2xx("COM1", 1200, 3, 2000);
         }
         if (currentComPort != Settings.Default.AutodetectCOMPort)
         {
