@@ -123,8 +123,7 @@ namespace Mideno.PRIVITIA.Protocol
                 // Line settings are fixed at 8 data bits, no parity and two stop bits. Only the
                 // baud rate varies, and the two-argument overload uses 1200.
                 m_objSerialPort = new SerialPort(m_ComPort, BaudRate, Parity.None, 8, StopBits.Two);  
-                // DTR is raised whenever the port is open.
-                m_objSerialPort.DtrEnable = true;
+                // DTR is raised whenever the port is open (see OpenPort).
                 m_objSerialPort.DataReceived += new SerialDataReceivedEventHandler(this.m_objSerialPort_DataReceived);
             
             }
@@ -143,9 +142,10 @@ namespace Mideno.PRIVITIA.Protocol
         /// <returns></returns>
         public bool SetComPort(string comPort, int BaudRate, int Retries, double TimeoutInMilliseconds)
         {
+            bool blnResult;
             try
             {
-                SetComPort(comPort, BaudRate);
+                blnResult = SetComPort(comPort, BaudRate);
                 
                 // Zero for the timeout or for the retries selects the defaults of 3265 ms and 4
                 // attempts, the same rule the constructor uses. The timers are rebuilt here so
@@ -167,7 +167,7 @@ namespace Mideno.PRIVITIA.Protocol
             }
 
 
-            return true;
+            return blnResult;
         }
 
         /// <returns></returns>
@@ -208,7 +208,7 @@ namespace Mideno.PRIVITIA.Protocol
         {
             try
             {
-                m_objSerialPort.Open();
+                OpenPort();
             }
             catch (Exception)
             {
@@ -222,7 +222,7 @@ namespace Mideno.PRIVITIA.Protocol
             try
             {
                 ErrorMessage = "";
-                m_objSerialPort.Open();
+                OpenPort();
                 return true;
             }
             catch (Exception ex)
@@ -231,6 +231,22 @@ namespace Mideno.PRIVITIA.Protocol
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Opens the port, then raises DTR. A pseudo-terminal (the stand-in meter's line on Linux) has
+        /// no DTR line and refuses it with an IOException; such a port is used without DTR.
+        /// </summary>
+        private void OpenPort()
+        {
+            m_objSerialPort.Open();
+            try
+            {
+                m_objSerialPort.DtrEnable = true;
+            }
+            catch (System.IO.IOException)
+            {
+            }
         }
 
         public void Close()
@@ -472,12 +488,10 @@ namespace Mideno.PRIVITIA.Protocol
         /// <param name="arrCommBuffer"></param>
         protected void send_data(List<byte> arrCommBuffer)
         {
-            WriteToFile(arrCommBuffer, "KMPCommand:");
-
-
             int RandonNumber = 0;
             try
             {
+                WriteToFile(arrCommBuffer, "KMPCommand:");
 
 
                 for (int i = 1; i <= this.m_intRetries; i++)
@@ -520,12 +534,10 @@ namespace Mideno.PRIVITIA.Protocol
             bool Status = true;
             ErrorMessage = "";
 
-            WriteToFile(arrCommBuffer, "KMPCommand:");
-
-
             int RandonNumber = 0;
             try
             {
+                WriteToFile(arrCommBuffer, "KMPCommand:");
 
 
                 for (int i = 1; i <= this.m_intRetries; i++)
@@ -756,7 +768,7 @@ namespace Mideno.PRIVITIA.Protocol
         }        
     }
 
-    class KMPControlCharacters
+    public class KMPControlCharacters
     {
         public KMPControlCharacters()
         { }
