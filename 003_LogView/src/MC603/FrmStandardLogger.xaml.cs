@@ -1,0 +1,371 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Threading;
+using Keystone.Meters;
+using Keystone.Utilities.Registers;
+using LogView.Common;
+using LogView.Templates;
+
+namespace LogView.MC603
+{
+    /// <summary>
+    /// View of one standard logger. The register choices and columns come from the register ids
+    /// the meter reports for the logger; records are numbered from the newest (1) back.
+    /// </summary>
+    public partial class FrmStandardLogger : UserControl
+    {
+        // Records asked for per request.
+        private const ushort RecordsPerRequest = 10;
+
+        private readonly clsMain.enumLoggerType m_LoggerType;
+        private readonly List<ushort> m_RegisterIds;
+        // The boxes in id order; the reader thread reads their names and types from this list.
+        private readonly List<UCRegisterCheckBox> m_RegisterCheckBoxes = new List<UCRegisterCheckBox>();
+        // The shown and saved log: a StandardLogDataSet after a read, the file's own DataSet after a load.
+        private DataSet m_DS;
+        // Filled by the reader thread and shown when it has finished.
+        private StandardLogDataSet m_ReadDS;
+        private List<string> headerListWithUnits = new List<string>();
+        private DispatcherTimer updateTimer = null;
+        private Thread backgroundThread = null;
+        private int m_From = 0;
+        private int m_To = 0;
+        private bool blnFinishedReading = false;
+        private bool blnLostTheConnectionToTheMeter = false;
+
+        public FrmStandardLogger(clsMain.enumLoggerType LoggerType, int NumberOfRecordsInLogger, List<ushort> RegisterIds)
+        {
+            InitializeComponent();
+            imgReading.Visibility = Visibility.Hidden;
+            m_LoggerType = LoggerType;
+            m_RegisterIds = RegisterIds;
+
+            // Record 1 is the newest. By default the whole logger is read.
+            for (int i = 1; i <= NumberOfRecordsInLogger; i++)
+            {
+                cmbFrom.Items.Add(i);
+                cmbTo.Items.Add(i);
+            }
+            if (NumberOfRecordsInLogger > 0)
+            {
+                cmbFrom.SelectedIndex = 0;
+                cmbTo.SelectedIndex = NumberOfRecordsInLogger - 1;
+            }
+
+            // ColumnNumber is the column's place in the log: Id 0, Date 1, then the ids in order.
+            foreach (ushort id in RegisterIds)
+            {
+                UCRegisterCheckBox rcb = new UCRegisterCheckBox();
+                rcb.RegisterName1 = ColumnName(id);
+                rcb.Caption = rcb.RegisterName1;
+                rcb.RegisterId = id;
+                rcb.RegisterType = rcb.RegisterName1.Contains("Date") ? UCRegisterCheckBox.ERegisterType.Date : UCRegisterCheckBox.ERegisterType.Value;
+                rcb.ColumnNumber = m_RegisterCheckBoxes.Count + 2;
+                m_RegisterCheckBoxes.Add(rcb);
+                wrapPanel.Children.Add(rcb);
+            }
+
+            m_DS = NewDataSet();
+            LocalizeMe();
+        }
+
+        public void LocalizeMe()
+        {
+            lblFrom.Content = Common.Language.Language.Default.From;
+            lblTo.Content = Common.Language.Language.Default.To;
+            btnRead.Content = Common.Language.Language.Default.Read;
+            btnLoad.Content = Common.Language.Language.Default.Load;
+            btnSave.Content = Common.Language.Language.Default.Save_;
+            btnSelectAll.Content = Common.Language.Language.Default.SelectAll;
+            btnSelectNone.Content = Common.Language.Language.Default.SelectNone;
+            UpdateUCData();
+        }
+
+        /// <summary>
+        /// The register's name in MC603Registers without "RID_", or "Register" and its id.
+        /// </summary>
+        private static string ColumnName(ushort id)
+        {
+            string name = Enum.GetName(typeof(MC603Registers), (int)id);
+            return name == null ? "Register" + id : name.Replace("RID_", "");
+        }
+
+        private string Title
+        {
+            get { return clsMain.MeterNameShort + " " + m_LoggerType; }
+        }
+
+        private string FileTag
+        {
+            get { return clsMain.MeterNameShort + m_LoggerType; }
+        }
+
+        int Progress
+        {
+            get { return clsMain.Instance().ProgressBar; }
+            set { clsMain.Instance().ProgressBar = value; }
+        }
+
+        int ProgressMax
+        {
+            get { return clsMain.Instance().ProgressBarMax; }
+            set { clsMain.Instance().ProgressBarMax = value; }
+        }
+
+        /// <summary>
+        /// A log with a column per register id: DateTime for the date registers, else decimal.
+        /// </summary>
+        private StandardLogDataSet NewDataSet()
+        {
+            List<(string Name, Type Type)> columns = new List<(string Name, Type Type)>();
+            foreach (UCRegisterCheckBox rcb in m_RegisterCheckBoxes)
+            {
+                columns.Add((rcb.RegisterName1, rcb.RegisterType == UCRegisterCheckBox.ERegisterType.Date ? typeof(DateTime) : typeof(decimal)));
+            }
+            return new StandardLogDataSet(columns);
+        }
+
+        private void btnRead_Click(object sender, RoutedEventArgs e)
+        {
+            if (!clsCommon.IsAnyRCBChecked(wrapPanel))
+            {
+                FrmMessageBox mBox = new FrmMessageBox(Common.Language.Language.Default.SelectOneOrMoreRegisters, Common.Language.Language.Default.SelectRegisters);
+                mBox.ShowDialog();
+                return;
+            }
+
+            // No records (offline mode or a failed configuration read): nothing to choose from.
+            if (cmbFrom.SelectedItem == null || cmbTo.SelectedItem == null)
+            {
+                FrmMessageBox mBox = new FrmMessageBox(Common.Language.Language.Default.ThereIsNoDataInTheLogger);
+                mBox.ShowDialog();
+                return;
+            }
+
+            if (btnSave.IsEnabled)
+            {
+                btnSave.IsEnabled = false;
+                FrmMessageBox mBox = new FrmMessageBox(Common.Language.Language.Default.DoYouWishToSaveTheData + "\r\n" + Common.Language.Language.Default.BeforeYouLoadANewSetOfData, Common.Language.Language.Default.SaveData, MessageBoxButton.YesNo);
+                if (mBox.ShowDialog() == true)
+                {
+                    btnSave_Click(null, null);
+                }
+            }
+
+            m_From = Math.Min((int)cmbFrom.SelectedItem, (int)cmbTo.SelectedItem);
+            m_To = Math.Max((int)cmbFrom.SelectedItem, (int)cmbTo.SelectedItem);
+
+            // The registers ticked now are the ones filled; the rows are built on the reader thread.
+            m_ReadDS = NewDataSet();
+            m_ReadDS.RegisterUnit.AddRegisterUnitRow(m_ReadDS.RegisterUnit.NewRegisterUnitRow());
+            LogDataSet.RegisterInUseRow rit = m_ReadDS.RegisterInUse.NewRegisterInUseRow();
+            foreach (UCRegisterCheckBox rcb in m_RegisterCheckBoxes)
+            {
+                rit[rcb.RegisterName1] = rcb.Checked;
+            }
+            m_ReadDS.RegisterInUse.AddRegisterInUseRow(rit);
+
+            m_DS = NewDataSet();
+            UpdateUCData();
+
+            if (updateTimer == null)
+            {
+                updateTimer = new DispatcherTimer();
+                updateTimer.Tick += new EventHandler(updateTimer_Tick);
+                updateTimer.Interval = new TimeSpan(5 * TimeSpan.TicksPerSecond / 10);
+            }
+            updateTimer.Start();
+
+            if (backgroundThread == null || backgroundThread.ThreadState == ThreadState.Stopped)
+            {
+                btnRead.IsEnabled = btnLoad.IsEnabled = btnSelectAll.IsEnabled = btnSelectNone.IsEnabled = false;
+                imgReading.Visibility = Visibility.Visible;
+                Cursor = Cursors.Wait;
+                blnFinishedReading = false;
+                blnLostTheConnectionToTheMeter = false;
+                ProgressMax = (m_To - m_From + 1);
+                Progress = 0;
+                backgroundThread = new Thread(ReadData);
+                backgroundThread.Start();
+            }
+        }
+
+        /// <summary>
+        /// Reader thread. The first request counts back from the newest record; the next ones go on
+        /// from the log id before the oldest record received, so a record logged meanwhile does not
+        /// shift the window. A failed request ends the read as a lost connection.
+        /// </summary>
+        private void ReadData()
+        {
+            string errorMessage, stackTraceIfError;
+            List<List<KmpRegister>> registers;
+            uint firstLogId, latestLogId;
+            uint serialNo;
+            int remaining = m_To - m_From + 1;
+
+            bool ok = clsMain.ReadSerialNo(out serialNo);
+            if (ok)
+            {
+                m_ReadDS.SerialNo.SetSerialNo(serialNo.ToString());
+                ok = clsMain.GetLogLastEntryPastAbs(m_LoggerType, m_RegisterIds, (ushort)(m_From - 1), (ushort)Math.Min(RecordsPerRequest, remaining),
+                    out registers, out firstLogId, out latestLogId, out errorMessage, out stackTraceIfError);
+                while (ok)
+                {
+                    int received = registers.Count > 0 ? registers[0].Count : 0;
+                    for (int k = 0; k < received && remaining > 0; k++, remaining--)
+                    {
+                        AddRow(registers, k);
+                    }
+                    Progress = m_To - m_From + 1 - remaining;
+
+                    if (received == 0 || remaining == 0 || firstLogId < received) break;
+                    ok = clsMain.GetLogIdPastAbs(m_LoggerType, m_RegisterIds, firstLogId - (uint)received, (ushort)Math.Min(RecordsPerRequest, remaining),
+                        out registers, out firstLogId, out latestLogId, out errorMessage, out stackTraceIfError);
+                }
+            }
+
+            blnLostTheConnectionToTheMeter = !ok;
+            blnFinishedReading = true;
+        }
+
+        /// <summary>
+        /// Adds record k: its date and the ticked registers' values, whose units go to RegisterUnit.
+        /// </summary>
+        private void AddRow(List<List<KmpRegister>> registers, int k)
+        {
+            StandardLogDataSet.RegisterRow row = m_ReadDS.Register.NewRegisterRow();
+            row["Date"] = RecordDate(registers, k);
+            for (int i = 0; i < registers.Count && i < m_RegisterCheckBoxes.Count; i++)
+            {
+                UCRegisterCheckBox rcb = m_RegisterCheckBoxes[i];
+                if (!(bool)m_ReadDS.RegisterInUse[0][rcb.RegisterName1]) continue;
+
+                KmpRegister register = registers[i][k];
+                m_ReadDS.RegisterUnit[0][rcb.RegisterName1] = register.Unit;
+                row[rcb.RegisterName1] = clsUtils.GetRegisterValue(register.ConvertToDecimal(), register.Unit, rcb.RegisterType);
+            }
+            m_ReadDS.Register.AddRegisterRow(row);
+        }
+
+        /// <summary>
+        /// Date register 1003 plus the time of clock register 1002 (hhmmss); a logger without 1003
+        /// takes its first register counted in seconds since 2000 (unit 0x48). DBNull if neither.
+        /// </summary>
+        private object RecordDate(List<List<KmpRegister>> registers, int k)
+        {
+            object date = DBNull.Value;
+            foreach (List<KmpRegister> register in registers)
+            {
+                if (register[k].RegisterId == (ushort)MC603Registers.RID_Date)
+                {
+                    date = register[k].ConvertToDateTime();
+                    break;
+                }
+                if (register[k].Unit == 0x48 && date == DBNull.Value)
+                {
+                    date = register[k].ConvertToDateTime();
+                }
+            }
+            foreach (List<KmpRegister> register in registers)
+            {
+                if (register[k].RegisterId == (ushort)MC603Registers.RID_Clock && date is DateTime)
+                {
+                    int hhmmss = (int)register[k].ConvertToDecimal();
+                    date = ((DateTime)date).Date.Add(new TimeSpan(hhmmss / 10000, hhmmss / 100 % 100, hhmmss % 100));
+                }
+            }
+            return date;
+        }
+
+        private void updateTimer_Tick(object sender, EventArgs e)
+        {
+            if (!blnFinishedReading) return;
+
+            blnFinishedReading = false;
+            updateTimer.Stop();
+            m_DS = m_ReadDS;
+            UpdateUCData();
+            btnRead.IsEnabled = btnLoad.IsEnabled = btnSelectAll.IsEnabled = btnSelectNone.IsEnabled = true;
+            imgReading.Visibility = Visibility.Hidden;
+            Cursor = Cursors.Arrow;
+            Progress = 0;
+
+            // Records read before a lost connection are kept and may be saved.
+            btnSave.IsEnabled = m_ReadDS.Register.Count > 0;
+            if (blnLostTheConnectionToTheMeter)
+            {
+                FrmMessageBox mBox = new FrmMessageBox(Common.Language.Language.Default.LostTheConnectionToTheMeter);
+                mBox.ShowDialog();
+            }
+            else if (m_ReadDS.Register.Count == 0)
+            {
+                FrmMessageBox mBox = new FrmMessageBox(Common.Language.Language.Default.ThereIsNoDataInTheLogger);
+                mBox.ShowDialog();
+            }
+        }
+
+        /// <summary>
+        /// Headers follow the shown log's columns, so a loaded file brings its own registers.
+        /// Register headers get the unit held in RegisterUnit.
+        /// </summary>
+        private void UpdateUCData()
+        {
+            DataTable register = m_DS.Tables["Register"];
+            DataTable unit = m_DS.Tables["RegisterUnit"];
+            DataTable serialNo = m_DS.Tables["SerialNo"];
+
+            headerListWithUnits = new List<string>();
+            foreach (DataColumn column in register.Columns)
+            {
+                string header = column.ColumnName == "Date" ? Common.Language.Language.Default.Date : column.ColumnName;
+                if (unit != null && unit.Rows.Count > 0 && unit.Columns.Contains(column.ColumnName) && !unit.Rows[0].IsNull(column.ColumnName))
+                {
+                    header += " " + clsUtils.UnitsForRegisters2(Convert.ToByte(unit.Rows[0][column.ColumnName]));
+                }
+                headerListWithUnits.Add(header);
+            }
+
+            ucData.ItemsSource = register.AsDataView();
+            ucData.ItemsSelection = m_DS.Tables["RegisterInUse"] == null ? null : m_DS.Tables["RegisterInUse"].AsDataView();
+            ucData.SerialNo = serialNo != null && serialNo.Rows.Count > 0 ? serialNo.Rows[0]["SerialNo"].ToString() : "";
+            ucData.HeaderList = headerListWithUnits;
+            ucData.DateStringFormat = "";
+            ucData.DateTimeStringFormat = "d";
+            ucData.UpdateVisibilityAndHeaders();
+        }
+
+        private void btnSelectAll_Click(object sender, RoutedEventArgs e)
+        {
+            clsCommon.SelectAll(wrapPanel);
+        }
+
+        private void btnSelectNone_Click(object sender, RoutedEventArgs e)
+        {
+            clsCommon.SelectNone(wrapPanel);
+        }
+
+        private void btnSave_Click(object sender, RoutedEventArgs e)
+        {
+            clsCommon.SaveData(m_DS, clsMain.DataDir, btnSave, m_DS.Tables["Register"].Rows.Count, Title, FileTag);
+        }
+
+        /// <summary>
+        /// Loads into an empty DataSet, which takes the file's tables and columns as they are.
+        /// </summary>
+        private void btnLoad_Click(object sender, RoutedEventArgs e)
+        {
+            DataSet ds = new DataSet();
+            if (clsCommon.LoadData(ucData, ds, clsMain.DataDir, btnSave, m_DS.Tables["Register"].Rows.Count, Title, FileTag) && ds.Tables.Contains("Register"))
+            {
+                m_DS = ds;
+                Progress = 0;
+                UpdateUCData();
+            }
+        }
+    }
+}
