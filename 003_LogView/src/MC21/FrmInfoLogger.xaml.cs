@@ -477,12 +477,12 @@ namespace LogView.MC21
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            LogView.Common.clsCommon.SaveData(m_ILDS, clsMain.DataDir, btnSave, m_ILDS.Registers.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog, clsMain.MeterNameShort + "InfoLog");
+            LogView.Common.clsCommon.SaveData(m_ILDS, clsMain.DataDir, btnSave, m_ILDS.Registers.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.InfoLog, clsMain.MeterNameShort + "InfoLog");
         }
 
         private void btnLoad_Click(object sender, RoutedEventArgs e)
         {
-            if (LogView.Common.clsCommon.LoadData(ucData, m_ILDS, clsMain.DataDir, btnSave, m_ILDS.Registers.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog, clsMain.MeterNameShort + "InfoLog")) 
+            if (LogView.Common.clsCommon.LoadData(ucData, m_ILDS, clsMain.DataDir, btnSave, m_ILDS.Registers.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.InfoLog, clsMain.MeterNameShort + "InfoLog")) 
             {
                 Progress = 0;
                 UpdateUnits();

@@ -493,6 +493,7 @@ namespace LogView.MC21
             }
             m_SelectedRegisters.Clear();
             m_SelectedColumns.Clear();
+            m_RegidterTypes.Clear();
             return blnReadSucces;
         }
 

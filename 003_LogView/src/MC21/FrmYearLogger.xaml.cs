@@ -110,12 +110,12 @@ namespace LogView.MC21
         void UserControl_Loaded()
         {
             SetCmbYears();
-			Common.clsCommon.RestoreCmbSettings(Properties.Settings.Default.MC402CmbYears, wrapPanel);
+			Common.clsCommon.RestoreCmbSettings(Properties.Settings.Default.MC21CmbYears, wrapPanel);
         }
 
         void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-			Properties.Settings.Default.MC402CmbYears = Common.clsCommon.GetCmbSettings(wrapPanel);
+			Properties.Settings.Default.MC21CmbYears = Common.clsCommon.GetCmbSettings(wrapPanel);
             Properties.Settings.Default.Save();
         }
         #endregion

@@ -210,7 +210,8 @@ namespace LogView.MC302
             }
             else
             {
-                this.btnRead.IsEnabled = true;
+                // The next timer tick re-enables Read, Select all and Select none, and stops the timer.
+                this.blnFinishedReading = true;
             }
             // The check box settings are saved after every read, not only when the control
             // unloads.
@@ -490,7 +491,7 @@ namespace LogView.MC302
             byte unit; string errMsg;
             bool retVal = clsMain.GetHistHourData(1003, 1, 16, histHourData, out unit, out errMsg);
             if (retVal)
-                retVal = clsMain.GetHistHourData(1003, 16, 8, histHourData, out unit, out errMsg);
+                retVal = clsMain.GetHistHourData(1003, 17, 8, histHourData, out unit, out errMsg);
             if (retVal)
             {
                 if (histHourData.Count == 24) 
@@ -671,7 +672,7 @@ namespace LogView.MC302
                                clsMain.DataDir,
                                this.btnSave,
                                this.m_HLDS.Register.Rows.Count,
-                               clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog,
+                               clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.HourlyLog,
                                clsMain.MeterNameShort + "HourLog");
         }
 
@@ -682,7 +683,7 @@ namespace LogView.MC302
                                clsMain.DataDir,
                                this.btnSave,
                                this.m_HLDS.Register.Rows.Count,
-                               clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog,
+                               clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.HourlyLog,
                                clsMain.MeterNameShort + "HourLog");
             if (success)
             {
@@ -704,7 +705,7 @@ namespace LogView.MC302
                 {
                     // Rows that have just been loaded get their info codes converted for the
                     // current language. Any row that fails keeps its stored text.
-                    row.Info = clsUtils.InfoCodeToString(row.Info);
+                    row.Info = clsUtils.MC302InfoCodeToString(row.Info);
                 }
                 catch { }
             }

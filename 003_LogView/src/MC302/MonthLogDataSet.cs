@@ -1,0 +1,34 @@
+using System.Data;
+using LogView.Common;
+
+namespace LogView.MC302
+{
+    /// <summary>
+    /// Month log of FrmMonthLogger. Columns after Id and Date in the form's header order; the date extremes are DateTime.
+    /// </summary>
+    public class MonthLogDataSet : LogDataSet
+    {
+        public MonthLogDataSet() { Register = Init(new RegisterDataTable()); }
+
+        public RegisterDataTable Register { get; }
+
+        public class RegisterDataTable : LogTable<RegisterRow>
+        {
+            public RegisterDataTable() : base("Register", b => new RegisterRow(b),
+                ("E1", typeof(decimal)), ("E3", typeof(decimal)), ("E8", typeof(decimal)),
+                ("E9", typeof(decimal)), ("V1", typeof(decimal)), ("Info", typeof(string)),
+                ("HourCnt", typeof(decimal)), ("InfoHourCnt", typeof(decimal)), ("Flow1MaxDate_Month", typeof(System.DateTime)),
+                ("Flow1Max_Month", typeof(decimal)), ("Power1MaxDate_Month", typeof(System.DateTime)), ("Power1Max_Month", typeof(decimal))) { }
+
+            public RegisterRow NewRegisterRow() => NewTypedRow();
+            public void AddRegisterRow(RegisterRow row) => AddTypedRow(row);
+        }
+
+        public class RegisterRow : LogRow
+        {
+            internal RegisterRow(DataRowBuilder b) : base(b) { }
+
+            public string Info { get => GetText("Info"); set => this["Info"] = value; }
+        }
+    }
+}
