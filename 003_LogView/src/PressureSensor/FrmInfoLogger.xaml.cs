@@ -505,13 +505,13 @@ namespace LogView.PressureSensor
 
     private void btnSave_Click(object sender, RoutedEventArgs e)
     {
-      clsCommon.SaveData(m_ILDS, clsMain.DataDir, btnSave, m_ILDS.Registers.Rows.Count, clsMain.MeterNameShort + " " + Lang.Default.DailyLog, clsMain.MeterNameShort + "InfoLog");
+      clsCommon.SaveData(m_ILDS, clsMain.DataDir, btnSave, m_ILDS.Registers.Rows.Count, clsMain.MeterNameShort + " " + Lang.Default.InfoLog, clsMain.MeterNameShort + "InfoLog");
     }
 
     private void btnLoad_Click(object sender, RoutedEventArgs e)
     {
       if (
-      clsCommon.LoadData(ucData, m_ILDS, clsMain.DataDir, btnSave, m_ILDS.Registers.Rows.Count, clsMain.MeterNameShort + " " + Lang.Default.DailyLog, clsMain.MeterNameShort + "InfoLog")
+      clsCommon.LoadData(ucData, m_ILDS, clsMain.DataDir, btnSave, m_ILDS.Registers.Rows.Count, clsMain.MeterNameShort + " " + Lang.Default.InfoLog, clsMain.MeterNameShort + "InfoLog")
         )
       {
         Progress = 0;

@@ -447,10 +447,10 @@ namespace LogView.PressureSensor
         private bool IsAnyRCBChecked() { return Common.clsCommon.IsAnyRCBChecked(wrapPanel); }
         private void btnSelectAll_Click(object sender, RoutedEventArgs e) { LogView.Common.clsCommon.SelectAll(wrapPanel); }
         private void btnSelectNone_Click(object sender, RoutedEventArgs e) { LogView.Common.clsCommon.SelectNone(wrapPanel); }
-        private void btnSave_Click(object sender, RoutedEventArgs e) { LogView.Common.clsCommon.SaveData(m_PLDS, clsMain.DataDir, btnSave, m_PLDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog, clsMain.MeterNameShort + "InfoLog"); }
+        private void btnSave_Click(object sender, RoutedEventArgs e) { LogView.Common.clsCommon.SaveData(m_PLDS, clsMain.DataDir, btnSave, m_PLDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.PressureLog, clsMain.MeterNameShort + "PressureLog"); }
         private void btnLoad_Click(object sender, RoutedEventArgs e)
         {
-            if (LogView.Common.clsCommon.LoadData(ucData, m_PLDS, clsMain.DataDir, btnSave, m_PLDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog, clsMain.MeterNameShort + "InfoLog"))
+            if (LogView.Common.clsCommon.LoadData(ucData, m_PLDS, clsMain.DataDir, btnSave, m_PLDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.PressureLog, clsMain.MeterNameShort + "PressureLog"))
             {
                 // Rebuilds the unit headers and INFO texts for the loaded set before binding it.
                 Progress = 0;
