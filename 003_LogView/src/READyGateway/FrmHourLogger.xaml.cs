@@ -679,12 +679,12 @@ namespace LogView.READyGateway
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            clsCommon.SaveData(m_HLDS, clsMain.DataDir, btnSave, m_HLDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog, clsMain.MeterNameShort + "HourLog");
+            clsCommon.SaveData(m_HLDS, clsMain.DataDir, btnSave, m_HLDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.HourlyLog, clsMain.MeterNameShort + "HourLog");
         }
 
         private void btnLoad_Click(object sender, RoutedEventArgs e)
         {
-            if (clsCommon.LoadData(ucData, m_HLDS, clsMain.DataDir, btnSave, m_HLDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog, clsMain.MeterNameShort + "HourLog"))
+            if (clsCommon.LoadData(ucData, m_HLDS, clsMain.DataDir, btnSave, m_HLDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.HourlyLog, clsMain.MeterNameShort + "HourLog"))
             {
                 // After a load, the units are applied first, then the Info text is converted, then
                 // the grid is rebound to the loaded tables.

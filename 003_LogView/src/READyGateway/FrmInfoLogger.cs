@@ -473,11 +473,11 @@ namespace LogView.READyGateway
 		}
 		private void btnSave_Click(object sender, RoutedEventArgs e)
 		{
-            clsCommon.SaveData(this.m_ILDS, clsMain.DataDir, this.btnSave, this.m_ILDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog, clsMain.MeterNameShort + "InfoLog");
+            clsCommon.SaveData(this.m_ILDS, clsMain.DataDir, this.btnSave, this.m_ILDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.InfoLog, clsMain.MeterNameShort + "InfoLog");
         }
         private void btnLoad_Click(object sender, RoutedEventArgs e)
         {
-            if (clsCommon.LoadData(this.ucData, this.m_ILDS, clsMain.DataDir, this.btnSave, this.m_ILDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog, clsMain.MeterNameShort + "InfoLog"))
+            if (clsCommon.LoadData(this.ucData, this.m_ILDS, clsMain.DataDir, this.btnSave, this.m_ILDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.InfoLog, clsMain.MeterNameShort + "InfoLog"))
             {
                 this.Progress = 0;
                 // Units and Info text must be set before the rebind so the loaded data shows them.
