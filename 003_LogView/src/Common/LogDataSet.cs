@@ -126,6 +126,9 @@ namespace LogView.Common
             public int Count => Rows.Count;
             public TRow this[int index] => (TRow)Rows[index];
 
+            // as System.Data.DataTableExtensions.AsDataView, also where that namespace is not imported
+            public DataView AsDataView() => new DataView(this);
+
             protected TRow NewTypedRow() => (TRow)NewRow();
 
             // Sets the single text row's column, adding the row when the table is empty.
@@ -173,6 +176,9 @@ namespace LogView.Common
 
         public int Count => Rows.Count;
         public TRow this[int index] => (TRow)Rows[index];
+
+        // as System.Data.DataTableExtensions.AsDataView, also where that namespace is not imported
+        public DataView AsDataView() => new DataView(this);
 
         protected TRow NewTypedRow() => (TRow)NewRow();
         protected void AddTypedRow(TRow row) => Rows.Add(row);
