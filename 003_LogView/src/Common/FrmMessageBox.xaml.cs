@@ -38,8 +38,9 @@ namespace LogView.Common
 
             // The main window owns the box when it is created on the main window's thread;
             // reader threads show theirs centred on the screen.
-            Window main = Application.Current == null ? null : Application.Current.MainWindow;
-            if (main != null && main.CheckAccess() && main.IsVisible)
+            Application application = Application.Current;
+            Window main = application != null && application.CheckAccess() ? application.MainWindow : null;
+            if (main != null && main.IsVisible)
                 Owner = main;
             else
                 WindowStartupLocation = WindowStartupLocation.CenterScreen;

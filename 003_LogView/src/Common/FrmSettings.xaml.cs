@@ -56,7 +56,7 @@ namespace LogView.Common
             filling = true;
             cmbLanguage.ItemsSource = cultures;
             cmbLanguage.SelectedItem = cultures.FirstOrDefault(c => c.Name == Properties.Settings.Default.Language)
-                ?? cultures.FirstOrDefault(c => c.TwoLetterISOLanguageName == Properties.Settings.Default.Language.Substring(0, 2));
+                ?? cultures.FirstOrDefault(c => Properties.Settings.Default.Language.StartsWith(c.TwoLetterISOLanguageName));
             filling = false;
         }
 

@@ -40,7 +40,7 @@ namespace LogView.Common
                     AddExtension = true,
                     FileName = fileTag + "_" + DateTime.Now.ToString("yyyyMMdd_HHmm")
                 };
-                if (dialog.ShowDialog(OwnerOf(btnSave)) == true)
+                if (ShowDialog(dialog, btnSave) == true)
                 {
                     ds.WriteXml(dialog.FileName, XmlWriteMode.IgnoreSchema);
                     btnSave.IsEnabled = false;
@@ -81,7 +81,7 @@ namespace LogView.Common
                     Filter = FileFilter(fileTag),
                     CheckFileExists = true
                 };
-                if (dialog.ShowDialog(OwnerOf(btnSave)) != true)
+                if (ShowDialog(dialog, btnSave) != true)
                     return false;
 
                 ClearView(ucData);
@@ -102,9 +102,11 @@ namespace LogView.Common
             return fileTag + " (*." + fileTag + ")|*." + fileTag;
         }
 
-        static Window OwnerOf(DependencyObject element)
+        // The dialog belongs to the window of the view's button.
+        static bool? ShowDialog(Microsoft.Win32.CommonDialog dialog, DependencyObject element)
         {
-            return Window.GetWindow(element);
+            Window owner = Window.GetWindow(element);
+            return owner != null ? dialog.ShowDialog(owner) : dialog.ShowDialog();
         }
 
         // The view lets go of the old rows before the set is cleared and refilled.

@@ -18,7 +18,7 @@ namespace LogView.Templates
             HeaderList = new List<string>();
             DateStringFormat = "d";
             DateTimeStringFormat = "d";
-            btnChangeView.Content = "Change view";
+            btnChangeView.Content = LogView.Common.Language.Language.Default.ChangeView;
             SerialNo = "";
             CustomerNo = "";
         }
@@ -51,7 +51,7 @@ namespace LogView.Templates
             set
             {
                 serialNo = value ?? "";
-                txtSerialNo.Text = serialNo == "" ? "" : "Serial no.: " + serialNo;
+                txtSerialNo.Text = serialNo == "" ? "" : LogView.Common.Language.Language.Default.SerialNo + ": " + serialNo;
             }
         }
         string serialNo;
@@ -62,7 +62,7 @@ namespace LogView.Templates
             set
             {
                 customerNo = value ?? "";
-                txtCustomerNo.Text = customerNo == "" ? "" : "Customer no.: " + customerNo;
+                txtCustomerNo.Text = customerNo == "" ? "" : LogView.Common.Language.Language.Default.CustomerNo + ": " + customerNo;
             }
         }
         string customerNo;

@@ -45,9 +45,9 @@ namespace LogView.Templates
         /// </summary>
         public void UpdateVisibilityAndHeaders()
         {
-            txtSerialNo.Text = string.IsNullOrEmpty(SerialNo) ? "" : "Serial no.: " + SerialNo;
-            txtStartTime.Text = StartTime == DateTime.MinValue ? "" : "Start: " + StartTime.ToString(DateStringFormat);
-            txtLastUpdateTime.Text = LastUpdateTime == DateTime.MinValue ? "" : "Last update: " + LastUpdateTime.ToString(DateTimeStringFormat);
+            txtSerialNo.Text = string.IsNullOrEmpty(SerialNo) ? "" : LogView.Common.Language.Language.Default.SerialNo + ": " + SerialNo;
+            txtStartTime.Text = StartTime == DateTime.MinValue ? "" : LogView.Common.Language.Language.Default.StartTime + ": " + StartTime.ToString(DateStringFormat);
+            txtLastUpdateTime.Text = LastUpdateTime == DateTime.MinValue ? "" : LogView.Common.Language.Language.Default.LastUpdate + ": " + LastUpdateTime.ToString(DateTimeStringFormat);
             txtXAxisLabel.Text = XAxisLabel ?? "";
             txtYAxisLabel.Text = YAxisLabel ?? "";
 

@@ -65,7 +65,6 @@ namespace LogView.Common.Language
         public string Avg_VarSkew { get { return Text("Avg_VarSkew", "Average variance/skewness"); } }
         public string BeforeYouLoadANewSetOfData { get { return Text("BeforeYouLoadANewSetOfData", "before you load a new set of data?"); } }
         public string BottomModule { get { return Text("BottomModule", "Bottom module"); } }
-        public string Cancel { get { return Text("Cancel", "Cancel"); } }
         public string cE { get { return Text("cE", "cE"); } }
         public string ChangeView { get { return Text("ChangeView", "Change view"); } }
         public string ClickConnect { get { return Text("ClickConnect", "Place the optical eye on the meter and click Connect."); } }
@@ -143,7 +142,6 @@ namespace LogView.Common.Language
         public string Name { get { return Text("Name", "Name"); } }
         public string No { get { return Text("No", "No"); } }
         public string NoComPortAvailablePleaseConnectAMidenoUsbOpticalReadoutHead { get { return Text("NoComPortAvailablePleaseConnectAMidenoUsbOpticalReadoutHead", "No COM port available. Please connect a Mideno USB optical readout head."); } }
-        public string NoInfo { get { return Text("NoInfo", "No info"); } }
         public string NotAvailable { get { return Text("NotAvailable", "Not available"); } }
         public string NumberOfReadings { get { return Text("NumberOfReadings", "Number of readings"); } }
         public string OfflineMode { get { return Text("OfflineMode", "Offline mode"); } }
