@@ -60,16 +60,14 @@ namespace LogView.Common
         /// </summary>
         public static bool LoadData(UserControl ucData, DataSet ds, string dataDir, Button btnSave, int rowCount, string title, string fileTag)
         {
+            // btnSave stays enabled until a save or a load succeeds, so data kept after a
+            // cancelled load can still be saved.
             if (btnSave.IsEnabled && rowCount > 0)
             {
-                btnSave.IsEnabled = false;
                 FrmMessageBox question = new FrmMessageBox(Language.Language.Default.DoYouWishToSaveTheData + "\r\n" +
                     Language.Language.Default.BeforeYouLoadANewSetOfData, title, MessageBoxButton.YesNo);
                 if (question.ShowDialog() == true)
-                {
-                    btnSave.IsEnabled = true;
                     SaveData(ds, dataDir, btnSave, rowCount, title, fileTag);
-                }
             }
             try
             {
