@@ -1,13 +1,5 @@
-using Abt.Controls.SciChart;
-using Abt.Controls.SciChart.Model.DataSeries;
-using Abt.Controls.SciChart.Visuals;
-using Abt.Controls.SciChart.Visuals.Annotations;
-using Abt.Controls.SciChart.Visuals.Axes;
-using Abt.Controls.SciChart.Visuals.RenderableSeries;
 using LogView.Common;
 using LogView.Common.Language;
-using LogView.CustomControl;
-using LogView.Model;
 using LogView.Templates;
 using System;
 using System.CodeDom.Compiler;
@@ -473,11 +465,11 @@ namespace LogView.READyGateway
 		}
 		private void btnSave_Click(object sender, RoutedEventArgs e)
 		{
-            clsCommon.SaveData(this.m_ILDS, clsMain.DataDir, this.btnSave, this.m_ILDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog, clsMain.MeterNameShort + "InfoLog");
+            clsCommon.SaveData(this.m_ILDS, clsMain.DataDir, this.btnSave, this.m_ILDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.InfoLog, clsMain.MeterNameShort + "InfoLog");
         }
         private void btnLoad_Click(object sender, RoutedEventArgs e)
         {
-            if (clsCommon.LoadData(this.ucData, this.m_ILDS, clsMain.DataDir, this.btnSave, this.m_ILDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.DailyLog, clsMain.MeterNameShort + "InfoLog"))
+            if (clsCommon.LoadData(this.ucData, this.m_ILDS, clsMain.DataDir, this.btnSave, this.m_ILDS.Register.Rows.Count, clsMain.MeterNameShort + " " + LogView.Common.Language.Language.Default.InfoLog, clsMain.MeterNameShort + "InfoLog"))
             {
                 this.Progress = 0;
                 // Units and Info text must be set before the rebind so the loaded data shows them.
