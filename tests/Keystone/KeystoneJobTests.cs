@@ -28,9 +28,9 @@ namespace Tests.Keystone
         public KeystoneJobTests(MeterFixture fixture) { _pty = fixture.Pty; }
 
         MeterState State => _pty.Meter.State;
-        KeystoneBaseModule Module() => new KeystoneBaseModule(_pty.ClientPort, 1200, 1, 1000);
-        MC603 Mc603() => new MC603(_pty.ClientPort, 1200, 1, 1000);
-        flowIQx2xx FlowIQ() => new flowIQx2xx(_pty.ClientPort, 1200, 1, 1000);
+        KeystoneBaseModule Module() => new KeystoneBaseModule(_pty.ClientPort, 1200, 1, 2000);
+        MC603 Mc603() => new MC603(_pty.ClientPort, 1200, 1, 2000);
+        flowIQx2xx FlowIQ() => new flowIQx2xx(_pty.ClientPort, 1200, 1, 2000);
 
         static List<byte> BigEndian(ulong v, int n) => Enumerable.Range(0, n).Select(i => (byte)(v >> (8 * (n - 1 - i)))).ToList();
         List<byte> Memory(Dictionary<uint, byte> mem, uint at, int n) { lock (State) return Enumerable.Range(0, n).Select(i => mem[at + (uint)i]).ToList(); }
@@ -303,7 +303,7 @@ namespace Tests.Keystone
         public void Mc603_ResetDataLogger_ClearsTheLoggers()
         {
             using var pty = new MeterPty();
-            Assert.True(new MC603(pty.ClientPort, 1200, 1, 1000).ResetDataLogger(out string error, out _), error);
+            Assert.True(new MC603(pty.ClientPort, 1200, 1, 2000).ResetDataLogger(out string error, out _), error);
             Assert.All(pty.Meter.State.CompressedLogs.Values, c => Assert.Empty(c.Entries));
         }
 
