@@ -77,6 +77,15 @@ namespace Tests.Keystone
         }
 
         [Fact]
+        public void ReplyTheAplCannotTakeApart_IsANack()
+        {
+            var media = new FakeMedia { Reply = req => FakeMedia.Frame(B(0x3F, 0x43)) };   // 43 without its sub-command
+            var com = FakeMedia.Communication(media);
+            Assert.Equal(Status.Nack, com.GetData(new AplFrame(Command.VerifikationClearSWDownloadLogs)).Status);
+            Assert.Equal(FrameError.NotKmpFrame, com.LastError.FrameError);
+        }
+
+        [Fact]
         public void BareAck_IsAnAck()
         {
             var media = new FakeMedia { Reply = req => B(0x06) };

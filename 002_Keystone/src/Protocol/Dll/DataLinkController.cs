@@ -32,7 +32,7 @@ namespace Keystone.Protocol.Dll
             _receiveSequence = receiveSequence;
             _state = state;
             BasicAddress = 0x3F;
-            _physical.NewFrame += f => _state.ReceiveAsync(this, f);
+            _physical.NewFrame += Receive;
             _physical.OnError += OnPhlError;
         }
 
@@ -156,6 +156,23 @@ namespace Keystone.Protocol.Dll
             if (!Complete(frame))
                 return;
             if (OnSucces != null) OnSucces(frame);
+        }
+
+        /// <summary>
+        /// Hands a reply to the state; a reply the state cannot take apart ends the send as an error.
+        /// </summary>
+        private void Receive(KmpFrame frame)
+        {
+            try
+            {
+                _state.ReceiveAsync(this, frame);
+            }
+            catch (ArgumentException ex)
+            {
+                Logger.Error(ex);
+                frame.FrameError |= FrameError.NotKmpFrame;
+                OnPhlError(frame);
+            }
         }
 
         /// <summary>
