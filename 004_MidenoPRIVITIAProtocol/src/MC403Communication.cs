@@ -88,11 +88,19 @@ namespace Mideno.PRIVITIA.Protocol
             {
                 byte RxChar = 0;
                 SerialPort sp = (SerialPort)sender;
-                while (sp.BytesToRead != 0)
+                try
                 {
-                    RxChar = (byte)sp.ReadByte();
+                    while (sp.BytesToRead != 0)
+                    {
+                        RxChar = (byte)sp.ReadByte();
 
-                    OnRxChar(RxChar);
+                        OnRxChar(RxChar);
+                    }
+                }
+                catch (InvalidOperationException)
+                {
+                    // The port was closed while bytes were still arriving (a late reply after the
+                    // exchange ended). They are dropped; thrown here, it would end the process.
                 }
             }
         }
