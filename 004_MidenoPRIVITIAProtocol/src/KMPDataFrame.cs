@@ -36,6 +36,8 @@ namespace Mideno.PRIVITIA.Protocol
         /// </summary>
         public KMPDataFrame(List<byte> arrRxBuffer)
         {
+            // get_data hands over its live receive buffer, which the next received start byte clears.
+            arrRxBuffer = new List<byte>(arrRxBuffer);
             m_arrData = new List<byte>();
             m_bytStart = arrRxBuffer[0];
             m_bytStop = KMPControlCharacters.StopByte;
