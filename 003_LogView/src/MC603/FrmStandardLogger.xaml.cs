@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -26,8 +27,12 @@ namespace LogView.MC603
         private readonly List<ushort> m_RegisterIds;
         // The boxes in id order; the reader thread reads their names and types from this list.
         private readonly List<UCRegisterCheckBox> m_RegisterCheckBoxes = new List<UCRegisterCheckBox>();
-        // The shown and saved log: a StandardLogDataSet after a read, the file's own DataSet after a load.
-        private DataSet m_DS;
+        // The log's register columns: the logger's registers first (ColumnNumber 2 on), then every
+        // other known register, so a file saved from another register set, or loaded in offline
+        // mode (no register ids), keeps its columns. Columns a log does not fill are not in use.
+        private List<string> m_ColumnNames;
+        // The shown and saved log.
+        private StandardLogDataSet m_DS;
         // Filled by the reader thread and shown when it has finished.
         private StandardLogDataSet m_ReadDS;
         private List<string> headerListWithUnits = new List<string>();
@@ -64,12 +69,14 @@ namespace LogView.MC603
                 rcb.RegisterName1 = ColumnName(id);
                 rcb.Caption = rcb.RegisterName1;
                 rcb.RegisterId = id;
-                rcb.RegisterType = rcb.RegisterName1.Contains("Date") ? UCRegisterCheckBox.ERegisterType.Date : UCRegisterCheckBox.ERegisterType.Value;
+                rcb.RegisterType = ColumnType(rcb.RegisterName1) == typeof(DateTime) ? UCRegisterCheckBox.ERegisterType.Date : UCRegisterCheckBox.ERegisterType.Value;
                 rcb.ColumnNumber = m_RegisterCheckBoxes.Count + 2;
                 m_RegisterCheckBoxes.Add(rcb);
                 wrapPanel.Children.Add(rcb);
             }
 
+            m_ColumnNames = m_RegisterCheckBoxes.Select(rcb => rcb.RegisterName1)
+                .Concat(Enum.GetValues(typeof(MC603Registers)).Cast<MC603Registers>().Select(id => ColumnName((ushort)id))).Distinct().ToList();
             m_DS = NewDataSet();
             LocalizeMe();
         }
@@ -95,6 +102,14 @@ namespace LogView.MC603
             return name == null ? "Register" + id : name.Replace("RID_", "");
         }
 
+        /// <summary>
+        /// DateTime for the date registers (names with "Date"), else decimal.
+        /// </summary>
+        private static Type ColumnType(string name)
+        {
+            return name.Contains("Date") ? typeof(DateTime) : typeof(decimal);
+        }
+
         private string Title
         {
             get { return clsMain.MeterNameShort + " " + m_LoggerType; }
@@ -118,16 +133,14 @@ namespace LogView.MC603
         }
 
         /// <summary>
-        /// A log with a column per register id: DateTime for the date registers, else decimal.
+        /// An empty log with its RegisterUnit and RegisterInUse rows (no register in use yet).
         /// </summary>
         private StandardLogDataSet NewDataSet()
         {
-            List<(string Name, Type Type)> columns = new List<(string Name, Type Type)>();
-            foreach (UCRegisterCheckBox rcb in m_RegisterCheckBoxes)
-            {
-                columns.Add((rcb.RegisterName1, rcb.RegisterType == UCRegisterCheckBox.ERegisterType.Date ? typeof(DateTime) : typeof(decimal)));
-            }
-            return new StandardLogDataSet(columns);
+            StandardLogDataSet ds = new StandardLogDataSet(m_ColumnNames.Select(name => (name, ColumnType(name))));
+            ds.RegisterUnit.AddRegisterUnitRow(ds.RegisterUnit.NewRegisterUnitRow());
+            ds.RegisterInUse.AddRegisterInUseRow(ds.RegisterInUse.NewRegisterInUseRow());
+            return ds;
         }
 
         private void btnRead_Click(object sender, RoutedEventArgs e)
@@ -162,13 +175,10 @@ namespace LogView.MC603
 
             // The registers ticked now are the ones filled; the rows are built on the reader thread.
             m_ReadDS = NewDataSet();
-            m_ReadDS.RegisterUnit.AddRegisterUnitRow(m_ReadDS.RegisterUnit.NewRegisterUnitRow());
-            LogDataSet.RegisterInUseRow rit = m_ReadDS.RegisterInUse.NewRegisterInUseRow();
             foreach (UCRegisterCheckBox rcb in m_RegisterCheckBoxes)
             {
-                rit[rcb.RegisterName1] = rcb.Checked;
+                m_ReadDS.RegisterInUse[0][rcb.RegisterName1] = rcb.Checked;
             }
-            m_ReadDS.RegisterInUse.AddRegisterInUseRow(rit);
 
             m_DS = NewDataSet();
             UpdateUCData();
@@ -247,7 +257,10 @@ namespace LogView.MC603
 
                 KmpRegister register = registers[i][k];
                 m_ReadDS.RegisterUnit[0][rcb.RegisterName1] = register.Unit;
-                row[rcb.RegisterName1] = clsUtils.GetRegisterValue(register.ConvertToDecimal(), register.Unit, rcb.RegisterType);
+                decimal raw = register.ConvertToDecimal();
+                object value = clsUtils.GetRegisterValue(raw, register.Unit, rcb.RegisterType);
+                // A YYMMDD value in a register not named as a date stays the number its column holds.
+                row[rcb.RegisterName1] = value is DateTime && rcb.RegisterType == UCRegisterCheckBox.ERegisterType.Value ? raw : value;
             }
             m_ReadDS.Register.AddRegisterRow(row);
         }
@@ -315,24 +328,20 @@ namespace LogView.MC603
         /// </summary>
         private void UpdateUCData()
         {
-            DataTable register = m_DS.Tables["Register"];
-            DataTable unit = m_DS.Tables["RegisterUnit"];
-            DataTable serialNo = m_DS.Tables["SerialNo"];
-
             headerListWithUnits = new List<string>();
-            foreach (DataColumn column in register.Columns)
+            foreach (DataColumn column in m_DS.Register.Columns)
             {
                 string header = column.ColumnName == "Date" ? Common.Language.Language.Default.Date : column.ColumnName;
-                if (unit != null && unit.Rows.Count > 0 && unit.Columns.Contains(column.ColumnName) && !unit.Rows[0].IsNull(column.ColumnName))
+                if (m_DS.RegisterUnit.Count > 0 && m_DS.RegisterUnit.Columns.Contains(column.ColumnName) && !m_DS.RegisterUnit[0].IsNull(column.ColumnName))
                 {
-                    header += " " + clsUtils.UnitsForRegisters2(Convert.ToByte(unit.Rows[0][column.ColumnName]));
+                    header = (header + " " + clsUtils.UnitsForRegisters2((byte)m_DS.RegisterUnit[0][column.ColumnName])).TrimEnd();
                 }
                 headerListWithUnits.Add(header);
             }
 
-            ucData.ItemsSource = register.AsDataView();
-            ucData.ItemsSelection = m_DS.Tables["RegisterInUse"] == null ? null : m_DS.Tables["RegisterInUse"].AsDataView();
-            ucData.SerialNo = serialNo != null && serialNo.Rows.Count > 0 ? serialNo.Rows[0]["SerialNo"].ToString() : "";
+            ucData.ItemsSource = m_DS.Register.AsDataView();
+            ucData.ItemsSelection = m_DS.RegisterInUse.AsDataView();
+            ucData.SerialNo = m_DS.SerialNo.GetSerialNo();
             ucData.HeaderList = headerListWithUnits;
             ucData.DateStringFormat = "";
             ucData.DateTimeStringFormat = "d";
@@ -351,21 +360,16 @@ namespace LogView.MC603
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            clsCommon.SaveData(m_DS, clsMain.DataDir, btnSave, m_DS.Tables["Register"].Rows.Count, Title, FileTag);
+            clsCommon.SaveData(m_DS, clsMain.DataDir, btnSave, m_DS.Register.Count, Title, FileTag);
         }
 
-        /// <summary>
-        /// Loads into an empty DataSet, which takes the file's tables and columns as they are.
-        /// </summary>
         private void btnLoad_Click(object sender, RoutedEventArgs e)
         {
-            DataSet ds = new DataSet();
-            if (clsCommon.LoadData(ucData, ds, clsMain.DataDir, btnSave, m_DS.Tables["Register"].Rows.Count, Title, FileTag) && ds.Tables.Contains("Register"))
+            if (clsCommon.LoadData(ucData, m_DS, clsMain.DataDir, btnSave, m_DS.Register.Count, Title, FileTag))
             {
-                m_DS = ds;
                 Progress = 0;
-                UpdateUCData();
             }
+            UpdateUCData();
         }
     }
 }
