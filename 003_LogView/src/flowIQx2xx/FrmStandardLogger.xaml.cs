@@ -233,7 +233,8 @@ namespace LogView.flowIQx2xx
                     }
                     Progress = (uint)(m_To - m_From + 1 - remaining);
 
-                    if (received == 0 || remaining == 0 || firstLogId < received) break;
+                    // Log ids count from 1, so none is older than firstLogId - received + 1 = 1.
+                    if (received == 0 || remaining == 0 || firstLogId <= received) break;
                     ok = clsMain.GetLogIdPastAbs(m_LoggerType, m_RegisterIds, firstLogId - (uint)received, (ushort)Math.Min(RecordsPerRequest, remaining),
                         out registers, out firstLogId, out latestLogId, out errorMessage, out stackTraceIfError);
                 }
