@@ -23,7 +23,6 @@ namespace LogView.flowIQx2xx
     }
 
     private static clsMain mainControl = null;
-    private static string m_programName = "Mideno flowIQx2xx";
     private static string m_programNameShort = "flowIQx2xx";
     private static string m_DataDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Mideno\LogView\flowIQx2xx";
 
@@ -43,9 +42,12 @@ namespace LogView.flowIQx2xx
     {
     }
 
+    /// <summary>
+    /// The connected model, e.g. "Mideno flowIQ2250"; files and the data folder use MeterNameShort.
+    /// </summary>
     public static string MeterName
     {
-      get { return m_programName; }
+      get { return "Mideno " + MeterType; }
     }
 
     public static string MeterNameShort
