@@ -151,7 +151,7 @@ namespace LogView.MC603
     }
 
     /// <summary>
-    /// Register 1001; one retry on failure (Keystone has no separate wake-up call).
+    /// Register 1001; on failure one wake-up and one retry.
     /// </summary>
     public static bool ReadSerialNo(out uint SerialNo)
     {
@@ -164,7 +164,13 @@ namespace LogView.MC603
       try
       {
         bool ok = GetData(registerIds, out values, out units, out errorMessage, out stackTraceIfError);
-        if (!ok) ok = GetData(registerIds, out values, out units, out errorMessage, out stackTraceIfError);
+        if (!ok)
+        {
+          // The wake-up of the optical eye: a GetType request, then the read once more.
+          List<byte> typeNo;
+          meter.GetType(out typeNo, out errorMessage, out stackTraceIfError);
+          ok = GetData(registerIds, out values, out units, out errorMessage, out stackTraceIfError);
+        }
         // A value that does not fit a uint throws, and the catch turns that into false.
         if (ok) SerialNo = Convert.ToUInt32(values[0]);
         return ok;
