@@ -23,7 +23,6 @@ namespace LogView.flowIQx2xx
     }
 
     private static clsMain mainControl = null;
-    private static string m_programName = "Mideno flowIQx2xx";
     private static string m_programNameShort = "flowIQx2xx";
     private static string m_DataDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Mideno\LogView\flowIQx2xx";
 
@@ -43,9 +42,12 @@ namespace LogView.flowIQx2xx
     {
     }
 
+    /// <summary>
+    /// The connected model, e.g. "Mideno flowIQ2250"; files and the data folder use MeterNameShort.
+    /// </summary>
     public static string MeterName
     {
-      get { return m_programName; }
+      get { return "Mideno " + MeterType; }
     }
 
     public static string MeterNameShort
@@ -154,7 +156,7 @@ namespace LogView.flowIQx2xx
     }
 
     /// <summary>
-    /// Register 1001; one retry on failure (Keystone has no separate wake-up call).
+    /// Register 1001; on failure one wake-up and one retry.
     /// </summary>
     public static bool ReadSerialNo(out uint SerialNo)
     {
@@ -167,7 +169,13 @@ namespace LogView.flowIQx2xx
       try
       {
         bool ok = GetData(registerIds, out values, out units, out errorMessage, out stackTraceIfError);
-        if (!ok) ok = GetData(registerIds, out values, out units, out errorMessage, out stackTraceIfError);
+        if (!ok)
+        {
+          // The wake-up of the optical eye: a GetType request, then the read once more.
+          List<byte> typeNo;
+          meter.GetType(out typeNo, out errorMessage, out stackTraceIfError);
+          ok = GetData(registerIds, out values, out units, out errorMessage, out stackTraceIfError);
+        }
         // A value that does not fit a uint throws, and the catch turns that into false.
         if (ok) SerialNo = Convert.ToUInt32(values[0]);
         return ok;
