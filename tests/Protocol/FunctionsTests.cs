@@ -176,8 +176,12 @@ namespace Tests.Protocol
 
                 // address 0x01: the stand-in stays silent and the test supplies the reply
                 Task<bool> read = Task.Run(() => f.GetHistMonthData(0x01, 1003, 1, 1, values, out _, out error));
-                Thread.Sleep(300);
-                f.Receive(reply);
+                // fed until the read ends, since a reply fed before the request is cleared by it
+                while (!read.IsCompleted)
+                {
+                    Thread.Sleep(300);
+                    f.Receive(reply);
+                }
 
                 Assert.False(await read);
                 Assert.Contains("CRC Error", error);

@@ -119,8 +119,12 @@ namespace Tests.Protocol
                 try
                 {
                     Task<List<byte>> read = Task.Run(() => kmp.ReadEeprom(0x01, 0, 2));
-                    Thread.Sleep(300);
-                    kmp.Receive(reply);
+                    // fed until the read ends, since a reply fed before the request is cleared by it
+                    while (!read.IsCompleted)
+                    {
+                        Thread.Sleep(300);
+                        kmp.Receive(reply);
+                    }
 
                     var ex = await Assert.ThrowsAsync<Exception>(() => read);
                     Assert.Equal("KMPCommand_read_eeprom_CRCError", ex.Message);
