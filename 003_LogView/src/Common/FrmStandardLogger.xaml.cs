@@ -7,23 +7,29 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Keystone.Meters;
 using Keystone.Utilities.Registers;
-using LogView.Common;
 using LogView.Templates;
 
-namespace LogView.MC603
+namespace LogView.Common
 {
     /// <summary>
     /// View of one standard logger. The register choices and columns come from the register ids
     /// the meter reports for the logger; records are numbered from the newest (1) back.
+    /// Shared by the families: each one's FrmStandardLogger hands in its register enum, names and
+    /// data folder, and reads the records and sets the progress through its clsMain.
     /// </summary>
-    public partial class FrmStandardLogger : UserControl
+    public abstract partial class FrmStandardLogger : UserControl
     {
         // Records asked for per request.
         private const ushort RecordsPerRequest = 10;
 
-        private readonly clsMain.enumLoggerType m_LoggerType;
+        // The family's register enum (e.g. MC603Registers): column names come from it.
+        private readonly Type m_Registers;
+        private readonly ushort m_DateId;
+        private readonly ushort m_ClockId;
+        private readonly string m_MeterNameShort;
+        private readonly string m_DataDir;
+        private readonly string m_LoggerName;
         private readonly List<ushort> m_RegisterIds;
         // The boxes in id order; the reader thread reads their names and types from this list.
         private readonly List<UCRegisterCheckBox> m_RegisterCheckBoxes = new List<UCRegisterCheckBox>();
@@ -43,11 +49,21 @@ namespace LogView.MC603
         private bool blnFinishedReading = false;
         private bool blnLostTheConnectionToTheMeter = false;
 
-        public FrmStandardLogger(clsMain.enumLoggerType LoggerType, int NumberOfRecordsInLogger, List<ushort> RegisterIds)
+        /// <summary>
+        /// DateId and ClockId are the family's date (1003) and clock (1002) registers; LoggerName is
+        /// the logger type's name, as in the title and file names.
+        /// </summary>
+        protected FrmStandardLogger(Type Registers, ushort DateId, ushort ClockId, string MeterNameShort, string DataDir, string LoggerName,
+            int NumberOfRecordsInLogger, List<ushort> RegisterIds)
         {
             InitializeComponent();
             imgReading.Visibility = Visibility.Hidden;
-            m_LoggerType = LoggerType;
+            m_Registers = Registers;
+            m_DateId = DateId;
+            m_ClockId = ClockId;
+            m_MeterNameShort = MeterNameShort;
+            m_DataDir = DataDir;
+            m_LoggerName = LoggerName;
             m_RegisterIds = RegisterIds;
 
             // Record 1 is the newest. By default the whole logger is read.
@@ -76,7 +92,7 @@ namespace LogView.MC603
             }
 
             m_ColumnNames = m_RegisterCheckBoxes.Select(rcb => rcb.RegisterName1)
-                .Concat(Enum.GetValues(typeof(MC603Registers)).Cast<MC603Registers>().Select(id => ColumnName((ushort)id))).Distinct().ToList();
+                .Concat(Enum.GetValues(m_Registers).Cast<object>().Select(id => ColumnName(Convert.ToUInt16(id)))).Distinct().ToList();
             m_DS = NewDataSet();
             LocalizeMe();
         }
@@ -94,11 +110,11 @@ namespace LogView.MC603
         }
 
         /// <summary>
-        /// The register's name in MC603Registers without "RID_", or "Register" and its id.
+        /// The register's name in the family's register enum without "RID_", or "Register" and its id.
         /// </summary>
-        private static string ColumnName(ushort id)
+        private string ColumnName(ushort id)
         {
-            string name = Enum.GetName(typeof(MC603Registers), (int)id);
+            string name = Enum.GetName(m_Registers, (int)id);
             return name == null ? "Register" + id : name.Replace("RID_", "");
         }
 
@@ -112,25 +128,25 @@ namespace LogView.MC603
 
         private string Title
         {
-            get { return clsMain.MeterNameShort + " " + m_LoggerType; }
+            get { return m_MeterNameShort + " " + m_LoggerName; }
         }
 
         private string FileTag
         {
-            get { return clsMain.MeterNameShort + m_LoggerType; }
+            get { return m_MeterNameShort + m_LoggerName; }
         }
 
-        int Progress
-        {
-            get { return clsMain.Instance().ProgressBar; }
-            set { clsMain.Instance().ProgressBar = value; }
-        }
+        // The family's clsMain progress values.
+        protected abstract int Progress { set; }
 
-        int ProgressMax
-        {
-            get { return clsMain.Instance().ProgressBarMax; }
-            set { clsMain.Instance().ProgressBarMax = value; }
-        }
+        protected abstract int ProgressMax { set; }
+
+        // The family's clsMain readers, for this view's logger.
+        protected abstract bool ReadSerialNo(out uint SerialNo);
+
+        protected abstract bool GetLogLastEntryPastAbs(List<ushort> RegisterIds, ushort Offset, ushort NumberOfEntries, out List<List<KmpRegister>> Registers, out uint FirstLogId, out uint LatestLogId, out string ErrorMessage, out string StackTraceIfError);
+
+        protected abstract bool GetLogIdPastAbs(List<ushort> RegisterIds, uint FromLogId, ushort NumberOfEntries, out List<List<KmpRegister>> Registers, out uint FirstLogId, out uint LatestLogId, out string ErrorMessage, out string StackTraceIfError);
 
         /// <summary>
         /// An empty log with its RegisterUnit and RegisterInUse rows (no register in use yet).
@@ -218,11 +234,11 @@ namespace LogView.MC603
             uint serialNo;
             int remaining = m_To - m_From + 1;
 
-            bool ok = clsMain.ReadSerialNo(out serialNo);
+            bool ok = ReadSerialNo(out serialNo);
             if (ok)
             {
                 m_ReadDS.SerialNo.SetSerialNo(serialNo.ToString());
-                ok = clsMain.GetLogLastEntryPastAbs(m_LoggerType, m_RegisterIds, (ushort)(m_From - 1), (ushort)Math.Min(RecordsPerRequest, remaining),
+                ok = GetLogLastEntryPastAbs(m_RegisterIds, (ushort)(m_From - 1), (ushort)Math.Min(RecordsPerRequest, remaining),
                     out registers, out firstLogId, out latestLogId, out errorMessage, out stackTraceIfError);
                 while (ok)
                 {
@@ -235,7 +251,7 @@ namespace LogView.MC603
 
                     // Log ids count from 1, so none is older than firstLogId - received + 1 = 1.
                     if (received == 0 || remaining == 0 || firstLogId <= received) break;
-                    ok = clsMain.GetLogIdPastAbs(m_LoggerType, m_RegisterIds, firstLogId - (uint)received, (ushort)Math.Min(RecordsPerRequest, remaining),
+                    ok = GetLogIdPastAbs(m_RegisterIds, firstLogId - (uint)received, (ushort)Math.Min(RecordsPerRequest, remaining),
                         out registers, out firstLogId, out latestLogId, out errorMessage, out stackTraceIfError);
                 }
             }
@@ -275,7 +291,7 @@ namespace LogView.MC603
             object date = DBNull.Value;
             foreach (List<KmpRegister> register in registers)
             {
-                if (register[k].RegisterId == (ushort)MC603Registers.RID_Date)
+                if (register[k].RegisterId == m_DateId)
                 {
                     date = register[k].ConvertToDateTime();
                     break;
@@ -287,7 +303,7 @@ namespace LogView.MC603
             }
             foreach (List<KmpRegister> register in registers)
             {
-                if (register[k].RegisterId == (ushort)MC603Registers.RID_Clock && date is DateTime)
+                if (register[k].RegisterId == m_ClockId && date is DateTime)
                 {
                     int hhmmss = (int)register[k].ConvertToDecimal();
                     date = ((DateTime)date).Date.Add(new TimeSpan(hhmmss / 10000, hhmmss / 100 % 100, hhmmss % 100));
@@ -361,12 +377,12 @@ namespace LogView.MC603
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            clsCommon.SaveData(m_DS, clsMain.DataDir, btnSave, m_DS.Register.Count, Title, FileTag);
+            clsCommon.SaveData(m_DS, m_DataDir, btnSave, m_DS.Register.Count, Title, FileTag);
         }
 
         private void btnLoad_Click(object sender, RoutedEventArgs e)
         {
-            if (clsCommon.LoadData(ucData, m_DS, clsMain.DataDir, btnSave, m_DS.Register.Count, Title, FileTag))
+            if (clsCommon.LoadData(ucData, m_DS, m_DataDir, btnSave, m_DS.Register.Count, Title, FileTag))
             {
                 Progress = 0;
             }

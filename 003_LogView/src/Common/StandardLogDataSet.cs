@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using LogView.Common;
 
-namespace LogView.flowIQx2xx
+namespace LogView.Common
 {
   /// <summary>
   /// Log of one standard logger. Its register columns are the logger's register ids as the meter
