@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Keystone.Meters;
 using Keystone.Utilities.Registers;
-using LogView.Properties;
+using LogView.Common;
 
 namespace LogView.flowIQx2xx
 {
@@ -76,24 +76,11 @@ namespace LogView.flowIQx2xx
 
     private static string currentComPort = "x";
     private static Keystone.Meters.flowIQx2xx m_meter = null;
+    // Built on first use, so Instance() does no port work. A changed port setting is applied
+    // before the next meter call.
     private static Keystone.Meters.flowIQx2xx meter
     {
-      get
-      {
-        // Built on first use, so Instance() does no port work. A changed port setting is applied
-        // before the next meter call.
-        if (m_meter == null)
-        {
-          m_meter = new Keystone.Meters.flowIQx2xx("COM1", 1200, 3, 2000);
-        }
-        if (currentComPort != Settings.Default.AutodetectCOMPort)
-        {
-          string error;
-          currentComPort = Settings.Default.AutodetectCOMPort;
-          m_meter.SetComPort(currentComPort, out error);
-        }
-        return m_meter;
-      }
+      get { return clsKeystoneMeter.Meter(ref m_meter, ref currentComPort, () => new Keystone.Meters.flowIQx2xx("COM1", 1200, 3, 2000)); }
     }
 
     /// <summary>
@@ -136,23 +123,7 @@ namespace LogView.flowIQx2xx
     /// </summary>
     public static bool GetData(List<ushort> RegisterIds, out List<decimal> Values, out List<byte> Units, out string ErrorMessage, out string StackTraceIfError)
     {
-      Values = new List<decimal>();
-      Units = new List<byte>();
-      List<KmpRegister> registers;
-      if (!meter.GetData(RegisterIds, out registers, out ErrorMessage, out StackTraceIfError)) return false;
-
-      foreach (ushort id in RegisterIds)
-      {
-        KmpRegister register = registers.Find(r => r.RegisterId == id);
-        if (register == null)
-        {
-          ErrorMessage = "Register " + id + " missing in the reply";
-          return false;
-        }
-        Values.Add(register.ConvertToDecimal());
-        Units.Add(register.Unit);
-      }
-      return Values.Count > 0;
+      return clsKeystoneMeter.GetData(meter.GetData, RegisterIds, out Values, out Units, out ErrorMessage, out StackTraceIfError);
     }
 
     /// <summary>
@@ -160,28 +131,7 @@ namespace LogView.flowIQx2xx
     /// </summary>
     public static bool ReadSerialNo(out uint SerialNo)
     {
-      SerialNo = 0;
-      List<ushort> registerIds = new List<ushort>() { (ushort)flowIQx2xxRegisters.RID_SerialNo };
-      List<decimal> values;
-      List<byte> units;
-      string errorMessage, stackTraceIfError;
-
-      try
-      {
-        bool ok = GetData(registerIds, out values, out units, out errorMessage, out stackTraceIfError);
-        if (!ok)
-        {
-          // The wake-up of the optical eye: a GetType request, then the read once more.
-          List<byte> typeNo;
-          meter.GetType(out typeNo, out errorMessage, out stackTraceIfError);
-          ok = GetData(registerIds, out values, out units, out errorMessage, out stackTraceIfError);
-        }
-        // A value that does not fit a uint throws, and the catch turns that into false.
-        if (ok) SerialNo = Convert.ToUInt32(values[0]);
-        return ok;
-      }
-      catch { }
-      return false;
+      return clsKeystoneMeter.ReadSerialNo(GetData, () => meter, (ushort)flowIQx2xxRegisters.RID_SerialNo, out SerialNo);
     }
 
     /// <summary>
