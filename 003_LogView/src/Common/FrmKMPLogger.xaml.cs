@@ -7,9 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Mideno.Heat.PressureMeterCommunication;
 using LogView.Common;
-using LogView.Properties;
 
 namespace LogView
 {
@@ -100,60 +98,14 @@ namespace LogView
             get { return (loggerType == eKMPLoggerType._670B) ? 960 : 460; }
         }
 
-        private static string currentComPort = "x";
-        private static Functions m_meterFunctions = new Functions();
-        private static Functions meterFunctions
-        {
-            get
-            {
-                if (currentComPort != Settings.Default.AutodetectCOMPort)
-                {
-                    currentComPort = Settings.Default.AutodetectCOMPort;
-                    m_meterFunctions.SetComPort(currentComPort);
-                }
-                return m_meterFunctions;
-            }
-        }
-
         // _670B (the module's data logger) is read through the hour log, CID 0x63, whose records
         // carry date 1003 and time 1002; _670022 (the KMP logger) through the day log, CID 0x66,
         // with date 1003 only. Both add to the list and return false on a lost connection.
         private bool GetHistData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
         {
             if (loggerType == eKMPLoggerType._670B)
-                return meterFunctions.GetHistHourData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
-            return meterFunctions.GetHistDayData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
-        }
-
-        // The customer number as the family views read it: register 1010 (high part) followed by
-        // 112 (low 8 digits), after one wake-up call and retry on failure.
-        private static bool ReadCustomerNo(out string CustomerNo)
-        {
-            CustomerNo = "";
-            try
-            {
-                List<ushort> arrRegisters = new List<ushort> { 1010, 112 };
-                List<double> arrValues;
-                List<byte> arrUnits;
-                string ErrorMessage = "";
-
-                bool bOK = meterFunctions.GetData(MeterDeviceId, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
-                if (!bOK)
-                {
-                    meterFunctions.OpticaleEyeWakeUpCall(ref ErrorMessage);
-                    bOK = meterFunctions.GetData(MeterDeviceId, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
-                }
-                if (bOK)
-                {
-                    ulong high = Convert.ToUInt64(arrValues[0]);
-                    ulong low = Convert.ToUInt64(arrValues[1]);
-                    CustomerNo = high == 0 ? low.ToString() : high.ToString() + low.ToString("D8");
-                    return true;
-                }
-            }
-            catch { }
-
-            return false;
+                return clsKmpMeter.MeterFunctions.GetHistHourData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+            return clsKmpMeter.MeterFunctions.GetHistDayData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
         }
 
         #endregion
@@ -390,7 +342,7 @@ namespace LogView
             bool dataFoundInPreviousRead = false;
             string customerNo;
 
-            bConnectionLost = !ReadCustomerNo(out customerNo);
+            bConnectionLost = !clsKmpMeter.ReadCustomerNo(MeterDeviceId, out customerNo);
             m_KLDS.CustomerNo.SetCustomerNo(customerNo);
 
             while (!bDone && !bConnectionLost)

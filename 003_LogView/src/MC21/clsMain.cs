@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Mideno.Heat.PressureMeterCommunication;
-using LogView.Properties;
+using LogView.Common;
 
 namespace LogView.MC21
 {
@@ -88,44 +87,26 @@ namespace LogView.MC21
 
     private const byte MeterDeviceId = 63;
 
-    private static string currentComPort = "x";
-    private static Functions m_meterFunctions = new Functions();
-    private static Functions meterFunctions
-    {
-      get
-      {
-        // The setting is checked on every access, so a changed port is applied before the next
-        // meter call.
-        if (currentComPort != Settings.Default.AutodetectCOMPort)
-        {
-          currentComPort = Settings.Default.AutodetectCOMPort;
-          m_meterFunctions.SetComPort(currentComPort);
-        }
-
-        return m_meterFunctions;
-      }
-    }
-
     // The history readers add to the caller's list and return false on a lost connection or an
     // empty reply.
     public static bool GetHistDayData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return meterFunctions.GetHistDayData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetHistDayData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistMonthData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return meterFunctions.GetHistMonthData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetHistMonthData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistYearData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return meterFunctions.GetHistYearData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetHistYearData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistInfoData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return meterFunctions.GetHistInfoData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetHistInfoData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     /// <summary>
@@ -133,13 +114,13 @@ namespace LogView.MC21
     /// </summary>
     public static bool GetData(List<ushort> arrRegisters, out List<double> arrValues, out List<byte> arrUnits, out string ErrorMessage)
     {
-      return meterFunctions.GetData(MeterDeviceId, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetData(MeterDeviceId, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
     }
 
     public static bool OpticaleEyeWakeUpCall(out string ErrorMessage)
     {
       ErrorMessage = "";
-      return meterFunctions.OpticaleEyeWakeUpCall(ref ErrorMessage);
+      return clsKmpMeter.MeterFunctions.OpticaleEyeWakeUpCall(ref ErrorMessage);
     }
 
     public int ProgressBar
@@ -156,38 +137,7 @@ namespace LogView.MC21
 
     public static bool ReadSerialNo(out string SerialNo)
     {
-      // SerialNo stays empty whenever false is returned.
-      SerialNo = "";
-
-      try
-      {
-        List<ushort> arrRegisters = new List<ushort>();
-        List<double> arrValues;
-        List<byte> arrUnits;
-
-        arrRegisters.Add(1001);
-
-        string ErrorMessage = "";
-
-        bool bErrorNr1 = meterFunctions.GetData(MeterDeviceId, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
-
-        // One wake-up call through the optical head and one more attempt, which decides.
-        if (!bErrorNr1)
-        {
-          meterFunctions.OpticaleEyeWakeUpCall(ref ErrorMessage);
-          bErrorNr1 = meterFunctions.GetData(MeterDeviceId, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
-        }
-
-        if (bErrorNr1)
-        {
-          // Register 1001 as whole-number text, e.g. 12345678.0 gives "12345678".
-          SerialNo = Convert.ToString(Convert.ToUInt32(arrValues[0]));
-          return true;
-        }
-      }
-      catch{}
-
-      return false;
+      return clsKmpMeter.ReadSerialNo(MeterDeviceId, out SerialNo);
     }
   }
 }

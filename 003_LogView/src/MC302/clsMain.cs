@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Mideno.Heat.PressureMeterCommunication;
-using LogView.Properties;
+using LogView.Common;
 
 namespace LogView.MC302
 {
@@ -51,24 +50,6 @@ namespace LogView.MC302
 
     private const byte MeterDeviceId = 63;
 
-    private static string currentComPort = "x";
-    private static Functions m_meterFunctions = new Functions();
-    private static Functions meterFunctions
-    {
-      get
-      {
-        // The setting is checked on every access, so a changed port is applied before the next
-        // meter call.
-        if (currentComPort != Settings.Default.AutodetectCOMPort)
-        {
-          currentComPort = Settings.Default.AutodetectCOMPort;
-          m_meterFunctions.SetComPort(currentComPort);
-        }
-
-        return m_meterFunctions;
-      }
-    }
-
     private delegate bool HistReader(byte device, ushort registerId, ushort startRecord, byte count, List<double> values, out byte unit, out string error);
 
     // Reads through the given logger command and adds the values, as decimal, to the caller's
@@ -86,32 +67,32 @@ namespace LogView.MC302
 
     public static bool GetHistDayData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<decimal> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return GetHist(meterFunctions.GetHistDayData, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return GetHist(clsKmpMeter.MeterFunctions.GetHistDayData, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistMonthData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<decimal> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return GetHist(meterFunctions.GetHistMonthData, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return GetHist(clsKmpMeter.MeterFunctions.GetHistMonthData, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistYearData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<decimal> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return GetHist(meterFunctions.GetHistYearData, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return GetHist(clsKmpMeter.MeterFunctions.GetHistYearData, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistInfoData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<decimal> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return GetHist(meterFunctions.GetHistInfoData, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return GetHist(clsKmpMeter.MeterFunctions.GetHistInfoData, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistHourData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<decimal> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return GetHist(meterFunctions.GetHistHourData, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return GetHist(clsKmpMeter.MeterFunctions.GetHistHourData, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistConfigData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<decimal> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return GetHist(meterFunctions.GetHistConfigData, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return GetHist(clsKmpMeter.MeterFunctions.GetHistConfigData, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public int ProgressBar
@@ -128,38 +109,7 @@ namespace LogView.MC302
 
     public static bool ReadSerialNo(out string SerialNo)
     {
-      // SerialNo stays empty whenever false is returned.
-      SerialNo = "";
-
-      try
-      {
-        List<ushort> arrRegisters = new List<ushort>();
-        List<double> arrValues;
-        List<byte> arrUnits;
-
-        arrRegisters.Add(1001);
-
-        string ErrorMessage = "";
-
-        bool bErrorNr1 = meterFunctions.GetData(MeterDeviceId, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
-
-        // One wake-up call through the optical head and one more attempt, which decides.
-        if (!bErrorNr1)
-        {
-          meterFunctions.OpticaleEyeWakeUpCall(ref ErrorMessage);
-          bErrorNr1 = meterFunctions.GetData(MeterDeviceId, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
-        }
-
-        if (bErrorNr1)
-        {
-          // Register 1001 as whole-number text, e.g. 12345678.0 gives "12345678".
-          SerialNo = Convert.ToString(Convert.ToUInt32(arrValues[0]));
-          return true;
-        }
-      }
-      catch{}
-
-      return false;
+      return clsKmpMeter.ReadSerialNo(MeterDeviceId, out SerialNo);
     }
   }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Mideno.Heat.PressureMeterCommunication;
-using LogView.Properties;
+using LogView.Common;
 
 namespace LogView.MC402
 {
@@ -50,23 +49,6 @@ namespace LogView.MC402
 
     private const byte MeterDeviceId = 0x3F;
 
-    private static string currentComPort = "x";
-    private static Functions m_meterFunctions = new Functions();
-    private static Functions meterFunctions
-    {
-      get
-      {
-        // The port setting is applied again whenever it has changed since the last meter call.
-        if (currentComPort != Settings.Default.AutodetectCOMPort)
-        {
-          currentComPort = Settings.Default.AutodetectCOMPort;
-          m_meterFunctions.SetComPort(currentComPort);
-        }
-
-        return m_meterFunctions;
-      }
-    }
-
     public int ProgressBar
     {
       get { return m_ProgressBar; }
@@ -83,22 +65,22 @@ namespace LogView.MC402
     // empty reply.
     public static bool GetHistDayData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return meterFunctions.GetHistDayData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetHistDayData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistMonthData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return meterFunctions.GetHistMonthData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetHistMonthData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistYearData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return meterFunctions.GetHistYearData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetHistYearData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistInfoData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return meterFunctions.GetHistInfoData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetHistInfoData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     /// <summary>
@@ -106,54 +88,18 @@ namespace LogView.MC402
     /// </summary>
     public static bool GetData(List<ushort> arrRegisters, out List<double> arrValues, out List<byte> arrUnits, out string ErrorMessage)
     {
-      return meterFunctions.GetData(MeterDeviceId, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetData(MeterDeviceId, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
     }
 
     public static bool OpticaleEyeWakeUpCall(out string ErrorMessage)
     {
       ErrorMessage = "";
-      return meterFunctions.OpticaleEyeWakeUpCall(ref ErrorMessage);
+      return clsKmpMeter.MeterFunctions.OpticaleEyeWakeUpCall(ref ErrorMessage);
     }
 
     public static bool ReadCustomerNo(out string CustomerNo)
     {
-      // CustomerNo stays empty whenever false is returned.
-      CustomerNo = "";
-
-      try
-      {
-        List<ushort> arrRegisters = new List<ushort>();
-        List<double> arrValues;
-        List<byte> arrUnits;
-
-        arrRegisters.Add(1010);
-        arrRegisters.Add(112);
-
-        string ErrorMessage = "";
-
-        bool bOK = meterFunctions.GetData(MeterDeviceId, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
-
-        // One wake-up call through the optical head and one retry, which alone decides the result.
-        if (!bOK)
-        {
-          meterFunctions.OpticaleEyeWakeUpCall(ref ErrorMessage);
-          bOK = meterFunctions.GetData(MeterDeviceId, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
-        }
-
-        if (bOK)
-        {
-          // The customer number is register 1010 (high part) followed by register 112 (low 8
-          // digits, zero-padded); with 1010 = 0 it is 112 alone. A missing register throws and
-          // the catch turns that into false.
-          ulong high = Convert.ToUInt64(arrValues[0]);
-          ulong low = Convert.ToUInt64(arrValues[1]);
-          CustomerNo = high == 0 ? low.ToString() : high.ToString() + low.ToString("D8");
-          return true;
-        }
-      }
-      catch{}
-
-      return false;
+      return clsKmpMeter.ReadCustomerNo(MeterDeviceId, out CustomerNo);
     }
   }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Mideno.Heat.PressureMeterCommunication;
-using LogView.Properties;
+using LogView.Common;
 
 namespace LogView.MC602
 {
@@ -55,23 +54,6 @@ namespace LogView.MC602
 
     private const byte MeterDeviceId = 63;
 
-    private static string currentComPort = "x";
-    private static Functions m_meterFunctions = new Functions();
-    private static Functions meterFunctions
-    {
-      get
-      {
-        // As in PressureSensor: a changed port setting is applied before the next meter call.
-        if (currentComPort != Settings.Default.AutodetectCOMPort)
-        {
-          currentComPort = Settings.Default.AutodetectCOMPort;
-          m_meterFunctions.SetComPort(currentComPort);
-        }
-
-        return m_meterFunctions;
-      }
-    }
-
     public int ProgressBar
     {
       get { return m_ProgressBar; }
@@ -86,36 +68,30 @@ namespace LogView.MC602
 
     public static bool GetHistYearData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return meterFunctions.GetHistYearData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetHistYearData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistMonthData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return meterFunctions.GetHistMonthData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetHistMonthData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistDayData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return meterFunctions.GetHistDayData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetHistDayData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistInfoData(ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return meterFunctions.GetHistInfoData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetHistInfoData(MeterDeviceId, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     /// <summary>
-    /// The timestamps of one 24-hour window of the hour log, newest first (see MC601.clsMain.HourLogWindow).
+    /// The timestamps of one 24-hour window of the hour log, newest first (see clsKmpMeter.HourLogWindow).
     /// </summary>
     public static bool GetHistoricalHourDataTimeStamps(ushort Ts1, ushort Ts2, List<DateTime> TimeStamps, out string ErrorMessage)
     {
-      ushort startRecord;
-      byte count;
-      if (!MC601.clsMain.HourLogWindow(meterFunctions, MeterDeviceId, Ts1, Ts2, out startRecord, out count, out ErrorMessage))
-      {
-        return false;
-      }
-      return MC601.clsMain.HourLogTimeStamps(meterFunctions, MeterDeviceId, startRecord, count, TimeStamps, out ErrorMessage);
+      return clsKmpMeter.GetHistoricalHourDataTimeStamps(MeterDeviceId, Ts1, Ts2, TimeStamps, out ErrorMessage);
     }
 
     /// <summary>
@@ -123,14 +99,7 @@ namespace LogView.MC602
     /// </summary>
     public static bool GetHistoricalHourData(ushort RegisterId, ushort Ts1, ushort Ts2, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      UnitId = 0;
-      ushort startRecord;
-      byte count;
-      if (!MC601.clsMain.HourLogWindow(meterFunctions, MeterDeviceId, Ts1, Ts2, out startRecord, out count, out ErrorMessage))
-      {
-        return false;
-      }
-      return MC601.clsMain.HourLogValues(meterFunctions, MeterDeviceId, RegisterId, startRecord, count, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.GetHistoricalHourData(MeterDeviceId, RegisterId, Ts1, Ts2, arrValues, out UnitId, out ErrorMessage);
     }
 
     /// <summary>
@@ -138,12 +107,12 @@ namespace LogView.MC602
     /// </summary>
     public static bool GetData(byte Address, List<ushort> arrRegisters, out List<double> arrValues, out List<byte> arrUnits, out string ErrorMessage)
     {
-      return meterFunctions.GetData(Address, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetData(Address, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
     }
 
     public static bool ReadCustomerNo(out string CustomerNo)
     {
-      return MC601.clsMain.ReadCustomerNo(meterFunctions, MeterDeviceId, out CustomerNo);
+      return clsKmpMeter.ReadCustomerNo(MeterDeviceId, out CustomerNo);
     }
   }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Mideno.Heat.PressureMeterCommunication;
-using LogView.Properties;
+using LogView.Common;
 
 namespace LogView.READyGateway
 {
@@ -58,46 +57,29 @@ namespace LogView.READyGateway
       get { return m_DataDir; }
     }
 
-    private static string currentComPort = "x";
-    private static Functions m_meterFunctions = new Functions();
-    private static Functions meterFunctions
-    {
-      get
-      {
-        // A changed port setting is applied before the next call, as in PressureSensor.
-        if (currentComPort != Settings.Default.AutodetectCOMPort)
-        {
-          currentComPort = Settings.Default.AutodetectCOMPort;
-          m_meterFunctions.SetComPort(currentComPort);
-        }
-
-        return m_meterFunctions;
-      }
-    }
-
     public static bool GetHistHourData(enumDestinationAddress Destination, ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return meterFunctions.GetHistHourData((byte)Destination, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetHistHourData((byte)Destination, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistDayData(enumDestinationAddress Destination, ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return meterFunctions.GetHistDayData((byte)Destination, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetHistDayData((byte)Destination, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistMonthData(enumDestinationAddress Destination, ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return meterFunctions.GetHistMonthData((byte)Destination, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetHistMonthData((byte)Destination, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetHistInfoData(enumDestinationAddress Destination, ushort RegisterId, ushort StartRecord, byte NumberOfRecords, List<double> arrValues, out byte UnitId, out string ErrorMessage)
     {
-      return meterFunctions.GetHistInfoData((byte)Destination, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetHistInfoData((byte)Destination, RegisterId, StartRecord, NumberOfRecords, arrValues, out UnitId, out ErrorMessage);
     }
 
     public static bool GetData(enumDestinationAddress Destination, List<ushort> arrRegisters, out List<double> arrValues, out List<byte> arrUnits, out string ErrorMessage)
     {
-      return meterFunctions.GetData((byte)Destination, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
+      return clsKmpMeter.MeterFunctions.GetData((byte)Destination, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
     }
 
     public int ProgressBar
@@ -118,31 +100,7 @@ namespace LogView.READyGateway
     /// </summary>
     public static bool ReadSerialNo(enumDestinationAddress Destination, out string SerialNo)
     {
-      SerialNo = "";
-
-      try
-      {
-        List<ushort> arrRegisters = new List<ushort> { 1001 };
-        List<double> arrValues;
-        List<byte> arrUnits;
-        string ErrorMessage = "";
-
-        bool bOk = GetData(Destination, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
-        if (!bOk)
-        {
-          meterFunctions.OpticaleEyeWakeUpCall(ref ErrorMessage);
-          bOk = GetData(Destination, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
-        }
-
-        if (bOk)
-        {
-          SerialNo = Convert.ToString(Convert.ToUInt32(arrValues[0]));
-          return true;
-        }
-      }
-      catch { }
-
-      return false;
+      return clsKmpMeter.ReadSerialNo((byte)Destination, out SerialNo);
     }
   }
 }
