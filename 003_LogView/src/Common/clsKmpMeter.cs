@@ -45,24 +45,8 @@ namespace LogView.Common
 
             try
             {
-                List<ushort> arrRegisters = new List<ushort>();
                 List<double> arrValues;
-                List<byte> arrUnits;
-
-                arrRegisters.Add(1001);
-
-                string ErrorMessage = "";
-
-                bool bErrorNr1 = MeterFunctions.GetData(device, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
-
-                // One wake-up call through the optical head and one more attempt, which decides.
-                if (!bErrorNr1)
-                {
-                    MeterFunctions.OpticaleEyeWakeUpCall(ref ErrorMessage);
-                    bErrorNr1 = MeterFunctions.GetData(device, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
-                }
-
-                if (bErrorNr1)
+                if (GetDataAfterWakeUp(device, new List<ushort> { 1001 }, out arrValues))
                 {
                     // Register 1001 as whole-number text, e.g. 12345678.0 gives "12345678".
                     SerialNo = Convert.ToString(Convert.ToUInt32(arrValues[0]));
@@ -85,27 +69,8 @@ namespace LogView.Common
 
             try
             {
-                List<ushort> arrRegisters = new List<ushort>();
                 List<double> arrValues;
-                List<byte> arrUnits;
-
-                arrRegisters.Add(1010);
-                arrRegisters.Add(112);
-
-                string ErrorMessage = "";
-
-                bool bOK = MeterFunctions.GetData(device, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
-
-                // The customer number is the first read of every logger read, so a failed first
-                // attempt gets one wake-up call through the optical head and one retry, which alone
-                // decides the result.
-                if (!bOK)
-                {
-                    MeterFunctions.OpticaleEyeWakeUpCall(ref ErrorMessage);
-                    bOK = MeterFunctions.GetData(device, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
-                }
-
-                if (bOK)
+                if (GetDataAfterWakeUp(device, new List<ushort> { 1010, 112 }, out arrValues))
                 {
                     // The customer number is register 1010 (high part) followed by register 112 (low 8
                     // digits, zero-padded), e.g. 12 and 345 give "1200000345"; with 1010 = 0 it is 112
@@ -119,6 +84,23 @@ namespace LogView.Common
             catch { }
 
             return false;
+        }
+
+        // The serial and customer numbers are the first read of every logger read, so a failed
+        // first attempt gets one wake-up call through the optical head and one retry, which alone
+        // decides the result.
+        private static bool GetDataAfterWakeUp(byte device, List<ushort> arrRegisters, out List<double> arrValues)
+        {
+            List<byte> arrUnits;
+            string ErrorMessage = "";
+
+            bool bOK = MeterFunctions.GetData(device, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
+            if (!bOK)
+            {
+                MeterFunctions.OpticaleEyeWakeUpCall(ref ErrorMessage);
+                bOK = MeterFunctions.GetData(device, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
+            }
+            return bOK;
         }
 
         #region Hour log (MC601, MC602)
