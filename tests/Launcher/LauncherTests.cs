@@ -17,7 +17,7 @@ namespace Tests.Launcher
             return Path.Combine(root, "001_InstallWrapper", "bin", config, "net48", "InstallWrapper.exe");
         }
 
-        static string Run(string processorArchitecture)
+        static string Run(string display, string processorArchitecture)
         {
             string dir = Directory.CreateTempSubdirectory("launcher").FullName;
             string log = Path.Combine(dir, "ran.txt");
@@ -27,11 +27,12 @@ namespace Tests.Launcher
                 File.WriteAllText(script, "#!/bin/sh\necho \"" + bits + " $*\" > '" + log + "'\n");
                 File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
             }
-            var psi = new ProcessStartInfo("xvfb-run", "-a mono \"" + Exe() + "\" setup32.sh setup64.sh \"/quiet /norestart\"")
+            var psi = new ProcessStartInfo("mono", "\"" + Exe() + "\" setup32.sh setup64.sh \"/quiet /norestart\"")
             {
                 WorkingDirectory = dir,
                 UseShellExecute = false,
             };
+            psi.Environment["DISPLAY"] = display;
             if (processorArchitecture == null) psi.Environment.Remove("PROCESSOR_ARCHITECTURE");
             else psi.Environment["PROCESSOR_ARCHITECTURE"] = processorArchitecture;
             using (var p = Process.Start(psi))
@@ -45,9 +46,27 @@ namespace Tests.Launcher
         [Fact]
         public void RunsTheInstallerForTheHostArchitectureWithTheThirdArgument()
         {
-            Assert.Equal("32 /quiet /norestart", Run(null));
-            Assert.Equal("32 /quiet /norestart", Run("x86"));
-            Assert.Equal("64 /quiet /norestart", Run("AMD64"));
+            // One Xvfb for the three runs: -displayfd picks a free display and names it once it is ready;
+            // -noreset keeps it from resetting, and refusing the next run, when a run disconnects.
+            var xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -noreset")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            });
+            xvfb.BeginErrorReadLine();
+            try
+            {
+                string display = ":" + xvfb.StandardOutput.ReadLine();
+                Assert.Equal("32 /quiet /norestart", Run(display, null));
+                Assert.Equal("32 /quiet /norestart", Run(display, "x86"));
+                Assert.Equal("64 /quiet /norestart", Run(display, "AMD64"));
+            }
+            finally
+            {
+                xvfb.Kill();
+                xvfb.WaitForExit();
+            }
         }
     }
 }
