@@ -111,11 +111,12 @@ namespace LogView.Common
 
         /// <summary>
         /// The register's name in the family's register enum without "RID_", or "Register" and its id.
+        /// The date register keeps its full name, since "Date" is the record's own column.
         /// </summary>
         private string ColumnName(ushort id)
         {
             string name = Enum.GetName(m_Registers, (int)id);
-            return name == null ? "Register" + id : name.Replace("RID_", "");
+            return name == null ? "Register" + id : id == m_DateId ? name : name.Replace("RID_", "");
         }
 
         /// <summary>
