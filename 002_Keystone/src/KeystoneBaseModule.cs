@@ -411,12 +411,17 @@ namespace Keystone
                    // register's decimals are rounded away by the conversion.
                    UInt64 result1 = Convert.ToUInt64(Math.Abs(Value) * (decimal)Math.Pow(10, reg.NoDecimals()));
                     List<byte> tmp =  ToByteArray(result1, reg.Length, true);
-                    if (tmp.Count == reg.Length)
+                    if (reg.Length >= 8 || (result1 >> (8 * reg.Length)) == 0)
                     {
                         reg.RegisterValue.Clear();
                         reg.RegisterValue.AddRange(tmp);
                         Status status_read = _generalKmpCommands.PutRegister(shoPassword, RegId, reg.ToList());
                         HandleStatus("UpdateRegister", status_read);
+                    }
+                    else
+                    {
+                        Close();
+                        throw new OverflowException("UpdateRegister failed because: value does not fit in the register length.");
                     }
             }
             Close();
@@ -443,12 +448,17 @@ namespace Keystone
                 reg.SignExponent = b[0];
                 UInt64 result1 = Convert.ToUInt64(Math.Abs(Value) * (decimal)Math.Pow(10, reg.NoDecimals()));
                 List<byte> tmp = ToByteArray(result1, reg.Length, true);
-                if (tmp.Count == reg.Length)
+                if (reg.Length >= 8 || (result1 >> (8 * reg.Length)) == 0)
                 {
                     reg.RegisterValue.Clear();
                     reg.RegisterValue.AddRange(tmp);
                     Status status_read = _generalKmpCommands.PutRegister(shoPassword, RegId, reg.ToList());
                     OK = HandleStatus("UpdateRegister", status_read, out errorMessage, out StackTraceIfError);
+                }
+                else
+                {
+                    OK = false;
+                    errorMessage = "UpdateRegister failed because: value does not fit in the register length.";
                 }
             }
             Close();

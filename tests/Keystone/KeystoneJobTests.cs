@@ -116,6 +116,16 @@ namespace Tests.Keystone
         }
 
         [Fact]
+        public void UpdateRegister_DecimalTooLargeForTheRegister_IsRefusedAndNotWritten()
+        {
+            ulong before = Value(239);
+            Assert.Throws<OverflowException>(() => Module().UpdateRegister(0, 239, 5000000m));
+            Assert.False(Module().UpdateRegister(0, 239, 5000000m, out string error, out _));
+            Assert.NotEmpty(error);
+            Assert.Equal(before, Value(239));
+        }
+
+        [Fact]
         public void ProductionInit_IsAcknowledged()
         {
             Assert.Null(Record.Exception(() => Module().ProductionInit()));
