@@ -22,13 +22,14 @@ namespace MeterStandIn
         }
 
         /// <summary>
-        /// 42 01|03 pw(2) AID uid(16) 15 points(2) [eb]: reply 42 AID 01.
-        /// 42 02|04 AID: reply 42 AID r(4)*4 uid(16) points(2)*15 [eb], r = serial no, time set (s since 2000),
-        /// write count, sum of points. 42 echoes no sub-command (not in AplFrame's list).
+        /// 42 01|03 pw(2) AID uid(16) 15 points(2) [eb]: reply 42 sub AID 01.
+        /// 42 02|04 AID: reply 42 sub AID r(4)*4 uid(16) points(2)*15 [eb], r = serial no, time set (s since 2000),
+        /// write count, sum of points.
         /// </summary>
         List<byte> FlowAdjust(List<byte> p, List<byte> r)
         {
             if (p.Count < 2) return null;
+            r.Add(p[0]);
             switch (p[0])
             {
                 case 0x01:

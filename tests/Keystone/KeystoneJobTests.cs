@@ -126,6 +126,25 @@ namespace Tests.Keystone
         }
 
         [Fact]
+        public void FlowAdjustment_SetThenRead_GivesTheUserAndPointsBack()
+        {
+            var communication = KmpCommunicationFactory.GetKmpCommunication(_pty.ClientPort, 2000, 1, 1200);
+            communication.SerialSettings.Open();
+            try
+            {
+                var flow = new FlowAdjustKmpCommands(communication);
+                var points = Enumerable.Range(1, 15).Select(i => (ushort)(i * 100)).ToList();
+                Assert.Equal(Status.Ack, flow.SetAdjustment(0, 5, "ABCDEFGHIJKLMNOP", points));
+                string user = "";
+                var read = new List<ushort>();
+                Assert.Equal(Status.Ack, flow.ReadAdjustment(5, ref user, new List<uint>(), read));
+                Assert.Equal("ABCDEFGHIJKLMNOP", user);
+                Assert.Equal(points, read);
+            }
+            finally { communication.SerialSettings.Close(); }
+        }
+
+        [Fact]
         public void ProductionInit_IsAcknowledged()
         {
             Assert.Null(Record.Exception(() => Module().ProductionInit()));

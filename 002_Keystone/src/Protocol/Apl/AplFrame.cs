@@ -60,7 +60,7 @@ namespace Keystone.Protocol.Apl
         /// Replies whose first byte is in this list carry a subcommand byte right after the command
         /// byte.
         /// </summary>
-        readonly byte[] _commandsWithSubId = new byte[] { 30, 31, 71, 67, 65, 184, 72 };
+        readonly byte[] _commandsWithSubId = new byte[] { 30, 31, 71, 67, 66, 65, 184, 72 };
 
         /// <summary>
         /// Constructor initializing command and parameters in the frame.
