@@ -22,7 +22,7 @@ namespace Keystone.Utilities.Log
                     new StackFrame(2).GetMethod().Name,
                     Thread.CurrentThread.ManagedThreadId);
         }
-        object _lock = new object();
+        static object _lock = new object();
         private readonly Type _type;
 
         private string _logName;
@@ -39,6 +39,7 @@ namespace Keystone.Utilities.Log
 
         public void Info(string format, params object[] args)
         {
+            lock (_lock)
             using (StreamWriter w = File.AppendText(_logName + ".txt"))
             {
                 w.WriteLine(FormatLogMessage("Info", format, args));
@@ -47,6 +48,7 @@ namespace Keystone.Utilities.Log
 
         public void Warn(string format, params object[] args)
         {
+            lock (_lock)
             using (StreamWriter w = File.AppendText(_logName + ".txt"))
             {
                 w.WriteLine(FormatLogMessage("Warn", format, args));
@@ -55,6 +57,7 @@ namespace Keystone.Utilities.Log
 
         public void Error(Exception exception)
         {
+            lock (_lock)
             using (StreamWriter w = File.AppendText(_logName + ".txt"))
             {
                 w.WriteLine(FormatLogMessage("Error", "{0}", exception.ToString()));
@@ -63,6 +66,7 @@ namespace Keystone.Utilities.Log
 
         public void Error(string format, params object[] args)
         {
+            lock (_lock)
             using (StreamWriter w = File.AppendText(_logName + ".txt"))
             {
                 w.WriteLine(FormatLogMessage("Error", format, args));
@@ -71,6 +75,7 @@ namespace Keystone.Utilities.Log
 
         public void Frame(List<byte> frame, string msg, FrameLayer frameLayer)
         {
+            lock (_lock)
             switch (frameLayer & _frameLayer)
             {
                 case FrameLayer.APL:
