@@ -7,6 +7,7 @@ using Keystone.Protocol;
 using Keystone.Protocol.Apl;
 using Keystone.Protocol.Dll;
 using Keystone.Protocol.Frame;
+using Keystone.Utilities.Registers;
 using Xunit;
 
 namespace Tests.Keystone
@@ -34,6 +35,15 @@ namespace Tests.Keystone
         public void Crc_IsCcittWithInitZero()
         {
             Assert.Equal(0x31C3, new CrcCcitt().CalculateChecksum(Encoding.ASCII.GetBytes("123456789").ToList()));
+        }
+
+        [Fact]
+        public void LittleEndianValueShorterThanEightBytes_KeepsItsLowBytesLow()
+        {
+            Assert.Equal(4660m, new KmpRegister(1, 0, 2, 0, new List<byte> { 0x34, 0x12 }, false).ConvertToDecimal());
+            var register = new Register();
+            register.Value.AddRange(B(0x34, 0x12));
+            Assert.Equal(4660m, register.ToDecimal(false));
         }
 
         [Fact]

@@ -29,7 +29,7 @@ namespace Keystone.Utilities.Registers
             }
             for (int i = 0; i < kmpRegister.RegisterValue.Count; i++)
             {
-                frameReg.Add(kmpRegister.RegisterValue[i]);
+                frameReg.Insert(kmpRegister.BigEndian ? frameReg.Count : i, kmpRegister.RegisterValue[i]);
             }
 
             var value = ToUInt64(frameReg, kmpRegister.BigEndian);
