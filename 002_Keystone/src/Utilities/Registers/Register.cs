@@ -72,7 +72,7 @@ namespace Keystone.Utilities.Registers
             }
             for (int i = 0; i < Value.Count; i++)
             {
-                frameReg.Add(Value[i]);
+                frameReg.Insert(bigEndian ? frameReg.Count : i, Value[i]);
             }
 
             var value = ToUInt64(frameReg, bigEndian);
