@@ -32,10 +32,10 @@ namespace Keystone.Utilities.Registers
             var reg = new Register();
             {
                 reg.Unit = 0x30;
-                reg.Id = 0x03EA;
+                reg.Id = 0x03EB;
                 reg.SignExp = 0x00;
                 reg.Value.Add(0);
-                reg.Value.Add((byte)dt.Year);
+                reg.Value.Add((byte)(dt.Year % 100));
                 reg.Value.Add((byte)dt.Month);
                 reg.Value.Add((byte)dt.Day);
             }
@@ -70,7 +70,7 @@ namespace Keystone.Utilities.Registers
                 throw new ArgumentOutOfRangeException();
 
             var listOfRegisters = new List<Register>();
-            for (int i = 0; i < lb.Count; i += (5 + (lb[i + 3])) + (countPrFormat * lb[i+3]))
+            for (int i = 0; i < lb.Count; i += 5 + (countPrFormat * lb[i+3]))
             {
                 for (int j = 0; j < countPrFormat * lb[i+3]; j+=lb[i+3])
                 {
