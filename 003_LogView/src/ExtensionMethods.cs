@@ -67,8 +67,8 @@ namespace LogView
             if (row == null)
             {
                 // may be virtualized, bring into view and try again
-                grid.UpdateLayout();
                 grid.ScrollIntoView(grid.Items[index]);
+                grid.UpdateLayout();
                 row = (DataGridRow)grid.ItemContainerGenerator.ContainerFromIndex(index);
             }
             return row;
@@ -83,7 +83,8 @@ namespace LogView
 
                 if (presenter == null)
                 {
-                    grid.ScrollIntoView(row, grid.Columns[column]);
+                    grid.ScrollIntoView(row.Item, grid.Columns[column]);
+                    row.UpdateLayout();
                     presenter = ExtensionMethods.GetVisualChild<DataGridCellsPresenter>(row);
                 }
 
