@@ -44,6 +44,7 @@ namespace LogView.MC21
 
         private bool UpdateDataGrid = false;
         private int updatedCount = 0;
+        private readonly object registersTempLock = new object();
 
         public FrmDayLogger()
         {
@@ -205,8 +206,8 @@ namespace LogView.MC21
                 // Both dates become day offsets back from today. The swap makes day1 the more
                 // recent one. For example, From 10 days ago and To 3 days ago gives day1 = 3 and
                 // day2 = 10.
-                day1 = Math.Abs((DateTime.Today - dtpFrom.SelectedDate).Value.Days);
-                day2 = Math.Abs((DateTime.Today - dtpTo.SelectedDate).Value.Days); 
+                day1 = Math.Abs((DateTime.Today - (dtpFrom.SelectedDate ?? DisplayDateEnd)).Days);
+                day2 = Math.Abs((DateTime.Today - (dtpTo.SelectedDate ?? DisplayDateEnd)).Days); 
 
                 if (day1 > day2)
                 {
@@ -270,6 +271,7 @@ namespace LogView.MC21
 
             // Only the rows not yet copied are taken over. On the first batch the units are
             // already stored, so the headers get their units before any row shows.
+            lock (registersTempLock)
             if (updatedCount > row_count)
             {
                 if (row_count == 0) { UpdateUnits(); }
@@ -400,6 +402,13 @@ namespace LogView.MC21
             Progress = 0;
 
             ReadSerialNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                FrmMessageBox msgDlg = new FrmMessageBox(Language.Default.LostTheConnectionToTheMeter, Language.Default.Error);
+                msgDlg.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             int count_of_days = nbDay2 - nbDay1 + 1;
             int first_day = nbDay1;
@@ -490,7 +499,7 @@ namespace LogView.MC21
             count = (Byte)HistData.Count;
             // Points at the last day returned. With fromDay 3 and 16 values this is 18. It is
             // moved back to the empty day if a zero value is found.
-            lastFoundDay = (UInt16)(fromDay + (UInt16)(HistData.Count - 1));
+            lastFoundDay = (UInt16)(fromDay + (UInt16)Math.Max(HistData.Count - 1, 0));
 
             if (ok)
             {
@@ -507,11 +516,15 @@ namespace LogView.MC21
                         DateTime date = new DateTime(year, month, day);
 
                         // Add row to data view
-                        DayLogDataSet.RegisterRow thisRow = Registers_Temp.NewRegisterRow();
-                        // Id is the day offset back from today, not a running row number.
-                        thisRow.Id = fromDay + i;
-                        thisRow.Date = date;
-                        Registers_Temp.AddRegisterRow(thisRow);
+                        DayLogDataSet.RegisterRow thisRow;
+                        lock (registersTempLock)
+                        {
+                            thisRow = Registers_Temp.NewRegisterRow();
+                            // Id is the day offset back from today, not a running row number.
+                            thisRow.Id = fromDay + i;
+                            thisRow.Date = date;
+                            Registers_Temp.AddRegisterRow(thisRow);
+                        }
                         rowArray.Add(thisRow);
                     }
                     else
@@ -571,7 +584,10 @@ namespace LogView.MC21
                 {
                     // Units are stored per register column in that single row, taken from the last
                     // read that returned values.
-                    m_DLDS.RegisterUnit[0][RegisterName1] = wUnits;
+                    lock (registersTempLock)
+                    {
+                        m_DLDS.RegisterUnit[0][RegisterName1] = wUnits;
+                    }
 
                     // Convert the raw data to a readable format
                     for (Byte i = 0; i < HistData.Count; i++) // for each day fill into the registers data
@@ -581,7 +597,10 @@ namespace LogView.MC21
                         DayLogDataSet.RegisterRow ThisRow = rowArray[i];
                         decimal HistoryValue = (decimal)HistData[i];
 
-                        ThisRow[RegisterName1] = clsUtils.GetRegisterValue(HistoryValue, wUnits, RegisterType);
+                        lock (registersTempLock)
+                        {
+                            ThisRow[RegisterName1] = clsUtils.GetRegisterValue(HistoryValue, wUnits, RegisterType);
+                        }
                     }
                 }
             }
