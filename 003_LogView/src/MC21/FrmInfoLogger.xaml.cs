@@ -27,6 +27,7 @@ namespace LogView.MC21
         List<String> listRegisterName1;
         List<ushort> listRegisterId;
         private int updatedCount = 0;
+        private readonly object dataLock = new object();
 
         public FrmInfoLogger()
         {
@@ -253,6 +254,7 @@ namespace LogView.MC21
         private void UpdateData()
         {
             int RowsInDataSet = m_ILDS.Registers.Count;
+            lock (dataLock)
             if (updatedCount > RowsInDataSet)
             {
                 // Units are first known once rows exist, so the headers get their units when the
@@ -290,8 +292,16 @@ namespace LogView.MC21
             bConnectionLost = false;
 
             Progress = 0;
-            // A failed serial number read sets bConnectionLost, so the read loop does not run.
+            // A failed serial number read sets bConnectionLost, and the read ends here with the
+            // lost-connection message.
             ReadSerialNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                Common.FrmMessageBox frmMsgBox = new LogView.Common.FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+                frmMsgBox.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             //Loop, up to 16 are read per time
             int NumberOfRowsToRead = EndInfo - StartInfo + 1;
@@ -371,7 +381,7 @@ namespace LogView.MC21
             lastFoundInfo = fromInfo;
             // lastFoundInfo is the Id of the last entry returned, e.g. fromInfo 17 with 16 values
             // gives 32.
-            lastFoundInfo += (ushort)(v.Count - 1);
+            lastFoundInfo += (ushort)Math.Max(v.Count - 1, 0);
 
             if (bRes3)
             {
@@ -389,11 +399,14 @@ namespace LogView.MC21
                         // 240315 gives year 2024, month 3, day 15.
                         DateTime newDate = new DateTime(year, month, day);
                         InfoLogDataSet.RegistersRow dataRow;
-                        dataRow = Registers_Temp.NewRegistersRow();
-                        dataRow.Id = fromInfo + i;
-                        dataRow.Date = newDate;
+                        lock (dataLock)
+                        {
+                            dataRow = Registers_Temp.NewRegistersRow();
+                            dataRow.Id = fromInfo + i;
+                            dataRow.Date = newDate;
 
-                        Registers_Temp.AddRegistersRow(dataRow);
+                            Registers_Temp.AddRegistersRow(dataRow);
+                        }
                         rowArray.Add(dataRow); //  Registers_Temp
                     }
                     else
@@ -442,6 +455,7 @@ namespace LogView.MC21
 
             if (bRes)
             {
+                lock (dataLock)
                 if (iValues.Count > 0)
                 {
                     // One unit per register is kept in the single RegisterUnit row.
