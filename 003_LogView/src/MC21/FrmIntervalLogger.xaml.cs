@@ -34,6 +34,7 @@ namespace LogView.MC21
         bool blnFinishedReading = false;
         bool blnUpdateDataGrid = false;
         bool blnLostTheConnectionToTheMeter = false;
+        private readonly object registersTempLock = new object();
 
         public FrmIntervalLogger()
         {
@@ -145,8 +146,8 @@ namespace LogView.MC21
                 return;
             }
 
-            // Start returns with no message when the count is outside 1 to 1440.
-            if (!int.TryParse(mtbNumberOfReadings.Text, out m_nudNumberOfReadings) || m_nudNumberOfReadings > 1440 || m_nudNumberOfReadings < 1)
+            // Start returns with no message when the count is outside 1 to 9999.
+            if (!int.TryParse(mtbNumberOfReadings.Text, out m_nudNumberOfReadings) || m_nudNumberOfReadings > 9999 || m_nudNumberOfReadings < 1)
                 return;
 
             if (!int.TryParse(mtbInterval.Text, out m_nudInterval) || m_nudInterval > 1440 || m_nudInterval < 1)
@@ -228,7 +229,8 @@ namespace LogView.MC21
         {
             // Only the newest temporary row is copied on each pass. Readings are minutes apart,
             // while this check runs every 500 ms.
-            if (blnUpdateDataGrid || blnFinishedReading)
+            lock (registersTempLock)
+            if (blnUpdateDataGrid || (blnFinishedReading && Registers_Temp.Count > m_LLDS.Registers.Count))
             {
                 blnUpdateDataGrid = false;
                 UpdateData();
@@ -411,8 +413,12 @@ namespace LogView.MC21
             List<byte> m_Units = new List<byte>();
             // The row is added before any read, so a failed reading still leaves a row holding
             // whatever was read.
-            LiveLogDataSet.RegistersRow logData = Registers_Temp.NewRegistersRow();
-            Registers_Temp.AddRegistersRow(logData);
+            LiveLogDataSet.RegistersRow logData;
+            lock (registersTempLock)
+            {
+                logData = Registers_Temp.NewRegistersRow();
+                Registers_Temp.AddRegistersRow(logData);
+            }
             Progress++;
 
             bool blnReadSucces = true;
@@ -443,6 +449,7 @@ namespace LogView.MC21
             DateTime now = DateTime.Now;
             // The stored timestamp is local time plus the local offset from UTC. For example, a
             // reading at 10:00 local time at UTC+2 is stored as 12:00.
+            lock (registersTempLock)
             logData.Date = now.Add(now - now.ToUniversalTime());
             Progress++;
 
@@ -499,8 +506,11 @@ namespace LogView.MC21
 
         void PlaceIntoRow(LiveLogDataSet.RegistersRow dr, string RegisterName1, UCRegisterCheckBox.ERegisterType RegisterType, decimal registerValue, byte Unit)
         {
-            m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
-            dr[RegisterName1] = clsUtils.GetRegisterValue(registerValue, Unit, RegisterType);
+            lock (registersTempLock)
+            {
+                m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
+                dr[RegisterName1] = clsUtils.GetRegisterValue(registerValue, Unit, RegisterType);
+            }
         }
 
         void txt_LostFocus(object sender, RoutedEventArgs e)
@@ -532,7 +542,7 @@ namespace LogView.MC21
             }
 
             int val1;
-            // The field accepts up to 9999, but Start only runs when the count is at most 1440.
+            // The field accepts 1 to 9999 readings, the same range Start checks.
             if (!int.TryParse(mtbNumberOfReadings.Text, out val1) || val1 > 9999 || val1 < 1)
             {
                 mtbNumberOfReadings.Background = new System.Windows.Media.SolidColorBrush(Colors.Red);
