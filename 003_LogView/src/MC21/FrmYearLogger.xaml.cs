@@ -34,6 +34,7 @@ namespace LogView.MC21
         private bool blnFinishedReading = false;
         private bool UpdateDataGrid = false;
         private int updatedCount = 0;
+        private readonly object registersTempLock = new object();
 
 		public FrmYearLogger()
 		{
@@ -174,6 +175,9 @@ namespace LogView.MC21
             }
             else
             {
+                if (cmbFrom.SelectedValue == null || cmbTo.SelectedValue == null)
+                    return;
+
                 // The save button is turned off before the question, because the data it would
                 // save is replaced below.
                 if (btnSave.IsEnabled)
@@ -267,6 +271,7 @@ namespace LogView.MC21
         {
             int numberOfRows = this.m_YLDS.Register.Count;
             // Only rows past those already shown are copied, so each tick adds just the new years.
+            lock (registersTempLock)
             if(updatedCount > numberOfRows)
             {
                 // Units are filled in before the first row is shown, so the headers built next
@@ -395,11 +400,19 @@ namespace LogView.MC21
 		{
             ushort fromYear = this.year1;
             ushort endYear = this.year2;
-			// The same field is passed by ref, so a failed serial number read stops the loop
-			// before any year is read.
+			// The same field is passed by ref, so a failed serial number read ends the read with
+			// the lost-connection message before any year is read.
 			bConnectionLost = false;
 			Progress = 0;
 			ReadCustomerNo(ref bConnectionLost);
+			if (bConnectionLost)
+			{
+				Common.FrmMessageBox frmMessageBox = new Common.FrmMessageBox(
+					LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+				frmMessageBox.ShowDialog();
+				blnFinishedReading = true;
+				return;
+			}
 
             // One progress step per year, e.g. offsets 3 to 7 give 5.
             int numberOfHourPoints = endYear - fromYear + 1;
@@ -489,6 +502,10 @@ namespace LogView.MC21
             // The meter may return fewer values than asked for, so the last found year follows the
             // count actually received.
             lastFoundYear += (ushort)(RegisterValues.Count-1);
+            if (RegisterValues.Count == 0)
+            {
+                bDone = true;
+            }
 
             if (valueRead)
             {
@@ -505,11 +522,15 @@ namespace LogView.MC21
                         int month = (Convert.ToInt32(registerValue) % 10000) / 100;
                         int day = Convert.ToInt32(registerValue) % 100;
                         DateTime newDate = new DateTime(year, month, day);
-                        YearLogDataSet.RegisterRow newRow = Registers_Temp.NewRegisterRow();
-                        // The Id is the year offset from the combo box, not the calendar year.
-                        newRow.Id = fromYear + count;
-                        newRow.Date = newDate;
-                        Registers_Temp.AddRegisterRow(newRow);
+                        YearLogDataSet.RegisterRow newRow;
+                        lock (registersTempLock)
+                        {
+                            newRow = Registers_Temp.NewRegisterRow();
+                            // The Id is the year offset from the combo box, not the calendar year.
+                            newRow.Id = fromYear + count;
+                            newRow.Date = newDate;
+                            Registers_Temp.AddRegisterRow(newRow);
+                        }
                         rowArray.Add(newRow);
                     }
                     else
@@ -561,6 +582,7 @@ namespace LogView.MC21
             bool valueRead = clsMain.GetHistYearData(RegisterId, fromYear, (byte)numberOfYears, values, out unitsCode, out stringValue);
             if (valueRead)
             {
+                lock (registersTempLock)
                 if (values.Count > 0)
                 {
                     // All units go into the single unit row made in InitializeData, in the column
