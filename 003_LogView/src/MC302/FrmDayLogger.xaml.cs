@@ -24,6 +24,7 @@ namespace LogView.MC302
         private List<ushort> listRegisterId;
 
         public DayLogDataSet.RegisterDataTable Registers_Temp = new DayLogDataSet.RegisterDataTable();
+        private readonly object tempLock = new object();
         public DayLogDataSet m_DLDS = new DayLogDataSet();
         
         private bool bConnectionLost = false;
@@ -181,8 +182,8 @@ namespace LogView.MC302
                 this.Cursor = Cursors.Wait;
                 // Dates become day offsets back from today. The swap keeps day1 the more recent
                 // one. For example, from 10 days ago to 3 days ago gives day1 3 and day2 10.
-                day1 = Math.Abs((DateTime.Today - dtpFrom.SelectedDate).Value.Days);
-                day2 = Math.Abs((DateTime.Today - dtpTo.SelectedDate).Value.Days);
+                day1 = Math.Abs((DateTime.Today - (dtpFrom.SelectedDate ?? DisplayDateEnd)).Days);
+                day2 = Math.Abs((DateTime.Today - (dtpTo.SelectedDate ?? DisplayDateEnd)).Days);
                 if (day1 > day2)
                 {
                     int t = day1;
@@ -247,6 +248,7 @@ namespace LogView.MC302
             // count.
             int oldCount = m_DLDS.Register.Count;
 
+            lock (tempLock)
             if (updatedCount > oldCount)
             {
                 if (oldCount == 0)
@@ -371,6 +373,14 @@ namespace LogView.MC302
             bConnectionLost = false;
             Progress = 0;
             ReadSerialNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                FrmMessageBox msg = new FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+                msg.ShowDialog();
+
+                blnFinishedReading = true;
+                return;
+            }
             // nDays counts both ends. For example, day1 3 and day2 10 give 8 days.
             int nDays = day2_ - day1_ + 1;
             int firstDay = day1_;
@@ -452,7 +462,7 @@ namespace LogView.MC302
             bool b = clsMain.GetHistDayData(1003, fromDay, numberOfDays, Dates, out regUnit, out fw);
             numberOfDays = (byte)Dates.Count;
             lastFoundDay = fromDay;
-            lastFoundDay += (ushort)(Dates.Count - 1);
+            lastFoundDay += (ushort)Math.Max(Dates.Count - 1, 0);
 
             if (b)
             {
@@ -468,11 +478,14 @@ namespace LogView.MC302
                         day = Convert.ToInt32(d) % 100;
                         DateTime dt = new DateTime(year, month, day);
 
-                        row = Registers_Temp.NewRegisterRow();
-                        // Id is the day index counted back from today, not a running row number.
-                        row.Id = fromDay + i;
-                        row.Date = dt;
-                        Registers_Temp.AddRegisterRow(row);
+                        lock (tempLock)
+                        {
+                            row = Registers_Temp.NewRegisterRow();
+                            // Id is the day index counted back from today, not a running row number.
+                            row.Id = fromDay + i;
+                            row.Date = dt;
+                            Registers_Temp.AddRegisterRow(row);
+                        }
                         rowArray.Add(row);
                     }
                     else
@@ -526,13 +539,19 @@ namespace LogView.MC302
             {
                 if (data.Count > 0)
                 {
-                    m_DLDS.RegisterUnit[0][RegisterName1] = regUnit;
+                    lock (tempLock)
+                    {
+                        m_DLDS.RegisterUnit[0][RegisterName1] = regUnit;
+                    }
 
                     for (byte i = 0; i < data.Count; i++)
                     {
                         // Register values are matched to the date rows by position, so value i
                         // belongs to the i-th non-zero date of this block.
-                        rowArray[i][RegisterName1] = data[i];
+                        lock (tempLock)
+                        {
+                            rowArray[i][RegisterName1] = data[i];
+                        }
                     }
                 }
 
