@@ -23,6 +23,7 @@ namespace LogView.MC302
 
         public InfoLogDataSet m_ILDS = new InfoLogDataSet();
         bool bConnectionLost = false;
+        private readonly object registersLock = new object();
 
         List<string> headerListWithUnits = new List<string>();
         List<string> headerList = new List<string>();
@@ -184,6 +185,7 @@ namespace LogView.MC302
         {
             int intFormerCount = m_ILDS.Register.Count;
 
+            lock (registersLock)
             if (updatedCount > intFormerCount)
             {
                 // Units are added to the headers once, when the first rows arrive.
@@ -317,6 +319,13 @@ namespace LogView.MC302
 
             //Read the SerialNumber
             ReadSerialNo(ref this.bConnectionLost);
+            if (this.bConnectionLost)
+            {
+                FrmMessageBox fmbLost = new FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+                fmbLost.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             int availableInfoLogs = maxNumberOfIdsToRead - fromInfoLog + 1;
 
@@ -413,7 +422,7 @@ namespace LogView.MC302
             lastFoundInfoLog = fromInfoLog;
             // The last entry number in the batch is fromInfoLog + count - 1. For example, 16
             // values read from 17 give 32.
-            lastFoundInfoLog += (ushort)(vValues.Count - 1);
+            lastFoundInfoLog += (ushort)Math.Max(vValues.Count - 1, 0);
             if (compRet)
             {
                 for (int i = 0; i < amount; i++)
@@ -435,12 +444,16 @@ namespace LogView.MC302
                         Int32 second = Convert.ToInt32(seconds) % 100;
 
                         DateTime newdate = new DateTime(year, month, day, hour, minute, second);
-                        InfoLogDataSet.RegisterRow newRow = Registers_Temp.NewRegisterRow();
-                        // Id is the meter's entry number, counted from 1.
-                        newRow.Id = fromInfoLog + i;
-                        newRow.Date = newdate;
+                        InfoLogDataSet.RegisterRow newRow;
+                        lock (registersLock)
+                        {
+                            newRow = Registers_Temp.NewRegisterRow();
+                            // Id is the meter's entry number, counted from 1.
+                            newRow.Id = fromInfoLog + i;
+                            newRow.Date = newdate;
 
-                        Registers_Temp.AddRegisterRow(newRow);
+                            Registers_Temp.AddRegisterRow(newRow);
+                        }
                         rowArray.Add(newRow);
                     }
                     else
@@ -502,12 +515,18 @@ namespace LogView.MC302
                 if (vValues.Count > 0)
                 {
                     // One unit per register name is kept. Each batch overwrites it.
-                    m_ILDS.RegisterUnit[0][RegisterName1] = unit;
+                    lock (registersLock)
+                    {
+                        m_ILDS.RegisterUnit[0][RegisterName1] = unit;
+                    }
                     for (Byte i = 0; i < vValues.Count; i++)
                     {
                         // Values come back in the same order as the batch's rows, so position i
                         // fills row i.
-                        rowArray[i][RegisterName1] = (decimal)vValues[i];
+                        lock (registersLock)
+                        {
+                            rowArray[i][RegisterName1] = (decimal)vValues[i];
+                        }
                     }
                 }
             }
