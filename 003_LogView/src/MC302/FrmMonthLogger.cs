@@ -34,6 +34,7 @@ namespace LogView.MC302
         List<UCRegisterCheckBox.ERegisterType> listRegisterType;
         private DispatcherTimer updateTimer = null;
         private Thread backgroundThread = null;
+        private readonly object registersLock = new object();
         /// <summary>
         /// These flags are set on the reading thread and cleared by updateTimer_Tick on the UI
         /// thread.
@@ -173,6 +174,9 @@ namespace LogView.MC302
                 return;
             }
 
+            if (cmbFrom.SelectedValue == null || cmbTo.SelectedValue == null)
+                return;
+
             // The prompt comes before InitializeData replaces m_MLDS, because the current data is
             // gone once the new read starts.
             if (btnSave.IsEnabled)
@@ -279,6 +283,7 @@ namespace LogView.MC302
 
             // Only rows beyond those already copied are taken. Registers_Temp is filled on the
             // reading thread, and updatedCount tells how many rows are complete.
+            lock (registersLock)
             if (updatedCount > old_RegisterCount)
             {
                 // ReadMonthRegister stores units before updatedCount is raised, so the units are
@@ -405,6 +410,13 @@ namespace LogView.MC302
 
             Progress = 0;
             ReadSerialNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                FrmMessageBox dialog = new FrmMessageBox(Language.Default.LostTheConnectionToTheMeter, Language.Default.Error);
+                dialog.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             // Number of months in the range: months 3 to 7 give 5.
             int x = (endMonth - currentMonth) + 1;
@@ -463,8 +475,8 @@ namespace LogView.MC302
         private void ReadSerialNo(ref bool bConnectionLost)
         {
             string serialno;
-            // A failed read counts as a lost connection, and the month loop in ReadData then never
-            // starts.
+            // A failed read counts as a lost connection, and ReadData then ends with the
+            // lost-connection message before the month loop.
             bConnectionLost = !clsMain.ReadSerialNo(out serialno);
             m_MLDS.SerialNo.SetSerialNo(serialno);
         }
@@ -489,6 +501,8 @@ namespace LogView.MC302
 
             if (bSuccessfulRead)
             {
+                if (numberOfMonthToRead == 0)
+                    bDone = true;
                 for (int importCounter = 0; importCounter < numberOfMonthToRead; importCounter++)
                 {
                     double input = (double)(double)saveData1[importCounter];
@@ -506,13 +520,16 @@ namespace LogView.MC302
                         DateTime registerDate =
                                new DateTime(requestedYear, requestedMonth, requestedDay);
 
-                        // Create a new record
-                        row = Registers_Temp.NewRegisterRow();
-                        // Id is the month offset used in the combo boxes, where 1 is the previous
-                        // month.
-                        row.Id = (int)(fromMonth + importCounter);
-                        row.Date = registerDate;
-                        Registers_Temp.AddRegisterRow(row);
+                        lock (registersLock)
+                        {
+                            // Create a new record
+                            row = Registers_Temp.NewRegisterRow();
+                            // Id is the month offset used in the combo boxes, where 1 is the previous
+                            // month.
+                            row.Id = (int)(fromMonth + importCounter);
+                            row.Date = registerDate;
+                            Registers_Temp.AddRegisterRow(row);
+                        }
                         rowArray.Add(row);
                     }
                     else
@@ -568,12 +585,19 @@ namespace LogView.MC302
                 if (saveData1.Count > 0)
                 {
                     // The unit is kept per register name on the single RegisterUnit row.
-                    m_MLDS.RegisterUnit[0][RegisterName1] = registerUnit;
+                    lock (registersLock)
+                    {
+                        m_MLDS.RegisterUnit[0][RegisterName1] = registerUnit;
+                    }
                     for (byte importCounter = 0; importCounter < saveData1.Count; importCounter++)
                     {
                         MonthLogDataSet.RegisterRow row = rowArray[importCounter];
                         decimal input = saveData1[importCounter];
-                        row[RegisterName1] = clsUtils.GetRegisterValue(input, registerUnit, RegisterType);
+                        object value = clsUtils.GetRegisterValue(input, registerUnit, RegisterType);
+                        lock (registersLock)
+                        {
+                            row[RegisterName1] = value;
+                        }
                     }
                 }
             }
