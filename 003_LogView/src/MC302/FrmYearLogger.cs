@@ -48,6 +48,7 @@ namespace LogView.MC302
         System.Windows.Threading.DispatcherTimer updateTimer = null;
 
         System.Threading.Thread backgroundThread = null;
+        private readonly object registersTempLock = new object();
 
         /// <summary>
         /// These flags and updatedCount are written by ReadData on the background thread and polled
@@ -169,6 +170,9 @@ namespace LogView.MC302
                 return;
             }
 
+            if (cmbFrom.SelectedValue == null || cmbTo.SelectedValue == null)
+                return;
+
             // An enabled Save button means the current results have not been saved; they are about
             // to be replaced by InitializeData.
             if (btnSave.IsEnabled == true)
@@ -257,6 +261,7 @@ namespace LogView.MC302
         private void UpdateData()
         {
             int m_YLDSCount = m_YLDS.Register.Count;
+            lock (registersTempLock)
             if (updatedCount > m_YLDSCount)
             {
                 // Units are filled into the headers once, just before the first rows are shown.
@@ -381,8 +386,16 @@ namespace LogView.MC302
 
             Progress = 0;
 
-            // A failed serial-number read sets bConnectionLost, so the while loop does not run.
+            // A failed serial-number read sets bConnectionLost, and the read ends here with the
+            // lost-connection message.
             ReadSerialNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                FrmMessageBox fmb = new FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+                fmb.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             // Example: offsets 3 to 5 give a maximum of 3.
             int maximumProgress = (int)(endYear - fromYear + 1);
@@ -466,12 +479,14 @@ namespace LogView.MC302
             numberOfYears = (byte)dateValues.Count;
             
             lastFoundYear = fromYear;
-            // lastFoundYear = fromYear + count - 1; with a count of 0 the ushort wraps, e.g.
-            // fromYear 3 gives 2.
+            // lastFoundYear = fromYear + count - 1. A successful read with a count of 0 ends the
+            // read through bDone below.
             lastFoundYear += (ushort)(dateValues.Count - 1);
 
             if (success)
             {
+                if (numberOfYears == 0)
+                    bDone = true;
                 for (int iCount = 0; iCount < numberOfYears; iCount++)
                 {
                     // A zero date marks a year without logged data.
@@ -486,11 +501,14 @@ namespace LogView.MC302
                         d = (Convert.ToInt32((decimal)dVal) % 100);
                         DateTime dt = new DateTime(y, m, d);
 
-                        Register_TempR = Registers_Temp.NewRegisterRow();
-                        // Id is the years-back offset of the row, not the calendar year.
-                        Register_TempR.Id = fromYear + iCount;
-                        Register_TempR.Date = dt;
-                        Registers_Temp.AddRegisterRow(Register_TempR);
+                        lock (registersTempLock)
+                        {
+                            Register_TempR = Registers_Temp.NewRegisterRow();
+                            // Id is the years-back offset of the row, not the calendar year.
+                            Register_TempR.Id = fromYear + iCount;
+                            Register_TempR.Date = dt;
+                            Registers_Temp.AddRegisterRow(Register_TempR);
+                        }
                         rowArray.Add(Register_TempR);
                     }
                     else
@@ -553,6 +571,7 @@ namespace LogView.MC302
                                                    out UnitString);
             if (success)
             {
+                lock (registersTempLock)
                 if (Values.Count > 0)
                 {
                     // The unit is kept per register in the single unit row, for UpdateUnits to add
