@@ -90,6 +90,8 @@ namespace LogView.MC402
         private bool UpdateDataGrid = false;
 
         private int updatedCount = 0;
+        // Guards the tables shared by the reading thread and the update timer.
+        private readonly object dataLock = new object();
         #endregion
         #region UserControl_Loaded
 
@@ -183,8 +185,8 @@ namespace LogView.MC402
                 // Both picks become day offsets back from today. The swap makes day1 the nearer
                 // day. Example: from today-10 and to today-3 give 10 and 3, which swap to day1 3
                 // and day2 10.
-                day1 = Math.Abs((DateTime.Today - dtpFrom.SelectedDate).Value.Days);
-                day2 = Math.Abs((DateTime.Today - dtpTo.SelectedDate).Value.Days);
+                day1 = Math.Abs((DateTime.Today - (dtpFrom.SelectedDate ?? DisplayDateEnd)).Days);
+                day2 = Math.Abs((DateTime.Today - (dtpTo.SelectedDate ?? DisplayDateEnd)).Days);
                 if (day1 > day2)
                 {
                     int tmp = day1;
@@ -252,6 +254,8 @@ namespace LogView.MC402
         /// </summary>
         private void UpdateData()
         {
+            lock (dataLock)
+            {
             int currentRow = m_DLDS.Register.Count;
             if (updatedCount > currentRow)
             {
@@ -280,6 +284,7 @@ namespace LogView.MC402
                     }
                 }
                 ucData.CustomerNo = m_DLDS.CustomerNo.GetCustomerNo();
+            }
             }
         }
 
@@ -390,6 +395,13 @@ namespace LogView.MC402
             Progress = 0;
 
             ReadCustomerNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                FrmMessageBox dlg1 = new FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+                dlg1.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             // Inclusive count. Example: days 3..10 give 8.
             int numberOfTotalDaysToRead = dayTo - dayFrom + 1;
@@ -466,6 +478,8 @@ namespace LogView.MC402
             numberOfDays = (UInt16)doubleArray.Count;
             lastFoundDay = fromDay;
             lastFoundDay += (UInt16)(doubleArray.Count - 1);
+            if (doubleArray.Count == 0)
+                bDone = true;
 
             if (dataFound)
             {
@@ -483,11 +497,14 @@ namespace LogView.MC402
                         int month = Convert.ToInt32(doubleDate) % 10000 / 100;
                         int day = Convert.ToInt32(doubleDate) % 100;
                         DateTime test = new DateTime(fullYear, month, day);
-                        newRow = Registers_Temp.NewRegisterRow();
-                        // Id is the day's offset counted back from today, not a row counter.
-                        newRow.Id = (int)(fromDay + i);
-                        newRow.Date = test;
-                        Registers_Temp.AddRegisterRow(newRow);
+                        lock (dataLock)
+                        {
+                            newRow = Registers_Temp.NewRegisterRow();
+                            // Id is the day's offset counted back from today, not a row counter.
+                            newRow.Id = (int)(fromDay + i);
+                            newRow.Date = test;
+                            Registers_Temp.AddRegisterRow(newRow);
+                        }
                         rowArray.Add(newRow);
                     }
                     else
@@ -545,12 +562,15 @@ namespace LogView.MC402
             {
                 if (doubleArray.Count > 0)
                 {
-                    m_DLDS.RegisterUnit[0][RegisterName1] = units;
-                    for (byte i = 0; i < doubleArray.Count; i++)
+                    lock (dataLock)
                     {
-                        // Assumes the meter returns no more values than there are dated rows in
-                        // rowArray.
-                        rowArray[i][RegisterName1] = doubleArray[i];
+                        m_DLDS.RegisterUnit[0][RegisterName1] = units;
+                        for (byte i = 0; i < doubleArray.Count; i++)
+                        {
+                            // Assumes the meter returns no more values than there are dated rows in
+                            // rowArray.
+                            rowArray[i][RegisterName1] = doubleArray[i];
+                        }
                     }
                 }
             }
