@@ -18,6 +18,7 @@ namespace LogView.MC402
         private List<ushort> listRegisterId;
 
         public InfoLogDataSet.RegistersDataTable Registers_Temp = new InfoLogDataSet.RegistersDataTable();
+        private readonly object tempLock = new object();
         public InfoLogDataSet m_ILDS = new InfoLogDataSet();
 
         private bool bConnectionLost = false;
@@ -185,6 +186,7 @@ namespace LogView.MC402
         {
             // Only rows not yet copied are added, from the current grid count up to updatedCount.
             int index = m_ILDS.Registers.Count;
+            lock (this.tempLock)
             if (updatedCount > index)
             {
                 // Units are filled in by the register reads, so headers get them just before the
@@ -311,6 +313,13 @@ namespace LogView.MC402
             // The customer number is read first. A failure counts as a lost connection, and the
             // read loop never starts.
             ReadCustomerNo(ref bConnectionLost);
+            if (this.bConnectionLost)
+            {
+                FrmMessageBox lostInfo = new FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+                lostInfo.ShowDialog();
+                this.blnFinishedReading = true;
+                return;
+            }
             
             int max = to - from + 1;
             int progressBase = from;
@@ -417,7 +426,8 @@ namespace LogView.MC402
 
             lastFoundInfoLog = fromInfoLog;
             // The last found entry is the final one returned, so 16 entries read from 17 give 32.
-            lastFoundInfoLog = (ushort)(lastFoundInfoLog + (ushort)(timestampArray.Count - 1));
+            if (timestampArray.Count > 0)
+                lastFoundInfoLog = (ushort)(lastFoundInfoLog + (ushort)(timestampArray.Count - 1));
             if (success)
             {
                 for (int i = 0; i < numberOfInfoLogs; i++)
@@ -440,13 +450,17 @@ namespace LogView.MC402
 
                         DateTime time2 = new DateTime(year, month, day, hour, min, sec);
 
-                        InfoLogDataSet.RegistersRow row = Registers_Temp.NewRegistersRow();
+                        InfoLogDataSet.RegistersRow row;
+                        lock (this.tempLock)
+                        {
+                            row = Registers_Temp.NewRegistersRow();
 
-                        // Id is the log entry number, counted from fromInfoLog.
-                        row.Id = fromInfoLog + i;
-                        row.Date = time2;
+                            // Id is the log entry number, counted from fromInfoLog.
+                            row.Id = fromInfoLog + i;
+                            row.Date = time2;
 
-                        Registers_Temp.AddRegistersRow(row);
+                            Registers_Temp.AddRegistersRow(row);
+                        }
 
                         rowArray.Add(row);
                     }
@@ -504,6 +518,7 @@ namespace LogView.MC402
             bool success = clsMain.GetHistInfoData(RegisterId, fromInfoLog, (byte)numberOfInfoLogs, dataArray, out nUnit, out ApplicationProtocolVersion);
             if (success)
             {
+                lock (this.tempLock)
                 if (dataArray.Count > 0)
                 {
                     // All register units sit in the single RegisterUnit row, one column per
