@@ -25,6 +25,7 @@ namespace LogView.MC402
     public partial class FrmIntervalLogger : UserControl
     {
         private LiveLogDataSet.RegistersDataTable Registers_Temp = new LiveLogDataSet.RegistersDataTable();
+        private readonly object tempLock = new object();
 
         private LiveLogDataSet m_LLDS = new LiveLogDataSet();
 
@@ -169,7 +170,7 @@ namespace LogView.MC402
 
             // Non-numeric or out-of-range input returns without a message and before any timer
             // starts.
-            if (!int.TryParse(mtbNumberOfReadings.Text, out m_nudNumberOfReadings) || m_nudNumberOfReadings > 1440 || m_nudNumberOfReadings < 1) return;
+            if (!int.TryParse(mtbNumberOfReadings.Text, out m_nudNumberOfReadings) || m_nudNumberOfReadings > 9999 || m_nudNumberOfReadings < 1) return;
             if (!int.TryParse(mtbInterval.Text, out m_nudInterval) || m_nudInterval > 1440 || m_nudInterval < 1) return;
 
             if (updateTimer == null)
@@ -251,7 +252,7 @@ namespace LogView.MC402
         /// </summary>
         void updateTimer_Tick(object sender, EventArgs e)
         {
-            if (blnUpdateDataGrid || blnFinishedReading)
+            if (blnUpdateDataGrid || (blnFinishedReading && Registers_Temp.Count > m_LLDS.Registers.Count))
             {
                 blnUpdateDataGrid = false;
                 this.UpdateData();
@@ -297,24 +298,27 @@ namespace LogView.MC402
 
         private void UpdateData()
         {
-            // This runs before the first row is added. The units were filled in by PlaceIntoRow
-            // during the first reading, so the headers get their units once per run.
-            if (m_LLDS.Registers.Count == 0)
+            lock (tempLock)
             {
-                this.UpdateUnits();
-            }
-
-            // Only the newest row of Registers_Temp is copied to the displayed table on each call.
-            if (Registers_Temp.Count > 0)
-            {
-                LiveLogDataSet.RegistersRow logData = m_LLDS.Registers.NewRegistersRow();
-                logData.ItemArray = Registers_Temp[Registers_Temp.Count - 1].ItemArray;
-                m_LLDS.Registers.AddRegistersRow(logData);
-
-                // The first row is what rebinds the grid with the new data set and headers.
-                if (m_LLDS.Registers.Count == 1)
+                // This runs before the first row is added. The units were filled in by PlaceIntoRow
+                // during the first reading, so the headers get their units once per run.
+                if (m_LLDS.Registers.Count == 0)
                 {
-                    this.UpdateUCData();
+                    this.UpdateUnits();
+                }
+
+                // Only the newest row of Registers_Temp is copied to the displayed table on each call.
+                if (Registers_Temp.Count > 0)
+                {
+                    LiveLogDataSet.RegistersRow logData = m_LLDS.Registers.NewRegistersRow();
+                    logData.ItemArray = Registers_Temp[Registers_Temp.Count - 1].ItemArray;
+                    m_LLDS.Registers.AddRegistersRow(logData);
+
+                    // The first row is what rebinds the grid with the new data set and headers.
+                    if (m_LLDS.Registers.Count == 1)
+                    {
+                        this.UpdateUCData();
+                    }
                 }
             }
         }
@@ -416,8 +420,12 @@ namespace LogView.MC402
             List<double> m_Values = new List<double>();
             List<byte> m_Units = new List<byte>();
 
-            LiveLogDataSet.RegistersRow logData = this.Registers_Temp.NewRegistersRow();
-            this.Registers_Temp.AddRegistersRow(logData);
+            LiveLogDataSet.RegistersRow logData;
+            lock (tempLock)
+            {
+                logData = this.Registers_Temp.NewRegistersRow();
+                this.Registers_Temp.AddRegistersRow(logData);
+            }
 
             // Progress goes up twice per reading, once before the meter is read and once after.
             // That is why ProgressMax and the finish check use readings * 2. For example, 5
@@ -452,7 +460,8 @@ namespace LogView.MC402
             DateTime st = DateTime.Now;
             // The local UTC offset is added to the local time before storing. For example, with an
             // offset of +2 h, 10:00 local is stored as 12:00.
-            logData.Date = st.Add((st - st.ToUniversalTime()));
+            lock (tempLock)
+                logData.Date = st.Add((st - st.ToUniversalTime()));
 
             this.Progress++;
 
@@ -510,8 +519,11 @@ namespace LogView.MC402
 
         private void PlaceIntoRow(LiveLogDataSet.RegistersRow dr, string RegisterName1, UCRegisterCheckBox.ERegisterType RegisterType, decimal registerValue, byte Unit)
         {
-            m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
-            dr[RegisterName1] = clsUtils.GetRegisterValue(registerValue, Unit, RegisterType);
+            lock (tempLock)
+            {
+                m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
+                dr[RegisterName1] = clsUtils.GetRegisterValue(registerValue, Unit, RegisterType);
+            }
         }
 
         private void txt_LostFocus(object sender, RoutedEventArgs e)
