@@ -19,6 +19,7 @@ namespace LogView.MC402
         private ushort month2;
 
         MonthLogDataSet.RegisterDataTable Registers_Temp = new MonthLogDataSet.RegisterDataTable();
+        private readonly object tempLock = new object();
         MonthLogDataSet m_MLDS = new MonthLogDataSet();
         bool bConnectionLost = false;
         List<string> listRegisterName1;
@@ -171,6 +172,9 @@ namespace LogView.MC402
             }
             else
             {
+                if (cmbFrom.SelectedValue == null || cmbTo.SelectedValue == null)
+                    return;
+
                 // Data that has not been saved would be replaced by the new read, so the user is
                 // offered a save first. Save is disabled either way.
                 if (btnSave.IsEnabled)
@@ -268,6 +272,7 @@ namespace LogView.MC402
             // Copies only the rows added since the last tick, from the current grid count up to
             // the updatedCount snapshot taken after each set of months.
             int dtgRows = m_MLDS.Register.Count;
+            lock (tempLock)
             if (updatedCount > dtgRows)
             {
                 // Units are taken once, when the first rows arrive. By then ReadMonthRegister has
@@ -351,6 +356,13 @@ namespace LogView.MC402
 
             Progress = 0;
             ReadCustomerNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                LogView.Common.FrmMessageBox myMessageBox = new LogView.Common.FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+                myMessageBox.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
             // Progress is counted in months, e.g. months 2 to 5 give a maximum of 4. Progress is
             // the distance of the next start month from the first one.
             int tempProgressMax = endMonth - startMonth + 1;
@@ -430,6 +442,8 @@ namespace LogView.MC402
             NrOfReadoutsMdrData = (byte)MDRDateArray.Count;
             lastFoundMonth = fromMonth;
             lastFoundMonth += (ushort)(MDRDateArray.Count - 1);
+            if (MDRDateArray.Count == 0)
+                bDone = true;
 
             if (found)
             {
@@ -448,14 +462,17 @@ namespace LogView.MC402
 
                         DateTime newDate = new DateTime(tempYear, tempMonth, tempDay);
                         
-                        row = Registers_Temp.NewRegisterRow();
+                        lock (tempLock)
+                        {
+                            row = Registers_Temp.NewRegisterRow();
 
-                        // Id is the month offset, not a running row number.
-                        row.Id = fromMonth + i;
-                        row.Date = newDate;
+                            // Id is the month offset, not a running row number.
+                            row.Id = fromMonth + i;
+                            row.Date = newDate;
 
-                        Registers_Temp.AddRegisterRow(row);
-                        rowArray.Add(row);
+                            Registers_Temp.AddRegisterRow(row);
+                            rowArray.Add(row);
+                        }
                     }
                     else //no more data found
                     {
@@ -503,6 +520,7 @@ namespace LogView.MC402
             bool found = clsMain.GetHistMonthData(RegisterId, fromMonth, (byte)numberOfMonth, txtArray, out decimals, out unitString);
             if (found)
             {
+                lock (tempLock)
                 if (txtArray.Count > 0)
                 {
                     // The decimals are stored per register name in the single unit row.
