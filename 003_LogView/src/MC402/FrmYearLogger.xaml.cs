@@ -19,6 +19,7 @@ namespace LogView.MC402
         /// dataset shown and saved.
         /// </summary>
         private YearLogDataSet.RegisterDataTable Registers_Temp = new YearLogDataSet.RegisterDataTable();
+        private readonly object tempLock = new object();
         private YearLogDataSet m_YLDS = new YearLogDataSet();
 
         public FrmYearLogger()
@@ -196,6 +197,9 @@ namespace LogView.MC402
                 return;
             }
 
+            if (cmbFrom.SelectedValue == null || cmbTo.SelectedValue == null)
+                return;
+
             // Check for unsaved data
             if (btnSave.IsEnabled)
             {
@@ -292,6 +296,7 @@ namespace LogView.MC402
         {
             int originalCount = m_YLDS.Register.Count;
 
+            lock (tempLock)
             if (updatedCount > originalCount)
             {
                 // Units are taken on the first batch, because ReadYearRegister fills RegisterUnit
@@ -421,6 +426,14 @@ namespace LogView.MC402
 
             // A failed customer number read sets bConnectionLost, so the loop below does not run.
             ReadCustomerNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                FrmMessageBox fmsg = new FrmMessageBox(Language.Default.LostTheConnectionToTheMeter, Language.Default.Error);
+                fmsg.ShowDialog();
+
+                blnFinishedReading = true;
+                return;
+            }
 
             int all = endYear - fromYear + 1;
             int allRepeat = fromYear;
@@ -505,9 +518,15 @@ namespace LogView.MC402
             numberOfYears = (Byte)dateList.Count;
             lastFoundYear = fromYear;
             lastFoundYear += (UInt16)(dateList.Count - 1);
+            if (dateList.Count == 0)
+            {
+                lastFoundYear = fromYear;
+                bDone = true;
+            }
 
             if (bConnectionLost == false)
             {
+                lock (tempLock)
                 for (int i = 0; i < numberOfYears; i++)  // Loop over items from year unit
                 {
                     double dDate = dateList[i];
@@ -580,6 +599,7 @@ namespace LogView.MC402
 
             if (success)
             {
+                lock (tempLock)
                 if (yearLogData.Count > 0)
                 {
                     // The unit is stored per register in the single unit row, and the last pass
