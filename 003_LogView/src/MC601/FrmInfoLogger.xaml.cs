@@ -31,6 +31,7 @@ namespace LogView.MC601
 
         DispatcherTimer updateTimer = null;
         Thread backgroundThread = null;
+        private readonly object registersTempLock = new object();
 
         bool blnEnableSaveButton = false;
         bool blnFinishedReading = false;
@@ -197,6 +198,7 @@ namespace LogView.MC601
             int currentCount = m_ILDS.Registers.Count;
             // Only rows beyond those already shown are copied, and the INFO code is turned into
             // readable text on the way.
+            lock (registersTempLock)
             if (updatedCount > currentCount)
             {
                 // Units are known only after the first batch has read the registers, so headers
@@ -326,6 +328,13 @@ namespace LogView.MC601
 
             // Read Customer No.
             ReadCustomerNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                FrmMessageBox frmMesageBox = new FrmMessageBox(Common.Language.Language.Default.LostTheConnectionToTheMeter, Common.Language.Language.Default.Error);
+                frmMesageBox.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             int nInfoLogToRead = lastInfoLog - firstInfoLog + 1;
             int nInfoLogReadStart = (int)firstInfoLog;
@@ -427,6 +436,8 @@ namespace LogView.MC601
             // The caller starts the next batch one past it.
             lastFoundInfoLog = fromInfoLog;
             lastFoundInfoLog += (UInt16)(DateArray.Count - 1);
+            if (DateArray.Count == 0)
+                bDone = true;
 
             // Create rows
             if (read)
@@ -454,13 +465,16 @@ namespace LogView.MC601
 
                         DateTime date = new DateTime(year, month, day, hour, min, sec);
 
-                        InfoLogDataSet.RegistersRow DataRow = Registers_Temp.NewRegistersRow();
-                        DataRow.Id = fromInfoLog + index;
-                        DataRow.Date = date;
-                        Registers_Temp.AddRegistersRow(DataRow);
-                        // These are the rows of this batch only. Register values are written onto
-                        // them by position.
-                        DateArray_Temp.Add(DataRow);
+                        lock (registersTempLock)
+                        {
+                            InfoLogDataSet.RegistersRow DataRow = Registers_Temp.NewRegistersRow();
+                            DataRow.Id = fromInfoLog + index;
+                            DataRow.Date = date;
+                            Registers_Temp.AddRegistersRow(DataRow);
+                            // These are the rows of this batch only. Register values are written onto
+                            // them by position.
+                            DateArray_Temp.Add(DataRow);
+                        }
                     }
                     else
                     {
@@ -508,6 +522,7 @@ namespace LogView.MC601
             bool read = clsMain.GetHistInfoData(RegisterId, fromInfoLog, (byte)numberOfInfoLogs, out dataFromArchiveList, out nRegisterType, out UnitString);
             if (read)
             {
+                lock (registersTempLock)
                 if (dataFromArchiveList.Count > 0)
                 {
                     // The register type is kept per register name in the single unit row, and
