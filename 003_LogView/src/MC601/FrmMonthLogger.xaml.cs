@@ -36,6 +36,7 @@ namespace LogView.MC601
         private bool blnFinishedReading = false;
         private bool UpdateDataGrid = false;
         private int updatedCount = 0;
+        private readonly object tempLock = new object();
 
         /// <summary>
         /// Constructor.
@@ -234,6 +235,9 @@ namespace LogView.MC601
             }
             else
             {
+                if (cmbFrom.SelectedValue == null || cmbTo.SelectedValue == null)
+                    return;
+
                 // ask to save if there is unsaved data 
                 if (btnSave.IsEnabled)
                 {
@@ -328,6 +332,7 @@ namespace LogView.MC601
         private void UpdateData()
         {
             int count = m_MLDS.Register.Count;
+            lock (tempLock)
             if (updatedCount > count)
             {
                 // Units are set only before the first row is copied. By then ReadMonthRegister has
@@ -465,6 +470,13 @@ namespace LogView.MC601
             // If the customer number cannot be read, the connection counts as lost and the month
             // loop is skipped.
             ReadCustomerNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                FrmMessageBox dlg = new FrmMessageBox(Language.Default.LostTheConnectionToTheMeter, Language.Default.Error);
+                dlg.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             int total = (toMonth - fromMonth + 1);
             int first = fromMonth;
@@ -557,6 +569,8 @@ namespace LogView.MC601
             // This is the last month covered by the returned dates. For example, fromMonth 17 with
             // 8 dates gives 24.
             lastFoundMonth += (ushort)(date.Count - 1);
+            if (date.Count == 0)
+                bDone = true;
 
             if (result)
             {
@@ -574,11 +588,14 @@ namespace LogView.MC601
                         int month = (Convert.ToInt32(d) % 10000) / 100;
                         int day = Convert.ToInt32(d) % 100;
                         DateTime dt = new DateTime(year, month, day);
-                        MonthLogDataSet.RegisterRow Row = Registers_Temp.NewRegisterRow();
-                        Row.Id = fromMonth + i;
-                        Row.Date = dt;
-                        Registers_Temp.AddRegisterRow(Row);
-                        rowArray.Add(Row);
+                        lock (tempLock)
+                        {
+                            MonthLogDataSet.RegisterRow Row = Registers_Temp.NewRegisterRow();
+                            Row.Id = fromMonth + i;
+                            Row.Date = dt;
+                            Registers_Temp.AddRegisterRow(Row);
+                            rowArray.Add(Row);
+                        }
                     }
                     else
                     {
@@ -630,6 +647,7 @@ namespace LogView.MC601
             bool result = clsMain.GetHistMonthData(RegisterId, fromMonth, (byte)numberOfMonth, out regmonths, out unitCode, out message);
             if (result)
             {
+                lock (tempLock)
                 if (regmonths.Count > 0)
                 {
                     // The unit is kept once per register in the single RegisterUnit row.
