@@ -17,6 +17,7 @@ namespace LogView.MC601
         private ushort year2;
 
         private YearLogDataSet.RegisterDataTable Registers_Temp = new YearLogDataSet.RegisterDataTable();
+        private readonly object tempLock = new object();
 
         private YearLogDataSet m_YLDS = new YearLogDataSet();
 
@@ -180,6 +181,9 @@ namespace LogView.MC601
             }
             else
             {
+                if (cmbFrom.SelectedValue == null || cmbTo.SelectedValue == null)
+                    return;
+
                 // Offers to save the current set before InitializeData replaces it.
                 if (btnSave.IsEnabled == true)
                 {
@@ -261,6 +265,7 @@ namespace LogView.MC601
             int m_LocalCount = m_YLDS.Register.Count;
             // Only the rows not yet copied are moved, from index m_LocalCount up to updatedCount -
             // 1.
+            lock (tempLock)
             if (updatedCount > m_LocalCount)
             {
                 if (m_LocalCount == 0)
@@ -380,6 +385,14 @@ namespace LogView.MC601
             bConnectionLost = false;
             Progress = 0;
             ReadCustomerNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                FrmMessageBox frmMB = new FrmMessageBox(Language.Default.LostTheConnectionToTheMeter, Language.Default.Error);
+                frmMB.ShowDialog();
+
+                blnFinishedReading = true;
+                return;
+            }
             // The progress maximum is the number of years in the range. Example: 2012 to 2016
             // gives 5.
             int iHelp = to2 - from1 + 1;
@@ -457,8 +470,10 @@ namespace LogView.MC601
             // The arithmetic is in ushort. Example: from 2010 with 5 values gives lastFoundYear
             // 2014.
             lastFoundYear += (ushort)(listValues.Count - 1);
+            if (listValues.Count == 0) bDone = true;
             if (bOk)
             {
+                lock (tempLock)
                 for (int i = 0; i < num; i++)
                 {
                     // These values are parsed as dates, and each non-zero date creates the row
@@ -526,6 +541,7 @@ namespace LogView.MC601
             bool bOk = clsMain.GetHistYearData(RegisterId, fromYear, (byte)numberOfYears, out listValues, out regunit, out sError);
             if (bOk)
             {
+                lock (tempLock)
                 if (listValues.Count > 0)
                 {
                     // The unit goes into the single RegisterUnit row, where UpdateUnits later
