@@ -50,6 +50,7 @@ namespace LogView.MC601
         /// </summary>
         private bool UpdateDataGrid = false;
         private int updatedCount = 0;
+        private readonly object registersLock = new object();
         #endregion Private fields
 
         #region Constructor
@@ -234,8 +235,8 @@ namespace LogView.MC601
                 this.Cursor = Cursors.Wait;
 
                 // Dates are turned into days back from today. Yesterday is 1.
-                day1 = Math.Abs((DateTime.Today - (DateTime)dtpFrom.SelectedDate).Days);
-                day2 = Math.Abs((DateTime.Today - (DateTime)dtpTo.SelectedDate).Days);
+                day1 = Math.Abs((DateTime.Today - (dtpFrom.SelectedDate ?? DisplayDateEnd)).Days);
+                day2 = Math.Abs((DateTime.Today - (dtpTo.SelectedDate ?? DisplayDateEnd)).Days);
                 // The swap makes day1 the most recent day whatever order the pickers are in.
                 if (day1 > day2)
                 {
@@ -299,6 +300,7 @@ namespace LogView.MC601
             // rows of Registers_Temp beyond what it already holds, up to the count published after
             // the last finished window.
             int localCount = m_DLDS.Register.Count;
+            lock (registersLock)
             if (updatedCount > localCount)
             {
                 // This is needed for the first time around.
@@ -423,6 +425,13 @@ namespace LogView.MC601
             Progress = 0;
 
             ReadCustomerNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                FrmMessageBox fmbLost = new FrmMessageBox(Language.Default.LostTheConnectionToTheMeter, Language.Default.Error);
+                fmbLost.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             // This is the number of days in the range. For example, day1 5 and day2 20 give 16.
             int progressMax = endDay - fromDay + 1;
@@ -523,7 +532,7 @@ namespace LogView.MC601
             lastFoundDay = fromDay;
             // This is the last day the meter answered for. For example, fromDay 10 with 16 values
             // gives 25. It is lowered below if a zero date is met.
-            lastFoundDay += (ushort) (historyYDValues.Count - 1);
+            lastFoundDay += (ushort) Math.Max(0, historyYDValues.Count - 1);
             if (success)
             {
                 for (int i = 0; i < numberOfDays; i++)
@@ -540,11 +549,15 @@ namespace LogView.MC601
                         month = (Convert.ToInt32(y) % 10000) / 100;
                         date = Convert.ToInt32(y) % 100;
                         DateTime dt = new DateTime(year, month, date);
-                        DayLogDataSet.RegisterRow r = Registers_Temp.NewRegisterRow();
-                        // Id is the day's offset back from today, the same scale as day1 and day2.
-                        r.Id = fromDay + i;
-                        r.Date = dt;
-                        Registers_Temp.AddRegisterRow(r);
+                        DayLogDataSet.RegisterRow r;
+                        lock (registersLock)
+                        {
+                            r = Registers_Temp.NewRegisterRow();
+                            // Id is the day's offset back from today, the same scale as day1 and day2.
+                            r.Id = fromDay + i;
+                            r.Date = dt;
+                            Registers_Temp.AddRegisterRow(r);
+                        }
                         rowArray.Add(r);
                     }
                     else
@@ -610,6 +623,7 @@ namespace LogView.MC601
             bool success = clsMain.GetHistDayData(RegisterId, fromDay, (Byte)numberOfDays, out historyYDValues, out unit, out RegisterName2);
             if (success)
             {
+                lock (registersLock)
                 if (historyYDValues.Count > 0)
                 {
                     // There is one unit per register, kept in the single RegisterUnit row. Each
