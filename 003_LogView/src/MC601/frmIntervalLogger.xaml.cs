@@ -30,6 +30,7 @@ namespace LogView.MC601
 		List<UCRegisterCheckBox.ERegisterType> listRegisterType;
 
 		private LiveLogDataSet.RegistersDataTable Registers_Temp = new LiveLogDataSet.RegistersDataTable();
+		private readonly object tempLock = new object();
 		private LiveLogDataSet m_LLDS = new LiveLogDataSet();
 		private List<string> headerListWithUnits = new List<string>();
 		private List<string> headerList = new List<string>();
@@ -199,9 +200,10 @@ namespace LogView.MC601
 			}
 			else
 			{
-				// Both values must be within 1..1440, or Start returns without a message.
+				// The number of readings must be within 1..9999 and the interval within 1..1440,
+				// or Start returns without a message.
 				if ((int.TryParse(mtbNumberOfReadings.Text, out m_nudNumberOfReadings))
-					&& (m_nudNumberOfReadings <= 1440) && ((m_nudNumberOfReadings >= 1)))
+					&& (m_nudNumberOfReadings <= 9999) && ((m_nudNumberOfReadings >= 1)))
 				{ }
 				else
 					return;
@@ -296,9 +298,9 @@ namespace LogView.MC601
 		/// </summary>
 		void updateTimer_Tick(object sender, EventArgs e)
 		{
-			// A finished run forces one last UpdateData, so the final reading is copied before the
-			// timers stop.
-			if (blnUpdateDataGrid || blnFinishedReading)
+			// A finished run with a reading not yet shown forces one last UpdateData, so the final
+			// reading is copied before the timers stop.
+			if (blnUpdateDataGrid || (blnFinishedReading && Registers_Temp.Count > m_LLDS.Registers.Count))
 			{
 				blnUpdateDataGrid = false;
 				UpdateData();
@@ -346,26 +348,29 @@ namespace LogView.MC601
 
 		private void UpdateData()
 		{
-			// Runs on each tick until the first row is copied, so headers pick up the units stored
-			// by the first reading.
-			if (m_LLDS.Registers.Count == 0)
+			lock (tempLock)
 			{
-				UpdateUnits();
-			}
-
-			if (Registers_Temp.Count > 0)
-			{
-				// Copy last row
-				LiveLogDataSet.RegistersRow row = m_LLDS.Registers.NewRegistersRow();
-				// Only the newest reading from the logger thread's table is copied into the
-				// displayed table.
-				row.ItemArray = Registers_Temp[Registers_Temp.Count - 1].ItemArray;
-				m_LLDS.Registers.AddRegistersRow(row);
-
-				// Rebinds once, so the grid shows the headers with units after the first row.
-				if (m_LLDS.Registers.Count == 1)
+				// Runs on each tick until the first row is copied, so headers pick up the units stored
+				// by the first reading.
+				if (m_LLDS.Registers.Count == 0)
 				{
-					UpdateUCData();
+					UpdateUnits();
+				}
+
+				if (Registers_Temp.Count > 0)
+				{
+					// Copy last row
+					LiveLogDataSet.RegistersRow row = m_LLDS.Registers.NewRegistersRow();
+					// Only the newest reading from the logger thread's table is copied into the
+					// displayed table.
+					row.ItemArray = Registers_Temp[Registers_Temp.Count - 1].ItemArray;
+					m_LLDS.Registers.AddRegistersRow(row);
+
+					// Rebinds once, so the grid shows the headers with units after the first row.
+					if (m_LLDS.Registers.Count == 1)
+					{
+						UpdateUCData();
+					}
 				}
 			}
 		}
@@ -474,8 +479,12 @@ namespace LogView.MC601
 			List<double> m_Values = new List<double>();
 			List<byte> m_Units = new List<byte>();
 
-			LiveLogDataSet.RegistersRow row = Registers_Temp.NewRegistersRow();
-			Registers_Temp.AddRegistersRow(row);
+			LiveLogDataSet.RegistersRow row;
+			lock (tempLock)
+			{
+				row = Registers_Temp.NewRegistersRow();
+				Registers_Temp.AddRegistersRow(row);
+			}
 
 			Progress++;
 
@@ -508,7 +517,8 @@ namespace LogView.MC601
 			DateTime dt = DateTime.Now;
 			// Adds the local UTC offset to local time once more. At UTC+1, 12:00 local is stored
 			// as 13:00.
-			row.Date = dt.Add(dt - dt.ToUniversalTime());
+			lock (tempLock)
+				row.Date = dt.Add(dt - dt.ToUniversalTime());
 
 			Progress++;
 
@@ -562,8 +572,11 @@ namespace LogView.MC601
 
         private void PlaceIntoRow(LiveLogDataSet.RegistersRow dr, string RegisterName1, UCRegisterCheckBox.ERegisterType RegisterType, decimal registerValue, byte Unit)
 		{
-			m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
-			dr[RegisterName1] = clsUtils.GetRegisterValue(registerValue, Unit, RegisterType);
+			lock (tempLock)
+			{
+				m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
+				dr[RegisterName1] = clsUtils.GetRegisterValue(registerValue, Unit, RegisterType);
+			}
 		}
 
 		private void txt_LostFocus(object sender, RoutedEventArgs e)
