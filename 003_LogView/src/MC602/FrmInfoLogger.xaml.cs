@@ -25,6 +25,7 @@ namespace LogView.MC602
 
         System.Windows.Threading.DispatcherTimer updateTimer = null;
         Thread backgroundThread = null;
+        private readonly object tempLock = new object();
 
         bool blnEnableSaveButton = false;
         bool blnFinishedReading = false;
@@ -189,6 +190,8 @@ namespace LogView.MC602
             // updatedCount.
             if (updatedCount > registerCount)
             {
+                lock (tempLock)
+                {
                 // Firste Reading
                 if (registerCount == 0)
                 {
@@ -215,6 +218,7 @@ namespace LogView.MC602
                             }
                         }
                     }
+                }
                 }
 
                 ucData.CustomerNo = m_ILDS.CustomerNo.GetCustomerNo();
@@ -311,6 +315,14 @@ namespace LogView.MC602
             Progress = 0;
             ReadCustomerNo(ref bConnectionLost);
 
+            if (bConnectionLost)
+            {
+                LogView.Common.FrmMessageBox mb = new LogView.Common.FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+                mb.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
+
             int DataCount = endInfoLog - fromInfoLog + 1;
             int start = fromInfoLog;
             ProgressMax = DataCount;
@@ -402,6 +414,8 @@ namespace LogView.MC602
             lastFoundInfoLog = fromInfoLog;
             // Log number of the last entry returned: from 17 with 16 dates gives 32.
             lastFoundInfoLog = (UInt16)(lastFoundInfoLog + (UInt16)(listDate.Count-1));
+            if (listDate.Count == 0)
+                bDone = true;
 
             if (b)
             {
@@ -425,10 +439,14 @@ namespace LogView.MC602
 
                         DateTime dt = new DateTime(year, month, day, hour, min, sec);
 
-                        InfoLogDataSet.RegistersRow Row = Registers_Temp.NewRegistersRow();
-                        Row.Id = fromInfoLog + i;
-                        Row.Date = dt;
-                        Registers_Temp.AddRegistersRow(Row);
+                        InfoLogDataSet.RegistersRow Row;
+                        lock (tempLock)
+                        {
+                            Row = Registers_Temp.NewRegistersRow();
+                            Row.Id = fromInfoLog + i;
+                            Row.Date = dt;
+                            Registers_Temp.AddRegistersRow(Row);
+                        }
                         rowArray.Add(Row);
                     }
                     else
@@ -486,12 +504,18 @@ namespace LogView.MC602
                 {
                     // Units go into the single RegisterUnit row that InitializeData creates.
                     // UpdateUnits reads that row to build the headers.
-                    m_ILDS.RegisterUnit[0][RegisterName1] = byRegisterUnit;
+                    lock (tempLock)
+                    {
+                        m_ILDS.RegisterUnit[0][RegisterName1] = byRegisterUnit;
+                    }
                     for (byte index = 0; index < listValue.Count; index++)
                     {
                         // Values are matched to rows by position. rowArray holds only the entries
                         // before the first empty one, which is also the count requested.
-                        rowArray[index][RegisterName1] = listValue[index];
+                        lock (tempLock)
+                        {
+                            rowArray[index][RegisterName1] = listValue[index];
+                        }
                     }
                 }
             }
