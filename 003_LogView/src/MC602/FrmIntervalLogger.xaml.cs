@@ -22,11 +22,12 @@ namespace LogView.MC602
     {
         #region Variables
         /// <summary>
-        /// Registers_Temp is filled by the logger thread. m_LLDS is the data set bound to the grid
-        /// and is only changed from the UI thread.
+        /// Registers_Temp is filled by the logger thread. m_LLDS is the data set bound to the grid.
+        /// Both are shared between the threads only while m_TableLock is held.
         /// </summary>
         private LiveLogDataSet.RegistersDataTable Registers_Temp = new LiveLogDataSet.RegistersDataTable();
         private LiveLogDataSet m_LLDS = new LiveLogDataSet();
+        private readonly object m_TableLock = new object();
 
         private List<string> headerListWithUnits = new List<string>();
         private List<string> headerList = new List<string>();
@@ -146,9 +147,9 @@ namespace LogView.MC602
             else
             {
 
-                // Start accepts 1 to 1440 readings. Out-of-range or non-numeric input returns
+                // Start accepts 1 to 9999 readings. Out-of-range or non-numeric input returns
                 // without a message.
-                if ((Int32.TryParse(mtbNumberOfReadings.Text, out m_nudNumberOfReadings) && m_nudNumberOfReadings <= 1440) && m_nudNumberOfReadings >= 1)
+                if ((Int32.TryParse(mtbNumberOfReadings.Text, out m_nudNumberOfReadings) && m_nudNumberOfReadings <= 9999) && m_nudNumberOfReadings >= 1)
                 {
                 }
                 else
@@ -245,8 +246,9 @@ namespace LogView.MC602
 
         private void updateTimer_Tick(object sender, EventArgs e)
         {
-            // A finished run forces one last copy so the final reading reaches the grid.
-            if (blnUpdateDataGrid || blnFinishedReading)
+            // A finished run forces one last copy when the final reading has not reached the grid
+            // yet.
+            if (blnUpdateDataGrid || (blnFinishedReading && Registers_Temp.Count > m_LLDS.Registers.Count))
             {
                 blnUpdateDataGrid = false;
                 UpdateData();
@@ -298,24 +300,27 @@ namespace LogView.MC602
 
         private void UpdateData()
         {
-            // An empty grid means this is the first reading, so the headers get the units that
-            // PlaceIntoRow has just stored.
-            if (m_LLDS.Registers.Count == 0)
+            lock (m_TableLock)
             {
-                UpdateUnits();
-            }
-            // Only the newest temp row is copied on each tick. Its values are copied through
-            // ItemArray because a DataRow cannot belong to two tables.
-            if (Registers_Temp.Count > 0)
-            {
-                LiveLogDataSet.RegistersRow dr = m_LLDS.Registers.NewRegistersRow();
-                dr.ItemArray = Registers_Temp[Registers_Temp.Count - 1].ItemArray;
-                m_LLDS.Registers.AddRegistersRow(dr);
-                // The grid is rebound after the first row so the headers and column visibility
-                // include the units.
-                if (m_LLDS.Registers.Count == 1)
+                // An empty grid means this is the first reading, so the headers get the units that
+                // PlaceIntoRow has just stored.
+                if (m_LLDS.Registers.Count == 0)
                 {
-                    UpdateUCData();
+                    UpdateUnits();
+                }
+                // Only the newest temp row is copied on each tick. Its values are copied through
+                // ItemArray because a DataRow cannot belong to two tables.
+                if (Registers_Temp.Count > 0)
+                {
+                    LiveLogDataSet.RegistersRow dr = m_LLDS.Registers.NewRegistersRow();
+                    dr.ItemArray = Registers_Temp[Registers_Temp.Count - 1].ItemArray;
+                    m_LLDS.Registers.AddRegistersRow(dr);
+                    // The grid is rebound after the first row so the headers and column visibility
+                    // include the units.
+                    if (m_LLDS.Registers.Count == 1)
+                    {
+                        UpdateUCData();
+                    }
                 }
             }
         }
@@ -434,8 +439,12 @@ namespace LogView.MC602
             List<byte> m_Units = new List<byte>();
             // The row is added before any batch is read, so values already placed stay in the row
             // if a later batch fails.
-            LiveLogDataSet.RegistersRow logData = Registers_Temp.NewRegistersRow();
-            Registers_Temp.AddRegistersRow(logData);
+            LiveLogDataSet.RegistersRow logData;
+            lock (m_TableLock)
+            {
+                logData = Registers_Temp.NewRegistersRow();
+                Registers_Temp.AddRegistersRow(logData);
+            }
 
             Progress += 1;
 
@@ -465,7 +474,10 @@ namespace LogView.MC602
             DateTime dt = DateTime.Now;
             // The stored time is local time shifted once more by the local UTC offset. For
             // example, 12:00 at UTC+1 is stored as 13:00.
-            logData.Date = dt.Add(dt - dt.ToUniversalTime()); ;
+            lock (m_TableLock)
+            {
+                logData.Date = dt.Add(dt - dt.ToUniversalTime()); ;
+            }
 
             Progress += 1;
             // The run ends when Progress reaches twice the reading count, or at the first failed
@@ -516,8 +528,11 @@ namespace LogView.MC602
         {
             // There is one RegisterUnit row, and it keeps the unit from the latest reading of each
             // register.
-            m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
-            dr[RegisterName1] = clsUtils.GetRegisterValue(registerValue, Unit, RegisterType);
+            lock (m_TableLock)
+            {
+                m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
+                dr[RegisterName1] = clsUtils.GetRegisterValue(registerValue, Unit, RegisterType);
+            }
         }
 
         #endregion
