@@ -20,6 +20,7 @@ namespace LogView.MC602
         /// thread.
         /// </summary>
         YearLogDataSet.RegisterDataTable Registers_Temp = new YearLogDataSet.RegisterDataTable();
+        private readonly object tempLock = new object();
 
         bool bConnectionLost = false;
         ushort year1;
@@ -140,6 +141,7 @@ namespace LogView.MC602
         {
             blnFinishedReading = false;
             if (!IsAnyRCBChecked()) { Common.FrmMessageBox mb = new Common.FrmMessageBox(Common.Language.Language.Default.SelectOneOrMoreRegisters, Common.Language.Language.Default.SelectRegisters); mb.ShowDialog(); return; }
+            if (cmbFrom.SelectedValue == null || cmbTo.SelectedValue == null) return;
             // InitializeData replaces m_YLDS, so the unsaved set is offered for saving first.
             if (btnSave.IsEnabled) { btnSave.IsEnabled = false; Common.FrmMessageBox mb = new Common.FrmMessageBox(Common.Language.Language.Default.DoYouWishToSaveTheData + "\r\n" + Common.Language.Language.Default.BeforeYouLoadANewSetOfData, Common.Language.Language.Default.SaveData, MessageBoxButton.YesNo); if (mb.ShowDialog() == true) { btnSave_Click(null, null); } }
             // The interval is in 100 ns ticks, so 5000 * 1000 = 5,000,000 ticks is half a second
@@ -178,6 +180,7 @@ namespace LogView.MC602
         private void UpdateData()
         {  
             int CurrentRowCount = m_YLDS.Register.Count;
+            lock (tempLock)
             if (updatedCount > CurrentRowCount)
             {
                 // Units are set by the worker before updatedCount advances. Headers are built
@@ -291,8 +294,10 @@ namespace LogView.MC602
 
             Progress = 0;
 
-            // A failed customer number read sets bConnectionLost, so the year loop does not run.
+            // A failed customer number read ends the read with the lost-connection message, and Save
+            // stays disabled.
             ReadCustomerNo(ref bConnectionLost);
+            if (bConnectionLost) { Common.FrmMessageBox mbLost = new Common.FrmMessageBox(Common.Language.Language.Default.LostTheConnectionToTheMeter, Common.Language.Language.Default.Error); mbLost.ShowDialog(); blnFinishedReading = true; return; }
 
             // The span is inclusive: years 3 to 7 give 5.
             int iNumberOfYears = yearEnd - yearFrom + 1;
@@ -351,6 +356,7 @@ namespace LogView.MC602
 
             if (bSuccess)
             {
+                if (dateArray.Count == 0) bDone = true;
                 for (int n = 0; n < yearsToRead; n++)
                 {
                     double date = (double)dateArray[n];
@@ -363,11 +369,14 @@ namespace LogView.MC602
                         int register_month = (Convert.ToInt32(date) % 10000) / 100;
                         int register_day = Convert.ToInt32(date) % 100;
                         DateTime dt = new DateTime(register_year, register_month, register_day);
-                        YearLogDataSet.RegisterRow row = (YearLogDataSet.RegisterRow)Registers_Temp.NewRegisterRow();
-                        row.Id = fromYear + n;
-                        row.Date = dt;
-                        Registers_Temp.AddRegisterRow(row);
-                        rowArray.Add(row);
+                        lock (tempLock)
+                        {
+                            YearLogDataSet.RegisterRow row = (YearLogDataSet.RegisterRow)Registers_Temp.NewRegisterRow();
+                            row.Id = fromYear + n;
+                            row.Date = dt;
+                            Registers_Temp.AddRegisterRow(row);
+                            rowArray.Add(row);
+                        }
                     }
                     else
                     {
@@ -413,6 +422,7 @@ namespace LogView.MC602
 
             if (readRegisterOk)
             {
+                lock (tempLock)
                 if (dataArray.Count > 0)
                 {
                     // The unit is written only when the register returned data.
