@@ -24,6 +24,7 @@ namespace LogView.MC602
         private List<ushort> listRegisterId;
 
         public DayLogDataSet.RegisterDataTable Registers_Temp = new DayLogDataSet.RegisterDataTable();
+        private readonly object registersLock = new object();
         public DayLogDataSet m_DLDS = new DayLogDataSet();
         private bool bConnectionLost = false;
 
@@ -228,8 +229,8 @@ namespace LogView.MC602
                 // Offsets are in days before today, and the DatePicker limits keep them between 1
                 // and 460. The swap puts the later date in day1: from today-10 to today-3 gives
                 // day1 3 and day2 10.
-                day1 = Math.Abs((DateTime.Today - dtpFrom.SelectedDate).Value.Days);
-                day2 = Math.Abs((DateTime.Today - dtpTo.SelectedDate).Value.Days);
+                day1 = Math.Abs((DateTime.Today - (dtpFrom.SelectedDate ?? DisplayDateEnd)).Days);
+                day2 = Math.Abs((DateTime.Today - (dtpTo.SelectedDate ?? DisplayDateEnd)).Days);
                 if (day1 > day2)
                 {
                     int dummy = day1;
@@ -309,13 +310,15 @@ namespace LogView.MC602
                 // built just before the first rows are shown.
                 if (lastCount == 0)
                 {
-                    UpdateUnits();
+                    lock (registersLock)
+                        UpdateUnits();
                 }
 
                 for (int i = lastCount; i < updatedCount; i++)
                 {
                     // updatedCount can still hold the previous read's total before the first pass
                     // of a new read. This skips rows the new Registers_Temp does not have yet.
+                    lock (registersLock)
                     if (Registers_Temp.Count > i)
                     {
                         DayLogDataSet.RegisterRow newRow = m_DLDS.Register.NewRegisterRow();
@@ -444,8 +447,18 @@ namespace LogView.MC602
 
             Progress = 0;
 
-            // A failure here sets bConnectionLost, and the loop below then never runs.
+            // A failure here sets bConnectionLost, and the read ends with the lost-connection
+            // message before the loop below.
             ReadCustomerNo(ref bConnectionLost);
+
+            if (bConnectionLost)
+            {
+                FrmMessageBox msg = new FrmMessageBox(Language.Default.LostTheConnectionToTheMeter, Language.Default.Error);
+                msg.ShowDialog();
+
+                blnFinishedReading = true;
+                return;
+            }
 
             //get total days to read
             int totalDaysToRead = endDay - fromDay + 1;
@@ -543,9 +556,9 @@ namespace LogView.MC602
             lastFoundDay = fromDay;
 
             // Assumes every returned day is present, so 16 dates from day 3 give lastFoundDay 18.
-            // With an empty list the unsigned arithmetic wraps and lastFoundDay ends at fromDay -
-            // 1.
-            lastFoundDay += (ushort)(dateTime.Count - 1);
+            // With an empty list lastFoundDay stays at fromDay.
+            if (dateTime.Count > 0)
+                lastFoundDay += (ushort)(dateTime.Count - 1);
 
             if (succeed)
             {
@@ -565,10 +578,14 @@ namespace LogView.MC602
                         // The date arrives as YYMMDD in a double, so 150312 gives 12 March 2015.
                         DateTime dt = new DateTime(year, month, day);
 
-                        DayLogDataSet.RegisterRow newRow = Registers_Temp.NewRegisterRow();
-                        newRow.Id = fromDay + i;
-                        newRow.Date = dt;
-                        Registers_Temp.AddRegisterRow(newRow);
+                        DayLogDataSet.RegisterRow newRow;
+                        lock (registersLock)
+                        {
+                            newRow = Registers_Temp.NewRegisterRow();
+                            newRow.Id = fromDay + i;
+                            newRow.Date = dt;
+                            Registers_Temp.AddRegisterRow(newRow);
+                        }
                         // rowArray keeps the new rows in day order so ReadDayRegister can match
                         // value k to day fromDay + k.
                         rowArray.Add(newRow);       //add to list so that readDayRegister knows where to store values
@@ -634,14 +651,16 @@ namespace LogView.MC602
                 {
                     // Stored in the single RegisterUnit row that InitializeData creates, and
                     // overwritten by each later batch.
-                    m_DLDS.RegisterUnit[0][RegisterName1] = ValueUnit;
+                    lock (registersLock)
+                        m_DLDS.RegisterUnit[0][RegisterName1] = ValueUnit;
 
                     //add data to correct row for date found
                     for (byte registerValueArrayIndex = 0; registerValueArrayIndex < registerValueArray.Count; registerValueArrayIndex++)
                     {
                         // Value k goes into the row for day fromDay + k, in the order
                         // ReadSetOfDays filled rowArray.
-                        rowArray[registerValueArrayIndex][RegisterName1] = registerValueArray[registerValueArrayIndex];
+                        lock (registersLock)
+                            rowArray[registerValueArrayIndex][RegisterName1] = registerValueArray[registerValueArrayIndex];
                     }
                 }
             }
