@@ -18,6 +18,7 @@ namespace LogView.MC602
     public partial class FrmMonthLogger : UserControl
     {
         private MonthLogDataSet.RegisterDataTable Registers_Temp = new MonthLogDataSet.RegisterDataTable();
+        private readonly object registersLock = new object();
         private MonthLogDataSet m_MLDS = new MonthLogDataSet();
         private bool bConnectionLost = false;
 
@@ -190,6 +191,9 @@ namespace LogView.MC602
             }
             else //1 or more checked
             {
+                if (cmbFrom.SelectedValue == null || cmbTo.SelectedValue == null)
+                    return;
+
                 // An enabled Save button means the previous read has not been saved.
                 // InitializeData is about to replace m_MLDS, so the offer has to come first.
                 if (btnSave.IsEnabled)
@@ -289,13 +293,18 @@ namespace LogView.MC602
             {
                 // Units are worked out once, before the first row is copied. By then
                 // ReadMonthRegister has already written the unit codes for the first batch.
-                if (curRowCount == 0) UpdateUnits();
+                if (curRowCount == 0) lock (registersLock) UpdateUnits();
                 for (int j = curRowCount; j < updatedCount; j++)
                 {
-                    if (Registers_Temp.Count > j)
+                    object[] items = null;
+                    lock (registersLock)
+                    {
+                        if (Registers_Temp.Count > j) items = Registers_Temp[j].ItemArray;
+                    }
+                    if (items != null)
                     {
                         MonthLogDataSet.RegisterRow r = m_MLDS.Register.NewRegisterRow();
-                        r.ItemArray = Registers_Temp[j].ItemArray;
+                        r.ItemArray = items;
                         r.INFO = Common.clsUtils.InfoCodeToString(r.INFO);
                         m_MLDS.Register.AddRegisterRow(r);
                         if (m_MLDS.Register.Count == 1) UpdateUCData(); //The first row has been added >> update ucData.  This must be now because of header text which is filled in during binding
@@ -398,6 +407,13 @@ namespace LogView.MC602
             Progress = 0;
 
             ReadCustomerNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                Common.FrmMessageBox aFrmMessageBox = new Common.FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+                aFrmMessageBox.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             int numberOfMonths = endMonth - fromMonth + 1;
             int iProgressStart = fromMonth;
@@ -459,8 +475,8 @@ namespace LogView.MC602
         {
             string CustomerNo;
 
-            // A false result from the meter counts as a lost connection, and the month loop then
-            // never runs.
+            // A false result from the meter counts as a lost connection. ReadData then shows the
+            // lost-connection message and returns before the month loop.
             bConnectionLost = !clsMain.ReadCustomerNo(out CustomerNo);
 
             m_MLDS.CustomerNo.SetCustomerNo(CustomerNo);
@@ -485,6 +501,7 @@ namespace LogView.MC602
             // The meter may return fewer times than were asked for, so the count that came back is
             // used from here on.
             numberOfrecords = (byte)foundTimes.Count;
+            if (foundTimes.Count == 0) bDone = true;
 
             lastFoundMonth = fromMonth;
             lastFoundMonth += (ushort)(foundTimes.Count - 1);
@@ -505,12 +522,15 @@ namespace LogView.MC602
                         int day = (Convert.ToInt32(foundTimeDouble) % 100);
                         DateTime recordTime = new DateTime(year, month, day);
 
-                        rowTemp = Registers_Temp.NewRegisterRow();
-                        // Id is the month offset counted back from today, on the same scale as the
-                        // combo values, where 1 is the previous month.
-                        rowTemp.Id = fromMonth + i;
-                        rowTemp.Date = recordTime;
-                        Registers_Temp.AddRegisterRow(rowTemp);
+                        lock (registersLock)
+                        {
+                            rowTemp = Registers_Temp.NewRegisterRow();
+                            // Id is the month offset counted back from today, on the same scale as the
+                            // combo values, where 1 is the previous month.
+                            rowTemp.Id = fromMonth + i;
+                            rowTemp.Date = recordTime;
+                            Registers_Temp.AddRegisterRow(rowTemp);
+                        }
                         rowArray.Add(rowTemp);
                     }
                     else
@@ -568,12 +588,18 @@ namespace LogView.MC602
                 {
                     // The unit code is stored per register in the single RegisterUnit row.
                     // UpdateUnits later turns it into header text.
-                    m_MLDS.RegisterUnit[0][RegisterName1] = language;
+                    lock (registersLock)
+                    {
+                        m_MLDS.RegisterUnit[0][RegisterName1] = language;
+                    }
                     for (byte j = 0; j < values.Count; j++)
                     {
                         MonthLogDataSet.RegisterRow r = rowArray[j];
                         decimal rawValue = (decimal)values[j];
-                        r[RegisterName1] = Common.clsUtils.GetRegisterValue(rawValue, (byte)language, RegisterType);
+                        lock (registersLock)
+                        {
+                            r[RegisterName1] = Common.clsUtils.GetRegisterValue(rawValue, (byte)language, RegisterType);
+                        }
                     }
                 }
 
