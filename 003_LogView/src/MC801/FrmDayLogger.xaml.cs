@@ -39,6 +39,7 @@ namespace LogView.MC801
         private int updatedCount = 0;
         private List<string> listRegisterName1;
         private List<ushort> listRegisterId;
+        private readonly object registersLock = new object();
 
         /// <summary>
         /// Constructor for FrmDayLogger class
@@ -207,8 +208,8 @@ namespace LogView.MC801
 
                 // Dates become offsets counted back from today, so yesterday is 1. The later date
                 // gives the smaller offset, hence the swap below.
-                this.day1 = Math.Abs(((TimeSpan)(System.DateTime.Today - dtpFrom.SelectedDate)).Days);
-                this.day2 = Math.Abs(((TimeSpan)(System.DateTime.Today - dtpTo.SelectedDate)).Days);
+                this.day1 = Math.Abs(((TimeSpan)(System.DateTime.Today - (dtpFrom.SelectedDate ?? DisplayDateEnd))).Days);
+                this.day2 = Math.Abs(((TimeSpan)(System.DateTime.Today - (dtpTo.SelectedDate ?? DisplayDateEnd))).Days);
 
                 //Day 1 is always lower then Day 2
                 if (day1 > day2)
@@ -279,15 +280,26 @@ namespace LogView.MC801
                 //if this is the first time some data has been read update the Units
                 if (registerCount == 0)
                 {
-                    UpdateUnits();
+                    lock (registersLock)
+                    {
+                        UpdateUnits();
+                    }
                 }
 
                 for (int index = registerCount; index < updatedCount; index++)
                 {
-                    if (Registers_Temp.Count > index)
+                    object[] items = null;
+                    lock (registersLock)
+                    {
+                        if (Registers_Temp.Count > index)
+                        {
+                            items = Registers_Temp[index].ItemArray;
+                        }
+                    }
+                    if (items != null)
                     {
                         DayLogDataSet.RegisterRow newRow = m_DLDS.Register.NewRegisterRow();
-                        newRow.ItemArray = Registers_Temp[index].ItemArray;
+                        newRow.ItemArray = items;
                         // INFO is stored as a code and shown as text.
                         newRow.INFO = clsUtils.InfoCodeToString(newRow.INFO);
                         m_DLDS.Register.AddRegisterRow(newRow);
@@ -400,6 +412,13 @@ namespace LogView.MC801
             bConnectionLost = false;
             Progress = 0;
             ReadCustomerNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                FrmMessageBox Msg = new FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+                Msg.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
             int diff = endDay - fromDay + 1;
             int tempProgress = fromDay;
             ProgressMax = diff;
@@ -454,8 +473,8 @@ namespace LogView.MC801
         private void ReadCustomerNo(ref bool bConnectionLost)
         {
             string tempCustomerNo;
-            // A failed customer number read counts as a lost connection and stops the read loop
-            // before the first batch.
+            // A failed customer number read counts as a lost connection. ReadData then shows the
+            // lost-connection message and returns before the first batch.
             bConnectionLost = !clsMain.ReadCustomerNo(out tempCustomerNo);
             m_DLDS.CustomerNo.SetCustomerNo(tempCustomerNo);
         }
@@ -479,6 +498,8 @@ namespace LogView.MC801
             // lastFoundDay is the offset of the last value returned, e.g. fromDay 17 with 16
             // values gives 32.
             lastFoundDay += (ushort)(dayHistory.Count - 1);
+            if (dayHistory.Count == 0)
+                bDone = true;
 
             if (bFoundData)
             {
@@ -498,11 +519,14 @@ namespace LogView.MC801
 
                         DateTime date = new DateTime(year, month, day);
 
-                        DayLogDataSet.RegisterRow row = Registers_Temp.NewRegisterRow();
-                        row.Id = fromDay + i;
-                        row.Date = date;
-                        Registers_Temp.AddRegisterRow(row);
-                        listRow.Add(row);
+                        lock (registersLock)
+                        {
+                            DayLogDataSet.RegisterRow row = Registers_Temp.NewRegisterRow();
+                            row.Id = fromDay + i;
+                            row.Date = date;
+                            Registers_Temp.AddRegisterRow(row);
+                            listRow.Add(row);
+                        }
                     }
                     else
                     {
@@ -551,13 +575,19 @@ namespace LogView.MC801
                 if (dayHistory.Count > 0)
                 {
                     // The unit is kept per register name in the single RegisterUnit row.
-                    m_DLDS.RegisterUnit[0][RegisterName1] = U_R;
+                    lock (registersLock)
+                    {
+                        m_DLDS.RegisterUnit[0][RegisterName1] = U_R;
+                    }
 
                     for (byte curDay = 0; curDay < dayHistory.Count; curDay++)
                     {
                         // Values are matched to rows by position, so entry curDay belongs to
                         // offset fromDay + curDay.
-                        rowArray[curDay][RegisterName1] = dayHistory[curDay];
+                        lock (registersLock)
+                        {
+                            rowArray[curDay][RegisterName1] = dayHistory[curDay];
+                        }
                     }
                 }
             }
