@@ -41,6 +41,8 @@ namespace LogView.MC801
 
         private Thread backgroundThread = null;
 
+        private readonly object registersTempLock = new object();
+
         private bool blnEnableSaveButton = false;
         private bool blnFinishedReading = false;
         private bool UpdateDataGrid = false;
@@ -177,7 +179,10 @@ namespace LogView.MC801
             if (UpdateDataGrid || blnFinishedReading)
             {
                 UpdateDataGrid = false;
-                UpdateData();
+                lock (registersTempLock)
+                {
+                    UpdateData();
+                }
             }
 
             if (blnFinishedReading)
@@ -337,9 +342,17 @@ namespace LogView.MC801
             bConnectionLost = false;
             Progress = 0;
 
-            // If the customer number cannot be read, bConnectionLost is set and the read loop
-            // never starts.
+            // If the customer number cannot be read, bConnectionLost is set and the read ends
+            // with the lost-connection message before the loop starts.
             ReadCustomerNo(ref bConnectionLost);
+
+            if (bConnectionLost)
+            {
+                Common.FrmMessageBox lost = new Common.FrmMessageBox(Common.Language.Language.Default.LostTheConnectionToTheMeter, Common.Language.Language.Default.Error);
+                lost.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             // se till att visa bara upp till sista setet Log rad
             int numberOfRegisters = toInfoLog - fromInfoLog + 1;
@@ -425,6 +438,10 @@ namespace LogView.MC801
             numberOfInfoLogs = (byte)dateArray.Count;
             lastFoundInfoLog = fromInfoLog;
             lastFoundInfoLog += (ushort)(dateArray.Count - 1);
+            if (dateArray.Count == 0)
+            {
+                bDone = true;
+            }
 
             if (OK1)
             {
@@ -440,12 +457,15 @@ namespace LogView.MC801
                         DD = (Convert.ToInt32(d) % 100);
                         DateTime date = new DateTime(YYYY, MM, DD);
 
-                        rr = Registers_Temp.NewRegistersRow();
+                        lock (registersTempLock)
+                        {
+                            rr = Registers_Temp.NewRegistersRow();
 
-                        rr.Id = fromInfoLog + i;
-                        rr.Date = date;
-                        Registers_Temp.AddRegistersRow(rr);
-                        rowArray.Add(rr);
+                            rr.Id = fromInfoLog + i;
+                            rr.Date = date;
+                            Registers_Temp.AddRegistersRow(rr);
+                            rowArray.Add(rr);
+                        }
                     }
                     else
                     {
@@ -501,14 +521,17 @@ namespace LogView.MC801
             {
                 if (dataArray.Count > 0)
                 {
-                    // Each register's unit is kept in the single RegisterUnit row added by
-                    // InitializeData.
-                    m_ILDS.RegisterUnit[0][RegisterName1] = infoUnit;
-                    for (byte i = 0; i < dataArray.Count; i++)
+                    lock (registersTempLock)
                     {
-                        // Values are matched to rows by position in this set, starting at
-                        // fromInfoLog.
-                        rowArray[i][RegisterName1] = dataArray[i];
+                        // Each register's unit is kept in the single RegisterUnit row added by
+                        // InitializeData.
+                        m_ILDS.RegisterUnit[0][RegisterName1] = infoUnit;
+                        for (byte i = 0; i < dataArray.Count; i++)
+                        {
+                            // Values are matched to rows by position in this set, starting at
+                            // fromInfoLog.
+                            rowArray[i][RegisterName1] = dataArray[i];
+                        }
                     }
                 }
             }
