@@ -28,6 +28,7 @@ namespace LogView.MC801
         /// </summary>
         LiveLogDataSet.RegistersDataTable Registers_Temp = new LiveLogDataSet.RegistersDataTable();
         LiveLogDataSet m_LLDS = new LiveLogDataSet();
+        private readonly object registersTempLock = new object();
         private List<String> listRegisterName1;
         private List<UInt16> listRegisterId;
         private List<UCRegisterCheckBox.ERegisterType> listRegisterType;
@@ -198,10 +199,10 @@ namespace LogView.MC801
 
             // Check if the input is a digit
             // Check the panelNumberOfReadings
-            if (!(int.TryParse(mtbNumberOfReadings.Text, out m_nudNumberOfReadings) && m_nudNumberOfReadings <= 1440) || m_nudNumberOfReadings < 1)
+            if (!(int.TryParse(mtbNumberOfReadings.Text, out m_nudNumberOfReadings) && m_nudNumberOfReadings <= 9999) || m_nudNumberOfReadings < 1)
             {
                 // Out-of-range input returns without a message. ValidateNumbers has already
-                // coloured the box red. Both values must be 1 to 1440 here.
+                // coloured the box red. Readings must be 1 to 9999 and the interval 1 to 1440 here.
                 return;
             }
 
@@ -302,7 +303,10 @@ namespace LogView.MC801
                 blnUpdateDataGrid = false;
                 // Runs before the finish handling, so the final reading reaches the grid before
                 // the timer stops.
-                UpdateData();
+                lock (registersTempLock)
+                {
+                    UpdateData();
+                }
             }
 
             // Update buttons
@@ -375,7 +379,7 @@ namespace LogView.MC801
             // Data are saved in Registers_Temp, when they are  read into the PC
             // The client want the UCData to update as each row is added
             // Therefore add one row at a time to the UCData
-            if (Registers_Temp.Count > 0)
+            if (Registers_Temp.Count > m_LLDS.Registers.Count)
             {
                 LiveLogDataSet.RegistersRow rowReady = m_LLDS.Registers.NewRegistersRow();
                 // Only the newest temp row is copied per flagged tick. Readings are at least a
@@ -534,10 +538,14 @@ namespace LogView.MC801
             List<byte> m_Units = new List<byte>(); ;
 
             // Make a new row in the DataTable
-            LiveLogDataSet.RegistersRow registersRow = Registers_Temp.NewRegistersRow();
-            // The row is added before any read, so a reading that fails midway still leaves a
-            // partly filled row that reaches the grid.
-            Registers_Temp.AddRegistersRow(registersRow);
+            LiveLogDataSet.RegistersRow registersRow;
+            lock (registersTempLock)
+            {
+                registersRow = Registers_Temp.NewRegistersRow();
+                // The row is added before any read, so a reading that fails midway still leaves a
+                // partly filled row that reaches the grid.
+                Registers_Temp.AddRegistersRow(registersRow);
+            }
 
             // First event
             Progress++;
@@ -575,7 +583,10 @@ namespace LogView.MC801
             }
 
             DateTime timeNow = DateTime.Now;
-            registersRow.Date = timeNow.Add(timeNow - timeNow.ToUniversalTime());   // Convert from UTC to local time
+            lock (registersTempLock)
+            {
+                registersRow.Date = timeNow.Add(timeNow - timeNow.ToUniversalTime());   // Convert from UTC to local time
+            }
 
             // Last event
             Progress++;
@@ -634,10 +645,13 @@ namespace LogView.MC801
         private void PlaceIntoRow(LiveLogDataSet.RegistersRow dr, string RegisterName1, UCRegisterCheckBox.ERegisterType RegisterType, decimal registerValue, Byte Unit)
         {
             // Place the register values into the datarow
-            m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
-            // RegisterUnit[0] keeps the last unit read for each register. The grid headers take
-            // their units from it.
-            dr[RegisterName1] = clsUtils.GetRegisterValue(registerValue, Unit, RegisterType);
+            lock (registersTempLock)
+            {
+                m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
+                // RegisterUnit[0] keeps the last unit read for each register. The grid headers take
+                // their units from it.
+                dr[RegisterName1] = clsUtils.GetRegisterValue(registerValue, Unit, RegisterType);
+            }
         }
         #endregion helper function
 
