@@ -18,6 +18,7 @@ namespace LogView.MC801
         #region Local variables
 
         private YearLogDataSet.RegisterDataTable Registers_Temp = new YearLogDataSet.RegisterDataTable();
+        private readonly object tempLock = new object();
         private YearLogDataSet m_YLDS = new YearLogDataSet();
         private ushort year1;
         private ushort year2;
@@ -203,6 +204,9 @@ namespace LogView.MC801
                 return;
             }
 
+            if (cmbFrom.SelectedValue == null || cmbTo.SelectedValue == null)
+                return;
+
             // work around
             if (btnSave.IsEnabled)
             {
@@ -288,6 +292,7 @@ namespace LogView.MC801
         {
             int count = this.m_YLDS.Register.Count;
 
+            lock (tempLock)
             if (this.updatedCount > count)
             {
                 // Units are applied once, when the first rows arrive. By then ReadYearRegister has
@@ -413,6 +418,13 @@ namespace LogView.MC801
 
             // Read customer no
             ReadCustomerNo(ref bConnectionLost);
+            if (this.bConnectionLost)
+            {
+                Common.FrmMessageBox msgLost = new Common.FrmMessageBox(Language.Language.Default.LostTheConnectionToTheMeter, Language.Language.Default.Error);
+                msgLost.ShowDialog();
+                this.blnFinishedReading = true;
+                return;
+            }
 
             // Inclusive count, e.g. 2010 to 2014 gives 5.
             numberOfYears = (ushort)(endYear - fromYear + 1);
@@ -499,6 +511,8 @@ namespace LogView.MC801
             bool connection = clsMain.GetHistYearData(1003, fromYear, numberOfYears, lst, out receivedNumberOfYears, out info);
             // From here on the count is what the meter actually returned, not what was asked for.
             numberOfYears = (byte)lst.Count;
+            if (connection && lst.Count == 0)
+                bDone = true;
 
             lastFoundYear = fromYear;
             // Example: fromYear 2010 with 3 values returned gives lastFoundYear 2012.
@@ -524,11 +538,14 @@ namespace LogView.MC801
                         month = Convert.ToInt32(tmpValue) % 10000 / 100;
                         day = Convert.ToInt32(tmpValue) % 100;
                         DateTime tmp = new DateTime(year, month, day);
-                        YearLogDataSet.RegisterRow row = this.Registers_Temp.NewRegisterRow();
-                        row.Id = fromYear + i;
-                        row.Date = tmp;
-                        this.Registers_Temp.AddRegisterRow(row);
-                        rowArray.Add(row);
+                        lock (tempLock)
+                        {
+                            YearLogDataSet.RegisterRow row = this.Registers_Temp.NewRegisterRow();
+                            row.Id = fromYear + i;
+                            row.Date = tmp;
+                            this.Registers_Temp.AddRegisterRow(row);
+                            rowArray.Add(row);
+                        }
                     }
                     else
                     {
@@ -579,6 +596,7 @@ namespace LogView.MC801
 
             if (lConnection)
             {
+                lock (tempLock)
                 if (lst.Count > 0)
                 {
                     // All years in one batch share this unit. Each later batch overwrites it in
