@@ -25,6 +25,7 @@ namespace LogView.MC801
     {
 
         private MonthLogDataSet.RegisterDataTable Registers_Temp = new MonthLogDataSet.RegisterDataTable();
+        private readonly object registersLock = new object();
         private MonthLogDataSet m_MLDS = new MonthLogDataSet();
 
         /* Months to be read */
@@ -214,6 +215,9 @@ namespace LogView.MC801
                 return;
             }
 
+            if (cmbFrom.SelectedValue == null || cmbTo.SelectedValue == null)
+                return;
+
             /* See if the user wishes to save current data */
             if (btnSave.IsEnabled)
             {
@@ -314,9 +318,11 @@ namespace LogView.MC801
                 // applied once, before the first rows are shown, so the headers carry them.
                 if (nData_Fetched == 0)
                 {
-                    UpdateUnits();
+                    lock (registersLock)
+                        UpdateUnits();
                 }
 
+                lock (registersLock)
                 for (int i = nData_Fetched; i < updatedCount; i++)
                 {
                     if (Registers_Temp.Count > i)
@@ -445,6 +451,13 @@ namespace LogView.MC801
             Progress = 0;
 
             ReadCustomerNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                var x = new FrmMessageBox(Language.Default.LostTheConnectionToTheMeter, Language.Default.Error);
+                x.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             // For example, months 1 to 24 give a maximum of 24. After the first batch startMonth
             // becomes 17, so progress is 16.
@@ -535,6 +548,8 @@ namespace LogView.MC801
             // This assumes the results start at fromMonth with no gaps. If the read ends early,
             // the next pass of ReadData resumes just after this month.
             lastFoundMonth += (ushort)(results.Count - 1);
+            if (results.Count == 0)
+                bDone = true;
 
             if (ret)
             {
@@ -551,12 +566,15 @@ namespace LogView.MC801
                         int iDay = Convert.ToInt32(d) % 100;
                         DateTime date = new DateTime(iYear, iMonth, iDay);
 
-                        registerRow = Registers_Temp.NewRegisterRow();
-                        // Id is the month offset back from the current month, the same numbering
-                        // the month combo boxes use.
-                        registerRow.Id = fromMonth + i;
-                        registerRow.Date = date;
-                        Registers_Temp.AddRegisterRow(registerRow);
+                        lock (registersLock)
+                        {
+                            registerRow = Registers_Temp.NewRegisterRow();
+                            // Id is the month offset back from the current month, the same numbering
+                            // the month combo boxes use.
+                            registerRow.Id = fromMonth + i;
+                            registerRow.Date = date;
+                            Registers_Temp.AddRegisterRow(registerRow);
+                        }
                         rowArray.Add(registerRow);
                     }
                     else
@@ -615,7 +633,8 @@ namespace LogView.MC801
                 {
                     // The unit is stored once per register in the single RegisterUnit row that
                     // InitializeData creates. Without that row, index 0 would fail.
-                    m_MLDS.RegisterUnit[0][RegisterName1] = iUnit;
+                    lock (registersLock)
+                        m_MLDS.RegisterUnit[0][RegisterName1] = iUnit;
 
                     for (byte i = 0; i < results.Count; i++)
                     {
@@ -625,7 +644,8 @@ namespace LogView.MC801
 
                         decimal value = ((decimal)results[i]);
 
-                        registerRow[RegisterName1] = clsUtils.GetRegisterValue(value, iUnit, RegisterType);
+                        lock (registersLock)
+                            registerRow[RegisterName1] = clsUtils.GetRegisterValue(value, iUnit, RegisterType);
                     }
                 }
             }
