@@ -430,7 +430,7 @@ namespace LogView
         {
             pd = new Common.FrmSplash();
             pd.Owner = this;
-            pd.Visibility = Visibility.Visible;
+            pd.Visibility = Visibility.Collapsed;
             System.Windows.Threading.Dispatcher pdDispatcher = pd.Dispatcher;
 
             worker = new BackgroundWorker();
