@@ -20,6 +20,7 @@ namespace LogView.PressureSensor
     private List<ushort> listRegisterId;
 
     public InfoLogDataSet.RegistersDataTable Registers_Temp = new InfoLogDataSet.RegistersDataTable();
+    private readonly object tempLock = new object();
     public InfoLogDataSet m_ILDS = new InfoLogDataSet();
     private bool bConnectionLost = false;
 
@@ -192,8 +193,10 @@ namespace LogView.PressureSensor
       {
         if (count == 0)
         {
-          UpdateUnits();
+          lock (tempLock)
+            UpdateUnits();
         }
+        lock (tempLock)
         for (int i = count; i < updatedCount; i++)
         {
           if (Registers_Temp.Count > i)
@@ -297,6 +300,15 @@ namespace LogView.PressureSensor
       bConnectionLost = false;
       Progress = 0;
       ReadSerialNo(ref bConnectionLost);
+      if (bConnectionLost)
+      {
+        FrmMessageBox frmMessageBox
+          = new FrmMessageBox(Lang.Default.LostTheConnectionToTheMeter,
+                              Lang.Default.Error);
+        frmMessageBox.ShowDialog();
+        blnFinishedReading = true;
+        return;
+      }
 
       int count2 = toInfo - fromInfo + 1;
       int firstFromInfo = fromInfo;
@@ -314,10 +326,10 @@ namespace LogView.PressureSensor
         updatedCount = Registers_Temp.Count;
         UpdateDataGrid = true;
 
-        // Reading stops when the batch's last entry equals its start (nothing or one entry found)
+        // Reading stops when the batch ends at or before its start (nothing or one entry found)
         // or reaches toInfo. Otherwise the next batch starts one past it: 1-16, 17-32, 33-48,
         // 49-50.
-        if (fromInfo == lastFoundInfoLog || toInfo == lastFoundInfoLog)
+        if (lastFoundInfoLog <= fromInfo || toInfo == lastFoundInfoLog)
         {
           blnFinishedReading = true;
           bDone = true;
@@ -355,8 +367,8 @@ namespace LogView.PressureSensor
     private void ReadSerialNo(ref bool bConnectionLost)
     {
       string SerialNo;
-      // A failed serial read sets bConnectionLost before the loop, so no log entries are
-      // requested.
+      // A failed serial read sets bConnectionLost, and ReadData then shows the lost-connection
+      // message and ends before any log entries are requested.
       bConnectionLost = !clsMain.ReadSerialNo(out SerialNo);
       m_ILDS.SerialNo.SetSerialNo(SerialNo);
     }
@@ -407,10 +419,14 @@ namespace LogView.PressureSensor
           if (Month > 0 && Day > 0)
           {
             DateTime dateTime = new DateTime(Year, Month, Day, Hour, Minute, Second);
-            InfoLogDataSet.RegistersRow row = this.Registers_Temp.NewRegistersRow();
-            row.Id = fromInfoLog + index;
-            row.Date = dateTime;
-            this.Registers_Temp.AddRegistersRow(row);
+            InfoLogDataSet.RegistersRow row;
+            lock (tempLock)
+            {
+              row = this.Registers_Temp.NewRegistersRow();
+              row.Id = fromInfoLog + index;
+              row.Date = dateTime;
+              this.Registers_Temp.AddRegistersRow(row);
+            }
             rowArray.Add(row);
           }
           else
@@ -464,13 +480,15 @@ namespace LogView.PressureSensor
         if (arrValues.Count > 0)
         {
 
-          m_ILDS.RegisterUnit[0][RegisterName1] = UnitId;
+          lock (tempLock)
+            m_ILDS.RegisterUnit[0][RegisterName1] = UnitId;
 
           for (byte i = 0; i < arrValues.Count; i++)
           {
             // Values are matched by position to this batch's rows, which are in the same order as
             // the date entries.
-            rowArray[i][RegisterName1] = arrValues[i];
+            lock (tempLock)
+              rowArray[i][RegisterName1] = arrValues[i];
           }
         }
       }
