@@ -17,6 +17,7 @@ namespace LogView.PressureSensor
     public partial class FrmIntervalLogger : UserControl
     {
         private LiveLogDataSet.RegistersDataTable Registers_Temp = new LiveLogDataSet.RegistersDataTable();
+        private readonly object registersTempLock = new object();
         private LiveLogDataSet m_LLDS = new LiveLogDataSet();
 
         private List<String> listRegisterName1;
@@ -128,9 +129,9 @@ namespace LogView.PressureSensor
                 return;
             }
 
-            // Readings must be 1 to 1440. Non-numeric text fails TryParse and leaves the count at
+            // Readings must be 1 to 9999. Non-numeric text fails TryParse and leaves the count at
             // 0, which the < 1 test rejects.
-            if (!(int.TryParse(mtbNumberOfReadings.Text, out m_nudNumberOfReadings) && m_nudNumberOfReadings <= 1440) || m_nudNumberOfReadings < 1)
+            if (!(int.TryParse(mtbNumberOfReadings.Text, out m_nudNumberOfReadings) && m_nudNumberOfReadings <= 9999) || m_nudNumberOfReadings < 1)
             {
                 return;
             }
@@ -220,9 +221,9 @@ namespace LogView.PressureSensor
 
         private void updateTimer_Tick(object sender, System.EventArgs e)
         {
-            // Also refresh on finish, so the row of the final reading is added before the timer
-            // stops.
-            if (blnUpdateDataGrid || blnFinishedReading)
+            // Also refresh on finish while a reading is not yet shown, so the row of the final
+            // reading is added before the timer stops.
+            if (blnUpdateDataGrid || (blnFinishedReading && Registers_Temp.Count > m_LLDS.Registers.Count))
             {
                 blnUpdateDataGrid = false;
                 UpdateData();
@@ -281,12 +282,14 @@ namespace LogView.PressureSensor
             //------------------------------------------
             if (m_LLDS.Registers.Count == 0)
             {
-                UpdateUnits();
+                lock (registersTempLock)
+                    UpdateUnits();
             }
 
             //------------------------------------------
             // Update data in DataGridView
             //------------------------------------------
+            lock (registersTempLock)
             if (Registers_Temp.Count > 0)
             {
                 LiveLogDataSet.RegistersRow dr = m_LLDS.Registers.NewRegistersRow();
@@ -424,8 +427,12 @@ namespace LogView.PressureSensor
             List<Double> m_Values = new List<double>();
             List<Byte> m_Units = new List<Byte>();
 
-            LiveLogDataSet.RegistersRow dr = Registers_Temp.NewRegistersRow();
-            Registers_Temp.AddRegistersRow(dr);
+            LiveLogDataSet.RegistersRow dr;
+            lock (registersTempLock)
+            {
+                dr = Registers_Temp.NewRegistersRow();
+                Registers_Temp.AddRegistersRow(dr);
+            }
 
 
             Progress++;
@@ -462,7 +469,8 @@ namespace LogView.PressureSensor
             DateTime currentTime = DateTime.Now;
             // Adds the local offset from UTC to the local time once more, so at UTC+2 a reading
             // taken at 14:00 local is stored as 16:00.
-            dr.Date = currentTime.Add(currentTime - currentTime.ToUniversalTime());
+            lock (registersTempLock)
+                dr.Date = currentTime.Add(currentTime - currentTime.ToUniversalTime());
 
             Progress++;
 
@@ -512,8 +520,11 @@ namespace LogView.PressureSensor
         private void PlaceIntoRow(LiveLogDataSet.RegistersRow dr, string RegisterName1, Templates.UCRegisterCheckBox.ERegisterType RegisterType, decimal registerValue, byte Unit)
         {
             // Overwritten on each reading, so the header shows the unit from the last reading.
-            m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
-            dr[RegisterName1] = clsUtils.GetRegisterValue((decimal)registerValue, Unit, RegisterType);
+            lock (registersTempLock)
+            {
+                m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
+                dr[RegisterName1] = clsUtils.GetRegisterValue((decimal)registerValue, Unit, RegisterType);
+            }
         }
 
         private void txt_LostFocus(object sender, RoutedEventArgs e)
