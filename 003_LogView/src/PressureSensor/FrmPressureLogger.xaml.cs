@@ -40,6 +40,7 @@ namespace LogView.PressureSensor
         private bool blnFinishedReading = false;
         private bool UpdateDataGrid = false;
         private int updatedCount = 0;
+        private readonly object registerTempLock = new object();
 
         public FrmPressureLogger()
         {
@@ -206,6 +207,7 @@ namespace LogView.PressureSensor
                 }
 
                 //update the new data
+                lock (registerTempLock)
                 for (int i = registern; i < updatedCount; i++)
                 {
                     // Keeps the index inside Register_Temp.
@@ -410,6 +412,7 @@ namespace LogView.PressureSensor
                 }
                 // The mask 00010000 is 16 (bit 4). When the bit is clear, the entry holds data and
                 // a row is added.
+                lock (registerTempLock)
                 if ((bInfo & Convert.ToInt32("00010000",2)) == 0)
                 {
                     logIsEmpty = false;
