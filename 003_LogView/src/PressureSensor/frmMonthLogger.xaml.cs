@@ -43,6 +43,7 @@ namespace LogView.PressureSensor
         private List<UCRegisterCheckBox.ERegisterType> listRegisterType;
 
         MonthLogDataSet.RegisterDataTable Registers_Temp = new MonthLogDataSet.RegisterDataTable();
+        private readonly object registersTempLock = new object();
         MonthLogDataSet m_MLDS = new MonthLogDataSet();
 
         #region exception handling
@@ -169,6 +170,9 @@ namespace LogView.PressureSensor
                 return;
             }
 
+            if (cmbFrom.SelectedValue == null || cmbTo.SelectedValue == null)
+                return;
+
             // InitializeData replaces the current DataSet, so the user is offered a save first;
             // the button is disabled so the old data is not offered again.
             if (btnSave.IsEnabled)
@@ -273,8 +277,10 @@ namespace LogView.PressureSensor
                 // Units are stored while reading, so headers get their units once the first batch
                 // is there, before any row is shown.
                 if (updatedCount_1 == 0)
-                    UpdateUnits();
+                    lock (registersTempLock)
+                        UpdateUnits();
 
+                lock (registersTempLock)
                 for (int i = updatedCount_1; i < updatedCount; i++)
                 {
                     if (Registers_Temp.Count > i)
@@ -387,9 +393,16 @@ namespace LogView.PressureSensor
             bConnectionLost = false;
             Progress = 0;
 
-            // A failed serial number read sets bConnectionLost, so the month loop below is
-            // skipped.
+            // A failed serial number read sets bConnectionLost, shows the lost-connection message
+            // and ends the read before the month loop below.
             ReadSerialNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                FrmMessageBox fmb = new FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+                fmb.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             // E.g. months 5 to 12 give 8, which becomes the progress maximum.
             var NumberOfMonths = (lastMonth - firstMonth1 + 1);
@@ -482,6 +495,8 @@ namespace LogView.PressureSensor
             // continues from the month after it.
             lastFoundMonth = fromMonth;
             lastFoundMonth += (ushort)(registers.Count - 1);
+            if (registers.Count == 0)
+                bDone = true;
 
             if (b)
             {
@@ -503,10 +518,13 @@ namespace LogView.PressureSensor
                     {
                         DateTime dt = new DateTime(year, month, day);
 
-                        row = Registers_Temp.NewRegisterRow();
-                        row.Id = fromMonth + i;
-                        row.Date = dt;
-                        Registers_Temp.AddRegisterRow(row);
+                        lock (registersTempLock)
+                        {
+                            row = Registers_Temp.NewRegisterRow();
+                            row.Id = fromMonth + i;
+                            row.Date = dt;
+                            Registers_Temp.AddRegisterRow(row);
+                        }
                         rowArray.Add(row);
                     }
                     else
@@ -563,7 +581,8 @@ namespace LogView.PressureSensor
                 {
                     // The status byte returned with a register is stored as its unit code and
                     // later turned into the header unit.
-                    m_MLDS.RegisterUnit[0][RegisterName1] = status;
+                    lock (registersTempLock)
+                        m_MLDS.RegisterUnit[0][RegisterName1] = status;
 
                     for (byte i = 0; i < registers.Count; i++)
                     {
@@ -572,7 +591,8 @@ namespace LogView.PressureSensor
 
                         decimal Value = (decimal)registers[i];
 
-                        rr[RegisterName1] = clsUtils.GetRegisterValue(Value, status, RegisterType);
+                        lock (registersTempLock)
+                            rr[RegisterName1] = clsUtils.GetRegisterValue(Value, status, RegisterType);
                     }
                 }
             }
