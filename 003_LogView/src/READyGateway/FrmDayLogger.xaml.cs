@@ -23,6 +23,7 @@ namespace LogView.READyGateway
         List<UCRegisterCheckBox.ERegisterType> listRegisterType;
 
         public DayLogDataSet.RegisterDataTable Registers_Temp = new DayLogDataSet.RegisterDataTable();
+        private readonly object registersTempLock = new object();
 
         public DayLogDataSet m_DLDS = new DayLogDataSet();
         bool bConnectionLost = false;
@@ -161,8 +162,8 @@ namespace LogView.READyGateway
             // Both dates become day offsets back from today, so the later date gives the smaller
             // number. The swap keeps day1 <= day2 whichever picker holds the later date. The
             // pickers limit offsets to 1..460, which fits the ushort casts in ReadData.
-            day1 = Math.Abs(((TimeSpan)(DateTime.Today - dtpFrom.SelectedDate)).Days);
-            day2 = Math.Abs(((TimeSpan)(DateTime.Today - dtpTo.SelectedDate)).Days);
+            day1 = Math.Abs(((TimeSpan)(DateTime.Today - (dtpFrom.SelectedDate ?? DisplayDateEnd))).Days);
+            day2 = Math.Abs(((TimeSpan)(DateTime.Today - (dtpTo.SelectedDate ?? DisplayDateEnd))).Days);
             if (day1 > day2)
             {
                 int temp = day1;
@@ -243,9 +244,11 @@ namespace LogView.READyGateway
                 // from the start.
                 if (dataTableCount == 0)
                 {
-                    UpdateUnits();
+                    lock (registersTempLock)
+                        UpdateUnits();
                 }
                 
+                lock (registersTempLock)
                 for (int i = dataTableCount; i < updatedCount; i++)
                 {
                     if (Registers_Temp.Count > i)
@@ -359,9 +362,19 @@ namespace LogView.READyGateway
             bConnectionLost = false;
             Progress = 0;
 
-            // A failed serial number read sets bConnectionLost, which skips the loop before any
-            // day is read.
+            // A failed serial number read sets bConnectionLost, which shows the lost-connection
+            // message and ends the read before any day is read.
             ReadSerialNo(ref bConnectionLost);
+
+            if (bConnectionLost)
+            {
+                FrmMessageBox dlg = new FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+                dlg.ShowDialog();
+
+                blnFinishedReading = true;
+
+                return;
+            }
 
             int nrOfDays = day2 - day1 + 1;
             int tempDay = day1;
@@ -447,7 +460,7 @@ namespace LogView.READyGateway
             bool ret = clsMain.GetHistDayData(clsMain.enumDestinationAddress.Meter, (ushort)1003, fromDay, cntDays, dataArray, out unitAndDecimal, out info);
             cntDays = (byte)dataArray.Count;
             lastFoundDay = fromDay;
-            lastFoundDay += (ushort)(dataArray.Count - 1);
+            lastFoundDay += (ushort)Math.Max(0, dataArray.Count - 1);
             if (ret)
             {
                 for (int i = 0; i < cntDays; i++)
@@ -463,11 +476,14 @@ namespace LogView.READyGateway
 
                         dateCell = new DateTime(year, month, day);
 
-                        newRegisterRow = Registers_Temp.NewRegisterRow();
-                        newRegisterRow.Id = fromDay + i;
-                        newRegisterRow.Date = dateCell;
+                        lock (registersTempLock)
+                        {
+                            newRegisterRow = Registers_Temp.NewRegisterRow();
+                            newRegisterRow.Id = fromDay + i;
+                            newRegisterRow.Date = dateCell;
 
-                        Registers_Temp.AddRegisterRow(newRegisterRow);
+                            Registers_Temp.AddRegisterRow(newRegisterRow);
+                        }
                         rowArray.Add(newRegisterRow);
                     }
                     else
@@ -534,7 +550,8 @@ namespace LogView.READyGateway
                 {
                     // The single RegisterUnit row holds one unit byte per register. Each chunk
                     // overwrites it with the latest one read.
-                    m_DLDS.RegisterUnit[0][RegisterName1] = unittAndDecimal;
+                    lock (registersTempLock)
+                        m_DLDS.RegisterUnit[0][RegisterName1] = unittAndDecimal;
 
                     for (byte i = 0; i < dataArray.Count; i++)
                     {
@@ -542,7 +559,8 @@ namespace LogView.READyGateway
                         // rowArray.Count, so value i belongs to row i.
                         DayLogDataSet.RegisterRow row = rowArray[i];
                         decimal regValue = (decimal)dataArray[i];
-                        row[RegisterName1] = clsUtils.GetRegisterValue(regValue, unittAndDecimal, RegisterType);
+                        lock (registersTempLock)
+                            row[RegisterName1] = clsUtils.GetRegisterValue(regValue, unittAndDecimal, RegisterType);
                     }
                 }
             }
