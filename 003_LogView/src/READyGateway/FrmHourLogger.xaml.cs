@@ -47,6 +47,7 @@ namespace LogView.READyGateway
 
         bool UpdateDataGrid = false;
         int updatedCount = 0;
+        private readonly object dataLock = new object();
 
         #endregion Variables
 
@@ -173,6 +174,11 @@ namespace LogView.READyGateway
                 return;
             }
 
+            if (cmbFrom.SelectedValue == null || cmbTo.SelectedValue == null)
+            {
+                return;
+            }
+
             // Save is enabled only while read or loaded data exists. The user gets a chance to
             // save it before the tables are replaced.
             if (btnSave.IsEnabled == true)
@@ -280,6 +286,7 @@ namespace LogView.READyGateway
             int UIDataRows = m_HLDS.Register.Count;
             // Only rows beyond those already shown are copied. A row is copied only once it exists
             // in Registers_Temp.
+            lock (dataLock)
             if (updatedCount > UIDataRows)
             {
                 // Units are applied to the headers once, before the first row, when the unit row
@@ -418,6 +425,15 @@ namespace LogView.READyGateway
             // to read the serial number in subsequent read.
             ReadSerialNo(ref bConnectionLost);
 
+            if (bConnectionLost)
+            {
+                FrmMessageBox frmMessage = new FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+                frmMessage.ShowDialog();
+
+                blnFinishedReading = true;
+                return;
+            }
+
             int numberOfHours = endHour - fromHour + 1;
             int loopBeginningHour = fromHour;
             ProgressMax = (numberOfHours);
@@ -528,7 +544,7 @@ namespace LogView.READyGateway
             lastFoundHour = fromHour;
             // This is the last hour of the block if every date turns out nonzero. For example,
             // fromHour 10 with 16 values gives 25.
-            lastFoundHour = (ushort)(lastFoundHour + ((ushort)(listDateTime.Count - 1)));
+            lastFoundHour = (ushort)(lastFoundHour + ((ushort)Math.Max(0, listDateTime.Count - 1)));
 
             if (getHistHourDataResult)
             {
@@ -557,12 +573,15 @@ namespace LogView.READyGateway
                         DateTime dateTime = new DateTime(iYear, iMonth, iDay, iHour, iMinutes, iSeconds);
 
                         
-                        HourLogDataSet.RegisterRow hourLogRow = Registers_Temp.NewRegisterRow();
-                        // The Id is the meter hour number, not the position in the table.
-                        hourLogRow.Id = fromHour + i;
-                        hourLogRow.Date = dateTime;
-                        Registers_Temp.AddRegisterRow(hourLogRow);
-                        rowArray.Add(hourLogRow);
+                        lock (dataLock)
+                        {
+                            HourLogDataSet.RegisterRow hourLogRow = Registers_Temp.NewRegisterRow();
+                            // The Id is the meter hour number, not the position in the table.
+                            hourLogRow.Id = fromHour + i;
+                            hourLogRow.Date = dateTime;
+                            Registers_Temp.AddRegisterRow(hourLogRow);
+                            rowArray.Add(hourLogRow);
+                        }
                     }
                     else
                     {
@@ -641,6 +660,7 @@ namespace LogView.READyGateway
 
             if (getHistHourDataResult)
             {
+                lock (dataLock)
                 if (tempLD.Count > 0)
                 {
                     // There is only one unit row. Each block overwrites the unit with the latest
