@@ -34,6 +34,7 @@ namespace LogView.READyGateway
 		private bool blnFinishedReading = false;	// to record if we have finished reading
 		private bool UpdateDataGrid = false;		// to record if we need to update DataGrid
         private int updatedCount = 0;				// to record the number of records updated in m_ILDS
+        private readonly object registerTempLock = new object();	// guards Register_Temp and RegisterUnit between reader and UI
 
         public FrmInfoLogger()
 		{
@@ -176,15 +177,23 @@ namespace LogView.READyGateway
                 // shows them.
                 if (temp == 0)
                 {
-                    this.UpdateUnits();
+                    lock (this.registerTempLock)
+                    {
+                        this.UpdateUnits();
+                    }
                 }
 
                 for (int i = temp; i < this.updatedCount; i++)
 				{
-                    if (Register_Temp.Count > i)
+                    object[] items = null;
+                    lock (this.registerTempLock)
+                    {
+                        if (Register_Temp.Count > i) items = this.Register_Temp[i].ItemArray;
+                    }
+                    if (items != null)
                     {
                         InfoLogDataSet.RegisterRow r = this.m_ILDS.Register.NewRegisterRow();
-                        r.ItemArray = this.Register_Temp[i].ItemArray;
+                        r.ItemArray = items;
                         // Info and GatewayInfo codes are turned into display text as each row is
                         // copied.
                         r.Info = clsUtils.MAG8000Info(r.Info);
@@ -283,6 +292,13 @@ namespace LogView.READyGateway
 			this.bConnectionLost = false;
 			this.Progress = 0;
 			this.ReadSerialNo(ref this.bConnectionLost);
+			if (this.bConnectionLost)
+			{
+				FrmMessageBox w = new FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+				w.ShowDialog();
+				this.blnFinishedReading = true;
+				return;
+			}
 			int count = (int)(endInfo - fromInfo + 1);
 			int start = (int)fromInfo;
 			this.ProgressMax = count;
@@ -337,8 +353,8 @@ namespace LogView.READyGateway
         void ReadSerialNo(ref bool bConnectionLost)
         {
             string temp;
-            // This writes the field through ref, and a failed serial read stops the loop before
-            // any block is read.
+            // This writes the field through ref, and a failed serial read ends the read with the
+            // lost-connection message before any block is read.
             bConnectionLost = (!clsMain.ReadSerialNo(clsMain.enumDestinationAddress.Meter, out temp));
             m_ILDS.SerialNo.SetSerialNo(temp);
         }
@@ -358,6 +374,7 @@ namespace LogView.READyGateway
 			// The last entry read is fromInfo + count - 1, so a block of 16 from entry 17 ends at
 			// 32.
 			lastFoundInfo += (ushort)(theData.Count - 1);	//+1-1=0 max 15
+			if (theData.Count == 0) bDone = true;
 			if (flag)
 			{
 				for (int i = 0; i < numberOfInfos; i++)
@@ -373,10 +390,14 @@ namespace LogView.READyGateway
 						int month = ((Convert.ToInt32(tempdouble) % 10000) / 100);
 						int day = Convert.ToInt32(tempdouble) % 100;
 						DateTime Date = new DateTime(year, month, day);
-						InfoLogDataSet.RegisterRow r = this.Register_Temp.NewRegisterRow();
-						r.Id = (int)fromInfo + i;
-						r.Date = Date;
-						this.Register_Temp.AddRegisterRow(r);
+						InfoLogDataSet.RegisterRow r;
+						lock (this.registerTempLock)
+						{
+							r = this.Register_Temp.NewRegisterRow();
+							r.Id = (int)fromInfo + i;
+							r.Date = Date;
+							this.Register_Temp.AddRegisterRow(r);
+						}
 						rowArray.Add(r);
 					}
 					else //filled with zeros
@@ -436,12 +457,18 @@ namespace LogView.READyGateway
 				{
 					// The unit is kept in the single RegisterUnit row that InitializeData creates,
 					// and it becomes the header suffix.
-					this.m_ILDS.RegisterUnit[0][RegisterName1] = dataSetUnit;
+					lock (this.registerTempLock)
+					{
+						this.m_ILDS.RegisterUnit[0][RegisterName1] = dataSetUnit;
+					}
 					for (byte i = 0; i < theData.Count; i++)
 					{
 						// Values are written to rows by position, so the reply must hold no more
 						// values than rowArray has rows.
-						rowArray[(int)i][RegisterName1] = theData[(int)i];
+						lock (this.registerTempLock)
+						{
+							rowArray[(int)i][RegisterName1] = theData[(int)i];
+						}
 					}
 				}
 			}
