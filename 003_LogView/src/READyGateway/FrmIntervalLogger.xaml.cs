@@ -19,6 +19,7 @@ namespace LogView.READyGateway
     public partial class FrmIntervalLogger : UserControl
     {
         private LiveLogDataSet.RegisterDataTable Registers_Temp = new LiveLogDataSet.RegisterDataTable();
+        private readonly object registersTempLock = new object();
         private LiveLogDataSet m_LLDS = new LiveLogDataSet();
 
         private List<string> headerListWithUnits = new List<string>();
@@ -168,7 +169,7 @@ namespace LogView.READyGateway
             //(This is done to prevent the crash in the case of a single character input)
 
             //Check the number of readings
-            if (!int.TryParse(mtbNumberOfReadings.Text, out m_nudNumberOfReadings) || m_nudNumberOfReadings > 1440 || m_nudNumberOfReadings < 1) return;
+            if (!int.TryParse(mtbNumberOfReadings.Text, out m_nudNumberOfReadings) || m_nudNumberOfReadings > 9999 || m_nudNumberOfReadings < 1) return;
 
             //Check the interval text
             if (!int.TryParse(mtbInterval.Text, out m_nudInterval) || m_nudInterval > 1440 || m_nudInterval < 1) return;
@@ -251,9 +252,9 @@ namespace LogView.READyGateway
         /// </summary>
         private void updateTimer_Tick(object sender, EventArgs e)
         {
-            // One last copy runs when finished, so the final reading reaches the grid before the
-            // timers stop.
-            if (blnUpdateDataGrid || blnFinishedReading)
+            // One last copy runs when finished with a reading not yet shown, so the final reading
+            // reaches the grid before the timers stop.
+            if (blnUpdateDataGrid || (blnFinishedReading && Registers_Temp.Count > m_LLDS.Register.Count))
             {
                 blnUpdateDataGrid = false;
                 UpdateData();
@@ -313,9 +314,11 @@ namespace LogView.READyGateway
             // the unit row, so the headers get their units now.
             if (m_LLDS.Register.Count == 0)
             {
-                UpdateUnits();
+                lock (registersTempLock)
+                    UpdateUnits();
             }
 
+            lock (registersTempLock)
             if (Registers_Temp.Count > 0)
             {
                 LiveLogDataSet.RegisterRow RegisterRow = m_LLDS.Register.NewRegisterRow();
@@ -461,8 +464,12 @@ namespace LogView.READyGateway
             string sErrorMessage = "";
 
             //Add a new row into the datatable
-            LiveLogDataSet.RegisterRow RegisterRow = Registers_Temp.NewRegisterRow();
-            Registers_Temp.AddRegisterRow(RegisterRow);
+            LiveLogDataSet.RegisterRow RegisterRow;
+            lock (registersTempLock)
+            {
+                RegisterRow = Registers_Temp.NewRegisterRow();
+                Registers_Temp.AddRegisterRow(RegisterRow);
+            }
             Progress++;
 
             bool Ack = true;
@@ -481,7 +488,8 @@ namespace LogView.READyGateway
             DateTime now = System.DateTime.Now;
             // Local time is shifted once more by the UTC offset before storing. At UTC+2, a
             // reading taken at 10:00 local is stored as 12:00.
-            RegisterRow.Date = now.Add(now - now.ToUniversalTime()); //Add the timezone difference so that the sorting get right
+            lock (registersTempLock)
+                RegisterRow.Date = now.Add(now - now.ToUniversalTime()); //Add the timezone difference so that the sorting get right
 
             Progress++;
 
@@ -538,8 +546,11 @@ namespace LogView.READyGateway
         private void PlaceIntoRow(LiveLogDataSet.RegisterRow dr, string RegisterName1, Templates.UCRegisterCheckBox.ERegisterType RegisterType, decimal registerValue, byte Unit)
         {
             // Each read overwrites the single unit row with its register's latest unit.
-            m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
-            dr[RegisterName1] = clsUtils.GetRegisterValue(registerValue, Unit, RegisterType); 
+            lock (registersTempLock)
+            {
+                m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
+                dr[RegisterName1] = clsUtils.GetRegisterValue(registerValue, Unit, RegisterType); 
+            }
         }
 
         /// <summary>
