@@ -23,6 +23,7 @@ namespace LogView.READyGateway
         /// UpdateData, so the bound grid table is only changed from the UI thread.
         /// </summary>
         private MonthLogDataSet.RegisterDataTable Registers_Temp = new MonthLogDataSet.RegisterDataTable();
+        private readonly object registersTempLock = new object();
         private MonthLogDataSet m_MLDS = new MonthLogDataSet();
 
         /// <summary>
@@ -168,6 +169,11 @@ namespace LogView.READyGateway
             }
             else
             {
+                if (cmbFrom.SelectedValue == null || cmbTo.SelectedValue == null)
+                {
+                    return;
+                }
+
                 //  Let the user save the data before he continues
                 if (btnSave.IsEnabled)
                 {
@@ -251,6 +257,8 @@ namespace LogView.READyGateway
             int oldRowCount = m_MLDS.Register.Count;
             if (updatedCount > oldRowCount)
             {
+                lock (registersTempLock)
+                {
                 // Units are filled in by the reads, so headers get their units just before the
                 // first row appears.
                 if (oldRowCount == 0)
@@ -273,6 +281,7 @@ namespace LogView.READyGateway
                             UpdateUCData();
                         }
                     }
+                }
                 }
                 ucData.SerialNo = m_MLDS.SerialNo.GetSerialNo();
             }
@@ -379,6 +388,14 @@ namespace LogView.READyGateway
             Progress = 0;
 
             ReadSerialNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                FrmMessageBox fSerial = new FrmMessageBox(Language.Default.LostTheConnectionToTheMeter,
+                    Language.Default.Error);
+                fSerial.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             //  Compute progress bar max value
             int monthsCount = endMonth - startMonth + 1;
@@ -457,7 +474,7 @@ namespace LogView.READyGateway
             // Uses the number of values actually returned, which can be fewer than requested.
             numberOfMonth = (byte)Values.Count;
             lastFoundMonth = fromMonth;
-            lastFoundMonth += (ushort)(Values.Count - 1);
+            lastFoundMonth += (ushort)Math.Max(0, Values.Count - 1);
 
             if (bSuccessfull)
             {
@@ -474,6 +491,8 @@ namespace LogView.READyGateway
                         int month = (Convert.ToInt32(d) % 10000) / 100;
                         int day = Convert.ToInt32(d) % 100;
                         DateTime Timestamp = new DateTime(year, month, day);
+                        lock (registersTempLock)
+                        {
                         MonthLogDataSet.RegisterRow NewRow = Registers_Temp.NewRegisterRow();
                         // Id is the month offset, the same value as in the month lists.
                         NewRow.Id = fromMonth + i;
@@ -482,6 +501,7 @@ namespace LogView.READyGateway
 
                         //  Save a row for the columns
                         rowArray.Add(NewRow);
+                        }
                     }
                     else
                     {
@@ -543,14 +563,20 @@ namespace LogView.READyGateway
                 if (Values.Count > 0)
                 {
                     //  Save a register for telling which registers are in use
-                    m_MLDS.RegisterUnit[0][RegisterName1] = Unit;
+                    lock (registersTempLock)
+                    {
+                        m_MLDS.RegisterUnit[0][RegisterName1] = Unit;
+                    }
 
                     // Each value goes to the row at the same position in the chunk.
                     for (byte l = 0; l < Values.Count; l++)
                     {
                         MonthLogDataSet.RegisterRow row = rowArray[l];
                         decimal d = Convert.ToDecimal(Values[l]);
-                        row[RegisterName1] = clsUtils.GetRegisterValue(d, Unit, RegisterType);
+                        lock (registersTempLock)
+                        {
+                            row[RegisterName1] = clsUtils.GetRegisterValue(d, Unit, RegisterType);
+                        }
                     }
                 }
             }
