@@ -29,6 +29,7 @@ namespace LogView
         private eKMPLoggerType loggerType;
 
         private KMPLoggerDataSet.RegisterDataTable Registers_Temp = new KMPLoggerDataSet.RegisterDataTable();
+        private readonly object registersTempLock = new object();
         private KMPLoggerDataSet m_KLDS = new KMPLoggerDataSet();
         private bool bConnectionLost = false;
 
@@ -233,8 +234,10 @@ namespace LogView
             {
                 if (i == 0)
                 {
-                    UpdateUnits();
+                    lock (registersTempLock)
+                        UpdateUnits();
                 }
+                lock (registersTempLock)
                 for (int c = i; c < updatedCount; c++)
                 {
                     if (Registers_Temp.Count > c)
@@ -391,6 +394,8 @@ namespace LogView
             }
 
             lastFoundRecord = (ushort)(fromRecord + dateArray.Count - 1);
+            if (dateArray.Count == 0)
+                bDone = true;
             for (int i = 0; i < dateArray.Count && !bDone; i++)
             {
                 // A zero date marks the end of the log: only the rows before it are read.
@@ -403,10 +408,14 @@ namespace LogView
                 {
                     int date = Convert.ToInt32(dateArray[i]);
                     int time = (i < timeArray.Count) ? Convert.ToInt32(timeArray[i]) : 0;
-                    KMPLoggerDataSet.RegisterRow row = Registers_Temp.NewRegisterRow();
-                    row.Id = fromRecord + i;
-                    row.Date = new DateTime(2000 + date / 10000, date % 10000 / 100, date % 100, time / 10000, time % 10000 / 100, time % 100);
-                    Registers_Temp.AddRegisterRow(row);
+                    KMPLoggerDataSet.RegisterRow row;
+                    lock (registersTempLock)
+                    {
+                        row = Registers_Temp.NewRegisterRow();
+                        row.Id = fromRecord + i;
+                        row.Date = new DateTime(2000 + date / 10000, date % 10000 / 100, date % 100, time / 10000, time % 10000 / 100, time % 100);
+                        Registers_Temp.AddRegisterRow(row);
+                    }
                     rowArray.Add(row);
                 }
             }
@@ -426,10 +435,12 @@ namespace LogView
                 List<double> values = new List<double>();
                 if (GetHistData(listRegisterId[r], fromRecord, (byte)rowArray.Count, values, out unit, out error))
                 {
-                    m_KLDS.RegisterUnit[0][listRegisterName1[r]] = unit;
+                    lock (registersTempLock)
+                        m_KLDS.RegisterUnit[0][listRegisterName1[r]] = unit;
                     for (int i = 0; i < values.Count && i < rowArray.Count; i++)
                     {
-                        rowArray[i][listRegisterName1[r]] = values[i];
+                        lock (registersTempLock)
+                            rowArray[i][listRegisterName1[r]] = values[i];
                     }
                 }
                 else
