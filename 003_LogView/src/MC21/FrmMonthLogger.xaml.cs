@@ -34,6 +34,7 @@ namespace LogView.MC21
         private bool blnFinishedReading = false;
         private bool UpdateDataGrid = false;
         private int updatedCount = 0;
+        private readonly object registersTempLock = new object();
 
         public FrmMonthLogger()
         {
@@ -185,6 +186,9 @@ namespace LogView.MC21
             }
             else
             {
+                if (cmbFrom.SelectedValue == null || cmbTo.SelectedValue == null)
+                    return;
+
                 if (btnSave.IsEnabled == true)
                 {
                     btnSave.IsEnabled = false;
@@ -270,6 +274,7 @@ namespace LogView.MC21
         private void UpdateData()
         {
             int m_MLDS_count = m_MLDS.Register.Count;
+            lock (registersTempLock)
             if (updatedCount > m_MLDS_count)
             {
                 // Units are put into the headers before the first row is copied, so the grid built
@@ -407,6 +412,13 @@ namespace LogView.MC21
 
             /* 1. Read serial number */
             ReadSerialNo(ref this.bConnectionLost);
+            if (bConnectionLost)
+            {
+                FrmMessageBox mb = new FrmMessageBox(Language.Default.LostTheConnectionToTheMeter, Language.Default.Error);
+                mb.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             // to calculate progress
             int nMonths = endMonth - fromMonth + 1;
@@ -486,7 +498,7 @@ namespace LogView.MC21
             nMonths = (byte)doubleArray.Count;
 
             lastFoundMonth = fromMonth;
-            lastFoundMonth += (ushort)(doubleArray.Count - 1);
+            lastFoundMonth += (ushort)Math.Max(doubleArray.Count - 1, 0);
 
             if (success)
             {
@@ -506,13 +518,17 @@ namespace LogView.MC21
                         int day = (Convert.ToInt32(value) % 100);
 
                         DateTime d = new DateTime(year, month, day);
-                        MonthLogDataSet.RegisterRow row = Registers_Temp.NewRegisterRow();                       
-                        // Id is the month offset counted back from the current month, the same
-                        // number used as the combo box Value.
-                        row.Id = fromMonth + i;
-                        row.Date = d;
+                        MonthLogDataSet.RegisterRow row;
+                        lock (registersTempLock)
+                        {
+                            row = Registers_Temp.NewRegisterRow();                       
+                            // Id is the month offset counted back from the current month, the same
+                            // number used as the combo box Value.
+                            row.Id = fromMonth + i;
+                            row.Date = d;
 
-                        Registers_Temp.AddRegisterRow(row);
+                            Registers_Temp.AddRegisterRow(row);
+                        }
 
                         rowArray.Add(row);
                     }
@@ -565,6 +581,7 @@ namespace LogView.MC21
 
             if (success)
             {
+                lock (registersTempLock)
                 if (doubleArray.Count > 0)
                 {
                     // One unit is kept per register, taken from this reply, for all months in it.
