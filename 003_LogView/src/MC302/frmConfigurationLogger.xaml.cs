@@ -31,6 +31,7 @@ namespace LogView.MC302
         private bool blnFinishedReading = false;
         private bool UpdateDataGrid = false;
         private int updatedCount = 0;
+        private readonly object registersTempLock = new object();
         #endregion
 
         #region Constructor, LocalizeMe and UserControl_Loaded
@@ -189,6 +190,7 @@ namespace LogView.MC302
             // Only the rows between those already shown and updatedCount are copied, as new rows
             // with the same ItemArray, into the bound table.
             int currentCount = m_CLDS.Register.Count;
+            lock (registersTempLock)
             if (updatedCount > currentCount)
             {
                 // Units are filled in before the first rows are shown. The unit bytes are written
@@ -301,6 +303,14 @@ namespace LogView.MC302
 
             //Read the serial number of the meter
             ReadSerialNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                FrmMessageBox frmMessageBox = new FrmMessageBox(Common.Language.Language.Default.LostTheConnectionToTheMeter,
+                    Common.Language.Language.Default.Error);
+                frmMessageBox.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             //Calculate and set ProgressMax
             int max = ((to - from) + 1);
@@ -381,7 +391,7 @@ namespace LogView.MC302
             lastFoundConfigurationLog = fromConfigurationLog;
             // The last log found is from + count - 1. For example, 16 values from log 1 give 16,
             // and 9 values from log 17 give 25.
-            lastFoundConfigurationLog = (UInt16)(lastFoundConfigurationLog + ((UInt16)DataReceived.Count - 1));
+            lastFoundConfigurationLog = (UInt16)(lastFoundConfigurationLog + Math.Max((UInt16)DataReceived.Count - 1, 0));
 
             if (bRetVal)
             {
@@ -398,10 +408,14 @@ namespace LogView.MC302
                         int day = Convert.ToInt32(yearMonthDay) % 100;
                         DateTime date = new DateTime(year, month, day);
 
-                        ConfigurationLogDataSet.RegisterRow Row = Registers_Temp.NewRegisterRow();
-                        Row.Id = (UInt16)(fromConfigurationLog + i);
-                        Row.Date = date;
-                        Registers_Temp.AddRegisterRow(Row);
+                        ConfigurationLogDataSet.RegisterRow Row;
+                        lock (registersTempLock)
+                        {
+                            Row = Registers_Temp.NewRegisterRow();
+                            Row.Id = (UInt16)(fromConfigurationLog + i);
+                            Row.Date = date;
+                            Registers_Temp.AddRegisterRow(Row);
+                        }
                         rowArray.Add(Row);
                     }
                     else
@@ -454,6 +468,7 @@ namespace LogView.MC302
             if (bRetVal)
             {
                 //the number of values read
+                lock (registersTempLock)
                 if (DataReceived.Count > 0)
                 {
                     // The decimals returned here are stored as the unit byte that UpdateUnits
@@ -472,6 +487,7 @@ namespace LogView.MC302
                     List<decimal> id = new List<decimal>();
                     bRetVal = clsMain.GetHistConfigData(168, fromConfigurationLog, (byte)numberOfConfigurationLogs, id, out decimals, out answer);
 
+                    lock (registersTempLock)
                     if (bRetVal)
                     {
                         m_CLDS.RegisterUnit[0][RegisterName1] = decimals;
