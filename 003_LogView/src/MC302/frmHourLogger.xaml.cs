@@ -39,6 +39,7 @@ namespace LogView.MC302
         private bool blnFinishedReading = false;
         private bool UpdateDataGrid = false;
         private int updatedCount = 0;
+        private readonly object registersTempLock = new object();
 
         #endregion Private Variables
 
@@ -150,6 +151,9 @@ namespace LogView.MC302
                 return;
             }
 
+            if (cmbFrom.SelectedValue == null || cmbTo.SelectedValue == null)
+                return;
+
             if (this.btnSave.IsEnabled)
             {    
                 this.btnSave.IsEnabled = false;
@@ -250,6 +254,7 @@ namespace LogView.MC302
             // ReadData fills Registers_Temp on the background thread. Only rows from the grid's
             // current count up to updatedCount are copied here, on the UI thread.
             int prevCount = this.m_HLDS.Register.Count;
+            lock (registersTempLock)
             if (this.updatedCount > prevCount)
             {
                 //Update the units
@@ -403,6 +408,14 @@ namespace LogView.MC302
             this.bConnectionLost = false;
             this.Progress = 0;
             this.ReadSerialNo(ref this.bConnectionLost);
+            if (this.bConnectionLost)
+            {
+                FrmMessageBox m = new FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+                m.ShowDialog();
+
+                this.blnFinishedReading = true;
+                return;
+            }
             int numberOfHours = lastHour - firstHour + 1;
             int startingHour = firstHour;
             this.ProgressMax = numberOfHours;
@@ -546,7 +559,7 @@ namespace LogView.MC302
             lastFoundHour = fromHour;
             // This points at the last hour returned. The next request starts one past it. Example:
             // fromHour 17 with 16 dates gives 32.
-            lastFoundHour = (UInt16)(lastFoundHour + (UInt16)(dateList.Count -1));
+            lastFoundHour = (UInt16)(lastFoundHour + (UInt16)Math.Max(dateList.Count -1, 0));
             if (bRetVal)
             {
                 for (int i = 0; i < numberOfHours; i++)
@@ -575,10 +588,13 @@ namespace LogView.MC302
                                                       min,
                                                       sec);
 
-                        row = Registers_Temp.NewRegisterRow();
-                        row.Id = fromHour + i;
-                        row.Date = date2;
-                        Registers_Temp.AddRegisterRow(row);
+                        lock (registersTempLock)
+                        {
+                            row = Registers_Temp.NewRegisterRow();
+                            row.Id = fromHour + i;
+                            row.Date = date2;
+                            Registers_Temp.AddRegisterRow(row);
+                        }
                         rowArray.Add(row);
                     }
                     else
@@ -630,6 +646,7 @@ namespace LogView.MC302
             bool bRetVal = clsMain.GetHistHourData(RegisterId, fromHour, (byte)numberOfHours, values, out unit, out errMsg);
             if (bRetVal)
             {
+                lock (registersTempLock)
                 if (values.Count > 0)
                 {
                     // All units are kept in row 0 of RegisterUnit, which InitializeData creates.
