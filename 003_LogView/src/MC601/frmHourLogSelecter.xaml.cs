@@ -19,10 +19,11 @@ namespace LogView.MC601
     public partial class FrmHourLogSelecter : UserControl
     {
         /// <summary>
-        /// Filled by the reader thread. m_DLDS is the set bound to the grid and is only changed on
-        /// the UI thread.
+        /// Filled by the reader thread. m_DLDS.Registers is the table bound to the grid and is only
+        /// changed on the UI thread.
         /// </summary>
         public HourLogDataSet.RegistersDataTable Registers_Temp = new HourLogDataSet.RegistersDataTable();
+        private readonly object tempLock = new object();
         public HourLogDataSet m_DLDS = new HourLogDataSet();
 
         private bool bConnectionLost = false;
@@ -376,8 +377,8 @@ namespace LogView.MC601
 
                 #region Date
                 // Both pickers get a date in btnUpdate_Click before Read is enabled.
-                this.day_From = dtpFrom.SelectedDate.Value;
-                this.day___To = dtpTo.SelectedDate.Value;
+                this.day_From = dtpFrom.SelectedDate ?? DisplayDateEnd;
+                this.day___To = dtpTo.SelectedDate ?? DisplayDateEnd;
                 if (day_From > day___To)
                 {
                     DateTime tempDay = day_From;
@@ -465,6 +466,7 @@ namespace LogView.MC601
         private void UpdateData()
         {
             int count = m_DLDS.Registers.Count;
+            lock (tempLock)
             if (updatedCount > count)
             {
                 // Units are first known once the reader has stored the data types in
@@ -587,6 +589,13 @@ namespace LogView.MC601
             bConnectionLost = false;
             Progress = 0;
             ReadCustomerNo(ref bConnectionLost);
+            if (bConnectionLost)
+            {
+                FrmMessageBox box = new FrmMessageBox(Language.Language.Default.LostTheConnectionToTheMeter, Language.Language.Default.Error);
+                box.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             TimeSpan t = this.day___To - this.day_From;
             // One progress step per hour in the range, counting both ends. For 00:00 to 23:00 on
@@ -669,6 +678,7 @@ namespace LogView.MC601
             {
                 if (listTimStamps.Count > 0) dataFound = true;
                 #region create new rows and add date to collection
+                lock (tempLock)
                 foreach (DateTime change in listTimStamps)
                 {
                     // Ids run over the whole read in arrival order, newest day first, and restart
@@ -706,6 +716,7 @@ namespace LogView.MC601
             List<double> result = new List<double>();
             if(clsMain.GetHistoricalHourData(RegisterId, timestamp1, timestamp2, out result, out dataType, out msgError))
             {
+                lock (tempLock)
                 if (result.Count > 0)
                 {
                     #region save data
