@@ -48,6 +48,7 @@ namespace LogView.MC602
 
         int updatedCount = 0;
         int IdCounter = 0;
+        private readonly object registersLock = new object();
 
         public FrmHourlyLogger()
         {
@@ -201,8 +202,8 @@ namespace LogView.MC602
                 updateTimer.Start();
                 this.Cursor = Cursors.Wait;
                 
-                day_From = dtpFrom.SelectedDate.Value;
-                day___To = dtpTo.SelectedDate.Value;
+                day_From = dtpFrom.SelectedDate ?? DisplayDateEnd;
+                day___To = dtpTo.SelectedDate ?? DisplayDateEnd;
                 
                 if (day_From > day___To)
                 {
@@ -288,6 +289,8 @@ namespace LogView.MC602
             // before the range.
             if (updatedCount > m_DLDS_Count)
             {
+                lock (registersLock)
+                {
                 if (m_DLDS_Count == 0)
                 {
                     // Units are written into the headers once, on the first batch, when
@@ -317,6 +320,7 @@ namespace LogView.MC602
                             }
                         }
                     }
+                }
                 }
                 ucData.CustomerNo = m_DLDS.CustomerNo.GetCustomerNo();
             }
@@ -407,8 +411,16 @@ namespace LogView.MC602
             Progress = 0;
            
             // A failed customer-number read sets the lost flag before any hour data is requested,
-            // so the read loop then does not run.
+            // so the read ends with the lost-connection message before the loop.
             ReadCustomerNo(ref bConnectionLost);
+
+            if (bConnectionLost)
+            {
+                FrmMessageBox fmb = new FrmMessageBox(LogView.Common.Language.Language.Default.LostTheConnectionToTheMeter, LogView.Common.Language.Language.Default.Error);
+                fmb.ShowDialog();
+                blnFinishedReading = true;
+                return;
+            }
 
             TimeSpan ts = day___To - day_From;
             // The count covers every hour from day_From to day___To inclusive. For example, 00:00
@@ -499,10 +511,13 @@ namespace LogView.MC602
                 foreach (DateTime timestamp in timestamps)
                 {
                     IdCounter++;
-                    row = Registers_Temp.NewRegisterRow();
-                    row.Id = IdCounter;
-                    row.Date = timestamp;
-                    Registers_Temp.AddRegisterRow(row);
+                    lock (registersLock)
+                    {
+                        row = Registers_Temp.NewRegisterRow();
+                        row.Id = IdCounter;
+                        row.Date = timestamp;
+                        Registers_Temp.AddRegisterRow(row);
+                    }
                     rowArray.Add(row);
                 }
             }
@@ -547,14 +562,20 @@ namespace LogView.MC602
                 {
                     // The unit is stored only when the meter returned values, so a register with
                     // no data leaves its unit cell unset.
-                    m_DLDS.RegisterUnit[0][RegisterName1] = unit;
+                    lock (registersLock)
+                    {
+                        m_DLDS.RegisterUnit[0][RegisterName1] = unit;
+                    }
                     // Values are matched to the timestamp rows by position. Values beyond the row
                     // count are ignored.
                     for (byte i = 0; i < values.Count; i++)
                     {
                         if (rowArray.Count > i)
                         {
-                            rowArray[i][RegisterName1] = values[i];
+                            lock (registersLock)
+                            {
+                                rowArray[i][RegisterName1] = values[i];
+                            }
                         }
                     }
                 }
