@@ -19,6 +19,7 @@ namespace LogView.MC603
     {
         #region private vars
         private LiveLogDataSet.RegisterDataTable Registers_Temp = new LiveLogDataSet.RegisterDataTable();
+        private readonly object tempLock = new object();
         private LiveLogDataSet m_LLDS = new LiveLogDataSet();
         private List<string> listRegisterName1 = null;
         private List<ushort> listRegisterId = null;
@@ -122,9 +123,9 @@ namespace LogView.MC603
                 return;
             }
 
-            // Start proceeds only with 1 to 1440 readings and an interval of 1 to 1440 minutes.
+            // Start proceeds only with 1 to 9999 readings and an interval of 1 to 1440 minutes.
             // Any other value returns without a message.
-            if (!(int.TryParse(mtbNumberOfReadings.Text, out m_nudNumberOfReadings) && 1440 >= m_nudNumberOfReadings) || m_nudNumberOfReadings < 1) return;
+            if (!(int.TryParse(mtbNumberOfReadings.Text, out m_nudNumberOfReadings) && 9999 >= m_nudNumberOfReadings) || m_nudNumberOfReadings < 1) return;
             if (!(int.TryParse(mtbInterval.Text, out m_nudInterval) && 1440 >= m_nudInterval) || m_nudInterval < 1) return;
 
             if (updateTimer == null)
@@ -197,9 +198,9 @@ namespace LogView.MC603
         private void updateTimer_Tick(object sender, EventArgs e)
         {
             #region Update the GUI when new reading has been taken
-            // Runs once more on finish so the last reading reaches the table before the timers are
-            // torn down.
-            if (blnUpdateDataGrid || blnFinishedReading)
+            // Runs once more on finish, when a reading is not yet shown, so the last reading
+            // reaches the table before the timers are torn down.
+            if (blnUpdateDataGrid || (blnFinishedReading && Registers_Temp.Count > m_LLDS.Register.Count))
             {
                 blnUpdateDataGrid = false;
                 UpdateData();
@@ -248,27 +249,30 @@ namespace LogView.MC603
 
         private void UpdateData()
         {
-            // Headers get their units only while the table is still empty. PlaceIntoRow has stored
-            // the units of the first reading by then.
-            if (m_LLDS.Register.Count == 0)
+            lock (tempLock)
             {
-                UpdateUnits();
-            }
-
-            if (Registers_Temp.Count > 0)
-            {
-                LiveLogDataSet.RegisterRow _Registers = m_LLDS.Register.NewRegisterRow();
-                // Only the newest temporary row is copied, so each tick adds at most one row.
-                // Readings finished between two ticks are not copied separately.
-                _Registers.ItemArray = Registers_Temp[Registers_Temp.Count - 1].ItemArray;
-
-                m_LLDS.Register.AddRegisterRow(_Registers);
-
-                // The grid is rebound after the first row so the headers pick up the units set by
-                // UpdateUnits.
-                if (m_LLDS.Register.Count == 1)
+                // Headers get their units only while the table is still empty. PlaceIntoRow has stored
+                // the units of the first reading by then.
+                if (m_LLDS.Register.Count == 0)
                 {
-                    UpdateUCData();
+                    UpdateUnits();
+                }
+
+                if (Registers_Temp.Count > 0)
+                {
+                    LiveLogDataSet.RegisterRow _Registers = m_LLDS.Register.NewRegisterRow();
+                    // Only the newest temporary row is copied, so each tick adds at most one row.
+                    // Readings finished between two ticks are not copied separately.
+                    _Registers.ItemArray = Registers_Temp[Registers_Temp.Count - 1].ItemArray;
+
+                    m_LLDS.Register.AddRegisterRow(_Registers);
+
+                    // The grid is rebound after the first row so the headers pick up the units set by
+                    // UpdateUnits.
+                    if (m_LLDS.Register.Count == 1)
+                    {
+                        UpdateUCData();
+                    }
                 }
             }
         }
@@ -380,8 +384,12 @@ namespace LogView.MC603
             List<decimal> m_Values = new List<decimal>();
             List<byte> m_Units = new List<byte>();
 
-            LiveLogDataSet.RegisterRow sl = Registers_Temp.NewRegisterRow();
-            Registers_Temp.AddRegisterRow(sl);
+            LiveLogDataSet.RegisterRow sl;
+            lock (tempLock)
+            {
+                sl = Registers_Temp.NewRegisterRow();
+                Registers_Temp.AddRegisterRow(sl);
+            }
 
             // Each reading adds 2 to Progress, one before the registers are read and one after.
             // ProgressMax is therefore twice the number of readings: 3 readings give 6, and the
@@ -420,7 +428,8 @@ namespace LogView.MC603
             DateTime dtLocalTime = DateTime.Now;
             // Adds the local UTC offset once more to local time, so at UTC+2 a reading taken at
             // 10:00 is stored as 12:00.
-            sl.Date = dtLocalTime.Add(dtLocalTime - dtLocalTime.ToUniversalTime());
+            lock (tempLock)
+                sl.Date = dtLocalTime.Add(dtLocalTime - dtLocalTime.ToUniversalTime());
             Progress++;
 
             // Ends the run on the last planned reading or on the first failed read. The row for
@@ -465,8 +474,11 @@ namespace LogView.MC603
         {
             // Units live in the single RegisterUnit row that InitializeData creates. Every reading
             // overwrites them, so the last reading wins.
-            m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
-            dr[RegisterName1] = clsUtils.GetRegisterValue(registerValue, Unit, RegisterType);
+            lock (tempLock)
+            {
+                m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
+                dr[RegisterName1] = clsUtils.GetRegisterValue(registerValue, Unit, RegisterType);
+            }
         }
 
         private void txt_LostFocus(object sender, RoutedEventArgs e)
