@@ -360,8 +360,8 @@ namespace Keystone
                 {
                     reg.RegisterValue.Clear();
                     reg.RegisterValue.AddRange(Value);
-                    Status status_read = _generalKmpCommands.PutRegister(shoPassword, RegId, reg.ToList());
-                    HandleStatus("UpdateRegister", status_read);
+                    Status status_write = _generalKmpCommands.PutRegister(shoPassword, RegId, reg.ToList());
+                    HandleStatus("UpdateRegister", status_write);
                 }
             }
             Close();
@@ -415,8 +415,8 @@ namespace Keystone
                     {
                         reg.RegisterValue.Clear();
                         reg.RegisterValue.AddRange(tmp);
-                        Status status_read = _generalKmpCommands.PutRegister(shoPassword, RegId, reg.ToList());
-                        HandleStatus("UpdateRegister", status_read);
+                        Status status_write = _generalKmpCommands.PutRegister(shoPassword, RegId, reg.ToList());
+                        HandleStatus("UpdateRegister", status_write);
                     }
                     else
                     {
@@ -452,8 +452,8 @@ namespace Keystone
                 {
                     reg.RegisterValue.Clear();
                     reg.RegisterValue.AddRange(tmp);
-                    Status status_read = _generalKmpCommands.PutRegister(shoPassword, RegId, reg.ToList());
-                    OK = HandleStatus("UpdateRegister", status_read, out errorMessage, out StackTraceIfError);
+                    Status status_write = _generalKmpCommands.PutRegister(shoPassword, RegId, reg.ToList());
+                    OK = HandleStatus("UpdateRegister", status_write, out errorMessage, out StackTraceIfError);
                 }
                 else
                 {

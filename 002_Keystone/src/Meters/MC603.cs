@@ -584,7 +584,7 @@ namespace Keystone.Meters
                          // Each register in the reply takes 5 header bytes plus its value bytes.
                          // Example: a 4-byte value moves indx by 9 to the next register. The loop
                          // ends when indx reaches the end of the buffer.
-                         indx += (5 + (int)register.RegisterValue.Count);
+                         indx += (5 + register.RegisterValue.Count);
                      }
                  }
 

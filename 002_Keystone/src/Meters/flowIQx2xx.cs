@@ -42,9 +42,9 @@ namespace Keystone.Meters
             // Number of 64-byte blocks, rounded up. For example, 130 bytes gives 1 + 129 / 64 = 3
             // blocks of 64, 64 and 2. An empty list still gives 1 block, and GetRange(0, 0) sends
             // nothing.
-            int full = 1 + ((EepromValues.Count - 1) / 64);
+            int blocks = 1 + ((EepromValues.Count - 1) / 64);
             int left = EepromValues.Count;
-            for (int i = 0; i < full; i++)
+            for (int i = 0; i < blocks; i++)
             {
                 if (left >= 64)
                 {

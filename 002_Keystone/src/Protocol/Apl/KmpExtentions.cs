@@ -127,12 +127,12 @@ namespace Keystone.Protocol.Apl
         {
             // This takes every even offset as a two-digit hex pair, so an odd-length string throws
             // on the last Substring; "1F0A" gives 0x1F, 0x0A.
-            var strings = Enumerable.Range(0, hexstring.Length)
+            var bytes = Enumerable.Range(0, hexstring.Length)
                                    .Where(x => x % 2 == 0)
                                    .Select(x => Convert.ToByte(hexstring.Substring(x, 2), 16))
                                    .ToList();
             AplFrame frame = new AplFrame();
-            frame.ToFrame(strings);
+            frame.ToFrame(bytes);
             return frame;
         }
     }

@@ -53,7 +53,7 @@ namespace Keystone.Utilities.Registers
                 var reg = new Register();
                 reg.Id = (ushort) (lb[i] << 8 | lb[i + 1]);
                 reg.Unit = lb[i + 2];
-                reg.SignExp = (byte) lb[i + 4];
+                reg.SignExp = lb[i + 4];
                 reg.Value.AddRange(lb.GetRange(i + 5, lb[i + 3]));
                 listOfRegisters.Add(reg);
             }
@@ -77,7 +77,7 @@ namespace Keystone.Utilities.Registers
                     var reg = new Register();
                     reg.Id = (ushort)(lb[i] << 8 | lb[i + 1]);
                     reg.Unit = lb[i + 2];
-                    reg.SignExp = (byte)lb[i + 4];
+                    reg.SignExp = lb[i + 4];
                     reg.Value.AddRange(lb.GetRange(i + 5 + j, lb[i + 3]));
                     listOfRegisters.Add(reg);
                 }
@@ -97,7 +97,7 @@ namespace Keystone.Utilities.Registers
                 var reg = new Register();
                 reg.Id = (ushort)(lb[i] << 8 | lb[i + 1]);
                 reg.Unit = lb[i + 2];
-                reg.SignExp = (byte)lb[i + 4];
+                reg.SignExp = lb[i + 4];
                 reg.Value.AddRange(lb.GetRange(i + 5, lb[i + 3]));
                 listOfRegisters.Add(reg);
             }
@@ -117,7 +117,7 @@ namespace Keystone.Utilities.Registers
                var reg = new Register();
                 reg.Id = (ushort) (lb[i] << 8 | lb[i + 1]);
                 reg.Unit = lb[i + 2];
-                reg.SignExp = (byte)lb[i + 4];
+                reg.SignExp = lb[i + 4];
                 reg.Value.AddRange(lb.GetRange(i + 5, lb[i + 3]));
                 listOfRegisters.Add(reg);
             }
