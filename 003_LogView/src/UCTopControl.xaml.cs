@@ -71,14 +71,14 @@ namespace LogView
         {
             // Builds e.g. "Images/IcnDashboardActive.png" or "Images/IcnDashboardDefault.png";
             // UriSource must be set between BeginInit and EndInit.
-            BitmapImage meterImg = new BitmapImage();
-            meterImg.BeginInit();
+            BitmapImage buttonImg = new BitmapImage();
+            buttonImg.BeginInit();
             if (menuButton.Highlight)
-                meterImg.UriSource = new Uri(uriPath + "Active.png", UriKind.RelativeOrAbsolute);
+                buttonImg.UriSource = new Uri(uriPath + "Active.png", UriKind.RelativeOrAbsolute);
             else
-                meterImg.UriSource = new Uri(uriPath + "Default.png", UriKind.RelativeOrAbsolute);
-            meterImg.EndInit();
-            menuButton.Source = meterImg;
+                buttonImg.UriSource = new Uri(uriPath + "Default.png", UriKind.RelativeOrAbsolute);
+            buttonImg.EndInit();
+            menuButton.Source = buttonImg;
         }
 
         //------------------------------------------------
