@@ -490,11 +490,11 @@ namespace LogView.MC21
 
             List<double> HistData = new List<double>();
             List<DayLogDataSet.RegisterRow> rowArray = new List<DayLogDataSet.RegisterRow>();
-            string RawData = "";
+            string errorMessage = "";
             Byte wUnits = 0;
 
             // Read data
-            bool ok = clsMain.GetHistDayData(1003, fromDay, count, HistData, out wUnits, out RawData);
+            bool ok = clsMain.GetHistDayData(1003, fromDay, count, HistData, out wUnits, out errorMessage);
 
             count = (Byte)HistData.Count;
             // Points at the last day returned. With fromDay 3 and 16 values this is 18. It is
@@ -507,7 +507,7 @@ namespace LogView.MC21
                 for (int i = 0; i < count; i++)
                 {
                     // Makes sure there is data
-                    if ((double)HistData[i] != 0.0)
+                    if (HistData[i] != 0.0)
                     {
                         // Get the date
                         int year = (2000 + Convert.ToInt32(HistData[i]) / 10000);
@@ -572,11 +572,11 @@ namespace LogView.MC21
         {
 
             Byte wUnits = 0;
-            string RawData = "";
+            string errorMessage = "";
             List<double> HistData = new List<double>();
 
             // Read the the register data
-            bool ok = clsMain.GetHistDayData(RegisterId, fromDay, (Byte)numberOfDays, HistData, out wUnits, out RawData);
+            bool ok = clsMain.GetHistDayData(RegisterId, fromDay, (Byte)numberOfDays, HistData, out wUnits, out errorMessage);
 
             if (ok)
             {

@@ -371,10 +371,10 @@ namespace LogView.MC21
             
             List<double> v = new List<double>();
             byte unit = 0;
-            string strUnit = "";
+            string errorMessage = "";
             List<InfoLogDataSet.RegistersRow> rowArray = new List<InfoLogDataSet.RegistersRow>();
             
-            bool bRes3 = clsMain.GetHistInfoData(1003, fromInfo, numberOfRead, v, out unit, out strUnit);
+            bool bRes3 = clsMain.GetHistInfoData(1003, fromInfo, numberOfRead, v, out unit, out errorMessage);
 
             numberOfRead = (byte)v.Count;
 
@@ -387,7 +387,7 @@ namespace LogView.MC21
             {
                 for (int i = 0; i < numberOfRead; i++)
                 {
-                    double dt = (double)v[i];
+                    double dt = v[i];
                     // A zero value marks the end of the log, so the entries after it are not
                     // counted as found and this block is the last one.
                     if (dt != 0.0)
@@ -448,10 +448,10 @@ namespace LogView.MC21
         private void ReadInfoRegister(ushort RegisterId, String RegisterName1, List<InfoLogDataSet.RegistersRow> rowArray, ushort fromInfo, ushort numberOfInfos)
         {
             byte unit = 0;
-            string strUnit = "";
+            string errorMessage = "";
 
             List<double> iValues = new List<double>();
-            bool bRes = clsMain.GetHistInfoData(RegisterId, fromInfo, (byte)numberOfInfos, iValues, out unit, out strUnit);
+            bool bRes = clsMain.GetHistInfoData(RegisterId, fromInfo, (byte)numberOfInfos, iValues, out unit, out errorMessage);
 
             if (bRes)
             {

@@ -382,11 +382,11 @@ namespace LogView.MC21
                     {
                         try
                         {
-                            int item = ((UCRegisterCheckBox)i).ColumnNumber;
-                            string s = ((UCRegisterCheckBox)i).RegisterName1;
+                            int columnNumber = ((UCRegisterCheckBox)i).ColumnNumber;
+                            string registerName = ((UCRegisterCheckBox)i).RegisterName1;
                             // ColumnNumber indexes both header lists. An unset unit makes the cast
                             // throw, and the catch then keeps the previous header text.
-                            headerListWithUnits[item] = headerList[item] + " " + clsUtils.UnitsForRegisters2((byte)m_LLDS.RegisterUnit[0][s]);
+                            headerListWithUnits[columnNumber] = headerList[columnNumber] + " " + clsUtils.UnitsForRegisters2((byte)m_LLDS.RegisterUnit[0][registerName]);
                         }
                         catch { }
                     }
@@ -396,10 +396,10 @@ namespace LogView.MC21
 
         bool ReadSerialNo()
         {
-            string sError;
-            bool blnReadSuccessful = clsMain.ReadSerialNo(out sError);
+            string serialNo;
+            bool blnReadSuccessful = clsMain.ReadSerialNo(out serialNo);
             // The out string is stored as the serial number whether or not the read succeeded.
-            m_LLDS.SerialNo.SetSerialNo(sError);
+            m_LLDS.SerialNo.SetSerialNo(serialNo);
             return blnReadSuccessful;
         }
 

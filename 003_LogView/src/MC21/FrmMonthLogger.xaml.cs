@@ -504,7 +504,7 @@ namespace LogView.MC21
             {
                 for (int i = 0; i < nMonths; i++)
                 {
-                    double value = (double)doubleArray[i];
+                    double value = doubleArray[i];
                     // A zero value ends the stored history: the months from here on are not read,
                     // and setting nMonths to i also ends this loop, because the condition is
                     // checked against it again.

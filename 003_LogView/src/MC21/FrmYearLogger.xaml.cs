@@ -379,12 +379,12 @@ namespace LogView.MC21
                         try
                         {
                             int column = ((UCRegisterCheckBox)obj).ColumnNumber;
-                            string unitsCode = ((UCRegisterCheckBox)obj).RegisterName1;
+                            string registerName = ((UCRegisterCheckBox)obj).RegisterName1;
                             // ColumnNumber indexes headerList, where 0 is Id, 1 is Date and the
                             // registers follow in panel order. A register with no unit yet throws
                             // on the cast, and the catch leaves its previous header.
                             headerListWithUnits[column] = headerList[column] + " " +
-                                Common.clsUtils.UnitsForRegisters2((byte)m_YLDS.RegisterUnit[0][unitsCode]);
+                                Common.clsUtils.UnitsForRegisters2((byte)m_YLDS.RegisterUnit[0][registerName]);
                         }
                         catch
                         {
@@ -404,7 +404,7 @@ namespace LogView.MC21
 			// the lost-connection message before any year is read.
 			bConnectionLost = false;
 			Progress = 0;
-			ReadCustomerNo(ref bConnectionLost);
+			ReadSerialNo(ref bConnectionLost);
 			if (bConnectionLost)
 			{
 				Common.FrmMessageBox frmMessageBox = new Common.FrmMessageBox(
@@ -415,9 +415,9 @@ namespace LogView.MC21
 			}
 
             // One progress step per year, e.g. offsets 3 to 7 give 5.
-            int numberOfHourPoints = endYear - fromYear + 1;
+            int numberOfYears = endYear - fromYear + 1;
             int beginYear = fromYear;
-            this.ProgressMax = numberOfHourPoints;
+            this.ProgressMax = numberOfYears;
             ushort lastFoundYear = 0;
 
             bool bDone = false;
@@ -448,7 +448,7 @@ namespace LogView.MC21
                 {
                     // Progress counts the years done, e.g. beginYear 3 and next fromYear 6 gives 3
                     // of ProgressMax.
-                    Progress = (int)(fromYear - beginYear);
+                    Progress = fromYear - beginYear;
                 }
                 catch
                 {
@@ -475,12 +475,12 @@ namespace LogView.MC21
             blnFinishedReading = true;
         }
         #endregion
-        #region ReadCustomerNo
-		private void ReadCustomerNo(ref bool bConnectionLost)
+        #region ReadSerialNo
+		private void ReadSerialNo(ref bool bConnectionLost)
 		{
-			string szMCD;
-			bConnectionLost = !clsMain.ReadSerialNo(out szMCD);
-			m_YLDS.SerialNo.SetSerialNo(szMCD);
+			string serialNo;
+			bConnectionLost = !clsMain.ReadSerialNo(out serialNo);
+			m_YLDS.SerialNo.SetSerialNo(serialNo);
 		}
         #endregion
         #region ReadSetOfYears
@@ -493,10 +493,10 @@ namespace LogView.MC21
             List<YearLogDataSet.RegisterRow> rowArray = new List<YearLogDataSet.RegisterRow>();
 
             byte unitsCode = 0;
-            string stringValue = "";
+            string errorMessage = "";
             // Register 1003 holds the log date of each year, and a row is made for each year that
             // has one before any selected register is read.
-            bool valueRead = clsMain.GetHistYearData(1003, fromYear, numberOfValues, RegisterValues, out unitsCode, out stringValue);
+            bool valueRead = clsMain.GetHistYearData(1003, fromYear, numberOfValues, RegisterValues, out unitsCode, out errorMessage);
             numberOfValues = (byte)RegisterValues.Count;
             lastFoundYear = fromYear;
             // The meter may return fewer values than asked for, so the last found year follows the
@@ -511,7 +511,7 @@ namespace LogView.MC21
             {
                 for (int count = 0; count < numberOfValues; count++)
                 {
-                    double registerValue = (double)RegisterValues[count];
+                    double registerValue = RegisterValues[count];
                     // A zero date marks a year with no log entry, so the read stops there and
                     // later registers ask only for the years before it.
                     if (registerValue != 0)
@@ -577,9 +577,9 @@ namespace LogView.MC21
         private void ReadYearRegister(ushort RegisterId, string RegisterName1, UCRegisterCheckBox.ERegisterType RegisterType, List<YearLogDataSet.RegisterRow> rowArray, ushort fromYear, ushort numberOfYears)
 		{
 			byte unitsCode = 0;
-			string stringValue = "";
+			string errorMessage = "";
             List<double> values = new List<double>();
-            bool valueRead = clsMain.GetHistYearData(RegisterId, fromYear, (byte)numberOfYears, values, out unitsCode, out stringValue);
+            bool valueRead = clsMain.GetHistYearData(RegisterId, fromYear, (byte)numberOfYears, values, out unitsCode, out errorMessage);
             if (valueRead)
             {
                 lock (registersTempLock)
