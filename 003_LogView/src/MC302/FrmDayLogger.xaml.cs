@@ -451,7 +451,7 @@ namespace LogView.MC302
             byte numberOfDays = (byte)Math.Min(16, endDay - fromDay + 1);
             List<decimal> Dates = new List<decimal>();
             List<DayLogDataSet.RegisterRow> rowArray = new List<DayLogDataSet.RegisterRow>();
-            string fw = "";
+            string errorMessage = "";
             byte regUnit = 0;
             DayLogDataSet.RegisterRow row;
             int year, month, day;
@@ -459,7 +459,7 @@ namespace LogView.MC302
             // Register 1003 is read first, and its values are parsed as dates; one row is created
             // per non-zero date, so this read fixes how many days the block holds and which day
             // indexes they have.
-            bool b = clsMain.GetHistDayData(1003, fromDay, numberOfDays, Dates, out regUnit, out fw);
+            bool b = clsMain.GetHistDayData(1003, fromDay, numberOfDays, Dates, out regUnit, out errorMessage);
             numberOfDays = (byte)Dates.Count;
             lastFoundDay = fromDay;
             lastFoundDay += (ushort)Math.Max(Dates.Count - 1, 0);
@@ -531,9 +531,9 @@ namespace LogView.MC302
         private void ReadDayRegister(ushort RegisterId, string RegisterName1, List<DayLogDataSet.RegisterRow> rowArray, ushort fromDay, ushort numberOfDays)
         {
             byte regUnit = 0;
-            string fw = "";
+            string errorMessage = "";
             List<decimal> data = new List<decimal>();
-            bool bOK = clsMain.GetHistDayData(RegisterId, fromDay, (byte)numberOfDays, data, out regUnit, out fw);
+            bool bOK = clsMain.GetHistDayData(RegisterId, fromDay, (byte)numberOfDays, data, out regUnit, out errorMessage);
 
             if (bOK)
             {

@@ -411,13 +411,13 @@ namespace LogView.MC302
             List<decimal> vTimes = new List<decimal>();
 
             List<InfoLogDataSet.RegisterRow> rowArray = new List<InfoLogDataSet.RegisterRow>();
-            string strInfoString = "";
-            Byte compRet1 = 0;
+            string errorMessage = "";
+            Byte unit = 0;
             // Register 1003 returns the entry dates. The times (1002) are then requested for
             // exactly as many entries as dates came back, so vTimes[i] lines up with vValues[i].
-            compRet = clsMain.GetHistInfoData(1003, fromInfoLog, amount, vValues, out compRet1, out strInfoString);
+            compRet = clsMain.GetHistInfoData(1003, fromInfoLog, amount, vValues, out unit, out errorMessage);
             if (compRet)
-                compRet = clsMain.GetHistInfoData(1002, fromInfoLog, (Byte)vValues.Count, vTimes, out compRet1, out strInfoString);
+                compRet = clsMain.GetHistInfoData(1002, fromInfoLog, (Byte)vValues.Count, vTimes, out unit, out errorMessage);
             amount = (byte)vValues.Count;
             lastFoundInfoLog = fromInfoLog;
             // The last entry number in the batch is fromInfoLog + count - 1. For example, 16
@@ -427,8 +427,8 @@ namespace LogView.MC302
             {
                 for (int i = 0; i < amount; i++)
                 {
-                    double value = (double)(decimal)vValues[i];
-                    double seconds = (double)(decimal)vTimes[i];
+                    double value = (double)vValues[i];
+                    double seconds = (double)vTimes[i];
                     // A zero date marks an empty entry. It gets no row, amount and
                     // lastFoundInfoLog are cut to its index, and bDone ends the outer loop after
                     // this batch.
@@ -525,7 +525,7 @@ namespace LogView.MC302
                         // fills row i.
                         lock (registersLock)
                         {
-                            rowArray[i][RegisterName1] = (decimal)vValues[i];
+                            rowArray[i][RegisterName1] = vValues[i];
                         }
                     }
                 }

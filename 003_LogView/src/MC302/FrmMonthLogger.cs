@@ -419,9 +419,9 @@ namespace LogView.MC302
             }
 
             // Number of months in the range: months 3 to 7 give 5.
-            int x = (endMonth - currentMonth) + 1;
+            int numberOfMonths = (endMonth - currentMonth) + 1;
             int startMonth = currentMonth;
-            ProgressMax = x;
+            ProgressMax = numberOfMonths;
 
             ushort lastFoundMonth = 0;
             bool bDone = false;
@@ -489,10 +489,10 @@ namespace LogView.MC302
             List<decimal> saveData1 = new List<decimal>();
             List<MonthLogDataSet.RegisterRow> rowArray = new List<MonthLogDataSet.RegisterRow>();
             string errorMessage = "";
-            byte PowerMeterMonthQuantity = 0;
+            byte unit = 0;
             MonthLogDataSet.RegisterRow row;
 
-            bool bSuccessfulRead = clsMain.GetHistMonthData(1003, fromMonth, numberOfMonthToRead, saveData1, out PowerMeterMonthQuantity, out errorMessage);
+            bool bSuccessfulRead = clsMain.GetHistMonthData(1003, fromMonth, numberOfMonthToRead, saveData1, out unit, out errorMessage);
             numberOfMonthToRead = (byte)saveData1.Count;
 
             lastFoundMonth = fromMonth;
@@ -505,7 +505,7 @@ namespace LogView.MC302
                     bDone = true;
                 for (int importCounter = 0; importCounter < numberOfMonthToRead; importCounter++)
                 {
-                    double input = (double)(double)saveData1[importCounter];
+                    double input = (double)saveData1[importCounter];
 
                     // A zero value means the meter has no log for that month. The read stops here,
                     // and numberOfMonthToRead is cut to the rows already made so that the register
@@ -526,7 +526,7 @@ namespace LogView.MC302
                             row = Registers_Temp.NewRegisterRow();
                             // Id is the month offset used in the combo boxes, where 1 is the previous
                             // month.
-                            row.Id = (int)(fromMonth + importCounter);
+                            row.Id = fromMonth + importCounter;
                             row.Date = registerDate;
                             Registers_Temp.AddRegisterRow(row);
                         }

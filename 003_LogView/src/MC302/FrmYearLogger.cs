@@ -398,7 +398,7 @@ namespace LogView.MC302
             }
 
             // Example: offsets 3 to 5 give a maximum of 3.
-            int maximumProgress = (int)(endYear - fromYear + 1);
+            int maximumProgress = endYear - fromYear + 1;
 
             int startYear = fromYear;
 
@@ -490,7 +490,7 @@ namespace LogView.MC302
                 for (int iCount = 0; iCount < numberOfYears; iCount++)
                 {
                     // A zero date marks a year without logged data.
-                    double dVal = (double)(decimal)dateValues[iCount];
+                    double dVal = (double)dateValues[iCount];
                     if (dVal != 0)
                     {
                         // The value is read as YYMMDD: 150630 gives year 2000 + 15, month 630 /
@@ -561,14 +561,14 @@ namespace LogView.MC302
         private void ReadYearRegister(ushort RegisterId, string RegisterName1, Templates.UCRegisterCheckBox.ERegisterType RegisterType, List<YearLogDataSet.RegisterRow> rowArray, ushort fromYear, ushort numberOfYears)
         {
             byte unit = 0;
-            string UnitString = "";
+            string errorMessage = "";
             List<decimal> Values = new List<decimal>();
             bool success = clsMain.GetHistYearData(RegisterId,
                                                    fromYear,
                                                    (byte)numberOfYears,
                                                    Values,
                                                    out unit,
-                                                   out UnitString);
+                                                   out errorMessage);
             if (success)
             {
                 lock (registersTempLock)
@@ -580,9 +580,9 @@ namespace LogView.MC302
                     for (byte iRegCount = 0; iRegCount < Values.Count; iRegCount++)
                     {
                         YearLogDataSet.RegisterRow row = rowArray[iRegCount];
-                        decimal value = (decimal)Values[iRegCount];
+                        decimal value = Values[iRegCount];
 
-                        row[RegisterName1] = LogView.Common.clsUtils.GetRegisterValue((decimal)value, unit, RegisterType);
+                        row[RegisterName1] = LogView.Common.clsUtils.GetRegisterValue(value, unit, RegisterType);
                     }
                 }
             }

@@ -314,7 +314,7 @@ namespace LogView.MC302
 
             //Calculate and set ProgressMax
             int max = ((to - from) + 1);
-            int denominator = from;
+            int firstLog = from;
             ProgressMax = max;
             UInt16 lastFoundConfigurationLog = 0;
             bool bDone = false;
@@ -341,7 +341,7 @@ namespace LogView.MC302
                 try
                 {
                     // This shows progress as logs done. For example, from 17 gives 16 out of 25.
-                    Progress = from - denominator;
+                    Progress = from - firstLog;
                 }
                 catch
                 {
@@ -382,11 +382,11 @@ namespace LogView.MC302
             //Date
             List<ConfigurationLogDataSet.RegisterRow> rowArray = new List<ConfigurationLogDataSet.RegisterRow>();
             string txt = "";
-            byte decimals = 0;
+            byte unit = 0;
 
             // The values of this first request are treated as dates, and their count decides how
             // many rows this set creates.
-            bool bRetVal = clsMain.GetHistConfigData(1003, fromConfigurationLog, read, DataReceived, out decimals, out txt);
+            bool bRetVal = clsMain.GetHistConfigData(1003, fromConfigurationLog, read, DataReceived, out unit, out txt);
             read = (byte)DataReceived.Count;
             lastFoundConfigurationLog = fromConfigurationLog;
             // The last log found is from + count - 1. For example, 16 values from log 1 give 16,
@@ -459,11 +459,11 @@ namespace LogView.MC302
         //Read a part of the registers
         private void ReadConfigurationLogRegister(UInt16 RegisterId, string RegisterName1, List<ConfigurationLogDataSet.RegisterRow> rowArray, UInt16 fromConfigurationLog, UInt16 numberOfConfigurationLogs)
         {
-            byte decimals = 0;
+            byte unit = 0;
             string answer = "";
             List<decimal> DataReceived = new List<decimal>();
 
-            bool bRetVal = clsMain.GetHistConfigData(RegisterId, fromConfigurationLog, (byte)numberOfConfigurationLogs, DataReceived, out decimals, out answer);
+            bool bRetVal = clsMain.GetHistConfigData(RegisterId, fromConfigurationLog, (byte)numberOfConfigurationLogs, DataReceived, out unit, out answer);
 
             if (bRetVal)
             {
@@ -471,9 +471,9 @@ namespace LogView.MC302
                 lock (registersTempLock)
                 if (DataReceived.Count > 0)
                 {
-                    // The decimals returned here are stored as the unit byte that UpdateUnits
+                    // The unit returned here is stored as the unit byte that UpdateUnits
                     // turns into header text. There is one unit per register, not one per row.
-                    m_CLDS.RegisterUnit[0][RegisterName1] = decimals;
+                    m_CLDS.RegisterUnit[0][RegisterName1] = unit;
                     for (byte i = 0; i < DataReceived.Count; i++)
                     {
                         // Value i belongs to log fromConfigurationLog + i, which is the row
@@ -485,12 +485,12 @@ namespace LogView.MC302
                 if (RegisterId == 153)
                 {
                     List<decimal> id = new List<decimal>();
-                    bRetVal = clsMain.GetHistConfigData(168, fromConfigurationLog, (byte)numberOfConfigurationLogs, id, out decimals, out answer);
+                    bRetVal = clsMain.GetHistConfigData(168, fromConfigurationLog, (byte)numberOfConfigurationLogs, id, out unit, out answer);
 
                     lock (registersTempLock)
                     if (bRetVal)
                     {
-                        m_CLDS.RegisterUnit[0][RegisterName1] = decimals;
+                        m_CLDS.RegisterUnit[0][RegisterName1] = unit;
                         for (byte i = 0; i < id.Count; i++)
                         {
                             ConfigurationLogDataSet.RegisterRow Row = rowArray[i];

@@ -550,7 +550,7 @@ namespace LogView.MC302
                         // 960-hour log and shifted by offsetHours. It is stored as hh0000 to match
                         // the clock format. Example: fromHour 1, i 0, offset 0 gives 959 % 24 =
                         // 23, stored as 230000.
-                        int Hour = (int)(960-fromHour-i+this.offsetHours) % 24;
+                        int Hour = (960-fromHour-i+this.offsetHours) % 24;
                         timeList.Add(Hour * 10000);
                     }
                 }
