@@ -468,11 +468,11 @@ namespace LogView.MC402
             UInt16 numberOfDays = (UInt16)Math.Min(16, (endDay - fromDay + 1));
             List<double> doubleArray = new List<double>();
             List<DayLogDataSet.RegisterRow> rowArray = new List<DayLogDataSet.RegisterRow>();
-            string strInfo = "";
+            string errorMessage = "";
             byte units = 0;
             DayLogDataSet.RegisterRow newRow;
 
-            bool dataFound = clsMain.GetHistDayData(RegisterIdDate, fromDay, (byte)numberOfDays, doubleArray, out units, out strInfo);
+            bool dataFound = clsMain.GetHistDayData(RegisterIdDate, fromDay, (byte)numberOfDays, doubleArray, out units, out errorMessage);
             // Whatever the meter returned replaces the requested count, so lastFoundDay is fromDay
             // + count - 1. Example: fromDay 17 with 16 values gives 32.
             numberOfDays = (UInt16)doubleArray.Count;
@@ -485,7 +485,7 @@ namespace LogView.MC402
             {
                 for (int i = 0; i < numberOfDays; i++)
                 {
-                    double doubleDate = (double)doubleArray[i];
+                    double doubleDate = doubleArray[i];
                     // A zero date marks the end of the stored history. lastFoundDay and
                     // numberOfDays are cut back to this index and the whole read is flagged as
                     // done.
@@ -496,13 +496,13 @@ namespace LogView.MC402
                         int fullYear = 2000 + Convert.ToInt32(doubleDate) / 10000;
                         int month = Convert.ToInt32(doubleDate) % 10000 / 100;
                         int day = Convert.ToInt32(doubleDate) % 100;
-                        DateTime test = new DateTime(fullYear, month, day);
+                        DateTime date = new DateTime(fullYear, month, day);
                         lock (dataLock)
                         {
                             newRow = Registers_Temp.NewRegisterRow();
                             // Id is the day's offset counted back from today, not a row counter.
-                            newRow.Id = (int)(fromDay + i);
-                            newRow.Date = test;
+                            newRow.Id = fromDay + i;
+                            newRow.Date = date;
                             Registers_Temp.AddRegisterRow(newRow);
                         }
                         rowArray.Add(newRow);
@@ -553,10 +553,10 @@ namespace LogView.MC402
         private void ReadDayRegister(UInt16 RegisterId, string RegisterName1, List<DayLogDataSet.RegisterRow> rowArray, UInt16 fromDay, UInt16 numberOfDays)
         {
             byte units = 0;
-            String info = "";
+            String errorMessage = "";
             List<double> doubleArray = new List<double>();
 
-            bool bConnection = clsMain.GetHistDayData(RegisterId, fromDay, (byte)numberOfDays, doubleArray, out units, out info);
+            bool bConnection = clsMain.GetHistDayData(RegisterId, fromDay, (byte)numberOfDays, doubleArray, out units, out errorMessage);
 
             if (bConnection)
             {

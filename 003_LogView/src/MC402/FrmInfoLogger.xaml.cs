@@ -407,7 +407,7 @@ namespace LogView.MC402
             // endInfoLog. For example, from 1 to 50 gives 16, and from 49 to 50 gives 2.
             byte numberOfInfoLogs = (byte)Math.Min(16, endInfoLog - fromInfoLog + 1);
 
-            string ApplicationProtocolVersion = "";
+            string errorMessage = "";
             byte nUnit = 0;
 
             List<double> timestampArray = new List<double>();
@@ -417,9 +417,9 @@ namespace LogView.MC402
             
             // The first request fills the date values. The second asks for exactly as many time
             // values as dates came back, so both lists line up index for index.
-            bool success = clsMain.GetHistInfoData(1003, fromInfoLog, numberOfInfoLogs, timestampArray, out nUnit, out ApplicationProtocolVersion);
+            bool success = clsMain.GetHistInfoData(1003, fromInfoLog, numberOfInfoLogs, timestampArray, out nUnit, out errorMessage);
             if (success)
-                success = clsMain.GetHistInfoData(1002, fromInfoLog, (byte)timestampArray.Count, timeArray, out nUnit, out ApplicationProtocolVersion);
+                success = clsMain.GetHistInfoData(1002, fromInfoLog, (byte)timestampArray.Count, timeArray, out nUnit, out errorMessage);
             
             // From here on, the count is what the meter actually returned, not what was asked for.
             numberOfInfoLogs = (byte)(timestampArray.Count);
@@ -512,10 +512,10 @@ namespace LogView.MC402
 
 
             byte nUnit = 0;
-            string ApplicationProtocolVersion = "";
+            string errorMessage = "";
             List<double> dataArray = new List<double>();
            
-            bool success = clsMain.GetHistInfoData(RegisterId, fromInfoLog, (byte)numberOfInfoLogs, dataArray, out nUnit, out ApplicationProtocolVersion);
+            bool success = clsMain.GetHistInfoData(RegisterId, fromInfoLog, (byte)numberOfInfoLogs, dataArray, out nUnit, out errorMessage);
             if (success)
             {
                 lock (this.tempLock)

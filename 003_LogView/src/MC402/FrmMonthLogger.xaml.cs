@@ -276,7 +276,7 @@ namespace LogView.MC402
             if (updatedCount > dtgRows)
             {
                 // Units are taken once, when the first rows arrive. By then ReadMonthRegister has
-                // stored the decimals in RegisterUnit[0].
+                // stored the units in RegisterUnit[0].
                 if (dtgRows == 0)
                     UpdateUnits();
                 for (int i = dtgRows; i < updatedCount; i++)
@@ -432,11 +432,11 @@ namespace LogView.MC402
             byte NrOfReadoutsMdrData = (byte)Math.Min(16, (endMonth - fromMonth + 1));
             List<Double> MDRDateArray = new List<Double>();
             List<MonthLogDataSet.RegisterRow> rowArray = new List<MonthLogDataSet.RegisterRow>();
-            string e;
-            byte m_MDRDateDecimals = 0;
+            string errorMessage;
+            byte m_MDRDateUnit = 0;
             MonthLogDataSet.RegisterRow row;
 
-            bool found = clsMain.GetHistMonthData(1003, fromMonth, NrOfReadoutsMdrData, MDRDateArray, out m_MDRDateDecimals, out e);
+            bool found = clsMain.GetHistMonthData(1003, fromMonth, NrOfReadoutsMdrData, MDRDateArray, out m_MDRDateUnit, out errorMessage);
             // The count actually returned replaces the requested count. lastFoundMonth is the
             // offset of the last value, e.g. fromMonth 17 with 8 values gives 24.
             NrOfReadoutsMdrData = (byte)MDRDateArray.Count;
@@ -450,7 +450,7 @@ namespace LogView.MC402
                 
                 for (int i = 0; i < NrOfReadoutsMdrData; i++)
                 {
-                    double dblConvValue = (double)MDRDateArray[i];
+                    double dblConvValue = MDRDateArray[i];
                     // A zero value marks the end of the log. Setting NrOfReadoutsMdrData to i also
                     // ends this loop and limits the register reads to the rows found so far.
                     if (dblConvValue != 0.0)
@@ -514,27 +514,27 @@ namespace LogView.MC402
 
         private void ReadMonthRegister(ushort RegisterId, string RegisterName1, LogView.Templates.UCRegisterCheckBox.ERegisterType RegisterType, List<MonthLogDataSet.RegisterRow> rowArray, ushort fromMonth, ushort numberOfMonth)
         {
-            byte decimals = 0;
-            string unitString = "";
-            List<double> txtArray = new List<double>();
-            bool found = clsMain.GetHistMonthData(RegisterId, fromMonth, (byte)numberOfMonth, txtArray, out decimals, out unitString);
+            byte unit = 0;
+            string errorMessage = "";
+            List<double> values = new List<double>();
+            bool found = clsMain.GetHistMonthData(RegisterId, fromMonth, (byte)numberOfMonth, values, out unit, out errorMessage);
             if (found)
             {
                 lock (tempLock)
-                if (txtArray.Count > 0)
+                if (values.Count > 0)
                 {
-                    // The decimals are stored per register name in the single unit row.
+                    // The units are stored per register name in the single unit row.
                     // UpdateUnits turns them into the header unit later.
-                    m_MLDS.RegisterUnit[0][RegisterName1] = decimals;
+                    m_MLDS.RegisterUnit[0][RegisterName1] = unit;
 
-                    for (byte j = 0; j < txtArray.Count; j++)
+                    for (byte j = 0; j < values.Count; j++)
                     {
                         // The j-th value belongs to the j-th dated row of this set, because both
                         // reads start at fromMonth.
                         MonthLogDataSet.RegisterRow row = rowArray[j];
-                        decimal txtValue = (decimal)txtArray[j];
+                        decimal value = (decimal)values[j];
 
-                        row[RegisterName1] = Common.clsUtils.GetRegisterValue(txtValue, decimals, RegisterType);
+                        row[RegisterName1] = Common.clsUtils.GetRegisterValue(value, unit, RegisterType);
                     }
                 }
             }

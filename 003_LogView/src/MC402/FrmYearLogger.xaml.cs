@@ -436,7 +436,7 @@ namespace LogView.MC402
             }
 
             int all = endYear - fromYear + 1;
-            int allRepeat = fromYear;
+            int firstYear = fromYear;
 
             ProgressMax = all;
             UInt16 lastReadYear = 0;
@@ -462,7 +462,7 @@ namespace LogView.MC402
 
                 try
                 {
-                    Progress = fromYear - allRepeat;
+                    Progress = fromYear - firstYear;
                 }
                 catch
                 {
@@ -503,8 +503,8 @@ namespace LogView.MC402
             Byte numberOfYears = (Byte)Math.Min(16, endYear - fromYear + 1);
             List<double> dateList = new List<double>();
             List<YearLogDataSet.RegisterRow> rowList = new List<YearLogDataSet.RegisterRow>();
-            string Info = "";
-            Byte NumberOfYearsRead = 0;
+            string errorMessage = "";
+            Byte unit = 0;
 
             YearLogDataSet.RegisterRow row;
             int year;
@@ -512,7 +512,7 @@ namespace LogView.MC402
             int day;
 
             // Dates
-            bConnectionLost = !clsMain.GetHistYearData(1003, fromYear, numberOfYears, dateList, out NumberOfYearsRead, out Info);
+            bConnectionLost = !clsMain.GetHistYearData(1003, fromYear, numberOfYears, dateList, out unit, out errorMessage);
             // The count is reset to what the meter returned. For example, fromYear 3 with 5 dates
             // gives lastFoundYear 7, and the next pass starts at 8.
             numberOfYears = (Byte)dateList.Count;
@@ -592,10 +592,10 @@ namespace LogView.MC402
         private void ReadYearRegister(ushort RegisterId, string RegisterName1, UCRegisterCheckBox.ERegisterType RegisterType, List<YearLogDataSet.RegisterRow> rowArray, ushort fromYear, ushort numberOfYears)
         {
             Byte UnitType = 0;
-            string Info = "";
+            string errorMessage = "";
             List<double> yearLogData = new List<double>();
 
-            bool success = clsMain.GetHistYearData(RegisterId, fromYear, (byte)numberOfYears, yearLogData, out UnitType, out Info);
+            bool success = clsMain.GetHistYearData(RegisterId, fromYear, (byte)numberOfYears, yearLogData, out UnitType, out errorMessage);
 
             if (success)
             {
