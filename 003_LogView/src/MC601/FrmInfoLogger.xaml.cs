@@ -412,14 +412,14 @@ namespace LogView.MC601
             List<double> TimeArray = new List<double>();
             List<InfoLogDataSet.RegistersRow> DateArray_Temp = new List<InfoLogDataSet.RegistersRow>();
 
-            string UnitString = "";
-            byte nRegisterType = 0;
-            bool read = clsMain.GetHistInfoData(0x3EB, fromInfoLog, nInfoLogsToDownLoad, out DateArray, out nRegisterType, out UnitString);
+            string errorMessage = "";
+            byte unit = 0;
+            bool read = clsMain.GetHistInfoData(0x3EB, fromInfoLog, nInfoLogsToDownLoad, out DateArray, out unit, out errorMessage);
             if (read)
             {
                 // Read Time
                 if (MeterType == FrmSelectTask.MC601MeterType.MC601plus)
-                    read = clsMain.GetHistInfoData(0x3EA, fromInfoLog, (byte)DateArray.Count, out TimeArray, out nRegisterType, out UnitString);
+                    read = clsMain.GetHistInfoData(0x3EA, fromInfoLog, (byte)DateArray.Count, out TimeArray, out unit, out errorMessage);
                 else
                 {
                     TimeArray = new List<double>();
@@ -515,19 +515,19 @@ namespace LogView.MC601
 
         void ReadInfoLogRegister(UInt16 RegisterId, string RegisterName1, List<InfoLogDataSet.RegistersRow> rowArray, UInt16 fromInfoLog, UInt16 numberOfInfoLogs)
         {
-            byte nRegisterType = 0;
-            string UnitString = "";
+            byte unit = 0;
+            string errorMessage = "";
             List<double> dataFromArchiveList = new List<double>();
 
-            bool read = clsMain.GetHistInfoData(RegisterId, fromInfoLog, (byte)numberOfInfoLogs, out dataFromArchiveList, out nRegisterType, out UnitString);
+            bool read = clsMain.GetHistInfoData(RegisterId, fromInfoLog, (byte)numberOfInfoLogs, out dataFromArchiveList, out unit, out errorMessage);
             if (read)
             {
                 lock (registersTempLock)
                 if (dataFromArchiveList.Count > 0)
                 {
-                    // The register type is kept per register name in the single unit row, and
+                    // The unit is kept per register name in the single unit row, and
                     // UpdateUnits turns it into the unit shown in the header.
-                    m_ILDS.RegisterUnit[0][RegisterName1] = nRegisterType;
+                    m_ILDS.RegisterUnit[0][RegisterName1] = unit;
                     for (byte index = 0; index < dataFromArchiveList.Count; index++)
                     {
                         // Values are matched to rows by position, which assumes the meter returns

@@ -576,7 +576,7 @@ namespace LogView.MC601
             {
                 for (int i = 0; i < numberOfMonths; i++)
                 {
-                    double d = (double)date[i];
+                    double d = date[i];
                     // A zero date marks a month with no data. The month count is cut back to i so
                     // that register reads cover only the rows built before that point, and the
                     // whole read ends after this pass.
@@ -652,14 +652,14 @@ namespace LogView.MC601
                 {
                     // The unit is kept once per register in the single RegisterUnit row.
                     // UpdateUnits later reads it to build the column headers.
-                    m_MLDS.RegisterUnit[0][RegisterName1] = (byte)unitCode;
+                    m_MLDS.RegisterUnit[0][RegisterName1] = unitCode;
                     for (byte i = 0; i < regmonths.Count; i++)
                     {
                         // This relies on regmonths holding no more entries than there are rows in
                         // rowArray, with entry i belonging to the same month as row i.
                         MonthLogDataSet.RegisterRow Row = rowArray[i];
                         decimal data = (decimal)regmonths[i];
-                        Row[RegisterName1] = clsUtils.GetRegisterValue((decimal)data, unitCode, RegisterType);
+                        Row[RegisterName1] = clsUtils.GetRegisterValue(data, unitCode, RegisterType);
                     }
                 }
             }

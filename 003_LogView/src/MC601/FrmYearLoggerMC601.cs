@@ -395,9 +395,9 @@ namespace LogView.MC601
             }
             // The progress maximum is the number of years in the range. Example: 2012 to 2016
             // gives 5.
-            int iHelp = to2 - from1 + 1;
+            int numberOfYears = to2 - from1 + 1;
             int iStartUpValue = from1;
-            ProgressMax = iHelp;
+            ProgressMax = numberOfYears;
 
             ushort lastFoundYear = 0;
             bool bDone = false;
@@ -493,7 +493,7 @@ namespace LogView.MC601
                         row = Registers_Temp.NewRegisterRow();
                         // Id is the requested index fromYear + i, not the year taken from the
                         // date.
-                        row.Id = (int)(fromYear + i);
+                        row.Id = fromYear + i;
                         row.Date = datum;
                         Registers_Temp.AddRegisterRow(row);
                         listRegisterRows.Add(row);
@@ -519,7 +519,7 @@ namespace LogView.MC601
                     {
                         // Once one register read fails, the remaining registers of this pass are
                         // skipped.
-                        if (!bConnectionLost) ReadYearRegister(listRegisterId[i], listRegisterName1[i], listRegisterType[i], listRegisterRows, fromYear, (byte)num);
+                        if (!bConnectionLost) ReadYearRegister(listRegisterId[i], listRegisterName1[i], listRegisterType[i], listRegisterRows, fromYear, num);
                     }
                 }
                 else

@@ -520,12 +520,12 @@ namespace LogView.MC601
             Byte numberOfDays = (Byte)Math.Min(16, (endDay - fromDay + 1));
             List<double> historyYDValues = new List<double>();
             List<DayLogDataSet.RegisterRow> rowArray = new List<DayLogDataSet.RegisterRow>();
-            string RegisterName2 = "";
+            string errorMessage = "";
             Byte unit = 0;
             // Note that this first reading is done with register number 1003 (EDDate),
             // where other values than the first 16 bytes of the answer are not used.
 
-            bool success = clsMain.GetHistDayData(1003, fromDay, numberOfDays, out historyYDValues, out unit, out RegisterName2);
+            bool success = clsMain.GetHistDayData(1003, fromDay, numberOfDays, out historyYDValues, out unit, out errorMessage);
             // The meter may return fewer values than asked for. Later reads and the row loop use
             // the real count.
             numberOfDays = (Byte)historyYDValues.Count;
@@ -537,7 +537,7 @@ namespace LogView.MC601
             {
                 for (int i = 0; i < numberOfDays; i++)
                 {
-                    int year, month, date;
+                    int year, month, day;
                     double y = historyYDValues[i];
                     // A zero date means the meter holds no entry for that day. Reading stops
                     // there.
@@ -547,8 +547,8 @@ namespace LogView.MC601
                         // year 2024, month 3, day 15.
                         year = 2000 + Convert.ToInt32(y) / 10000;
                         month = (Convert.ToInt32(y) % 10000) / 100;
-                        date = Convert.ToInt32(y) % 100;
-                        DateTime dt = new DateTime(year, month, date);
+                        day = Convert.ToInt32(y) % 100;
+                        DateTime dt = new DateTime(year, month, day);
                         DayLogDataSet.RegisterRow r;
                         lock (registersLock)
                         {
@@ -617,10 +617,10 @@ namespace LogView.MC601
         private void ReadDayRegister(ushort RegisterId, string RegisterName1, List<DayLogDataSet.RegisterRow> rowArray, UInt16 fromDay, UInt16 numberOfDays)
         {
             Byte unit = 0;
-            // Note that register names are returned by reference
-            string RegisterName2 = "";
+            // Note that the error message is returned by reference
+            string errorMessage = "";
             List<double> historyYDValues = new List<double>();
-            bool success = clsMain.GetHistDayData(RegisterId, fromDay, (Byte)numberOfDays, out historyYDValues, out unit, out RegisterName2);
+            bool success = clsMain.GetHistDayData(RegisterId, fromDay, (Byte)numberOfDays, out historyYDValues, out unit, out errorMessage);
             if (success)
             {
                 lock (registersLock)

@@ -665,28 +665,28 @@ namespace LogView.MC601
             HourLogDataSet.RegistersRow regRow;
             int year = day.Year % 100;
             int month = day.Month;
-            int dateym = day.Day;
+            int dayOfMonth = day.Day;
             int hour = day.Hour;
 
             // Packs the request key as two 16-bit words, high byte then low byte. Year 24 and
             // month 3 give 24*0x100+3 = 0x1803 = 6147; day 15 and hour 23 give 15*0x100+23 =
             // 0x0F17 = 3863. Only the last two digits of the year are kept.
             ushort timestamp1 = (ushort) ((year * 0x100) + month);
-            ushort timestamp2 = (ushort)((dateym * 0x100) + hour);
+            ushort timestamp2 = (ushort)((dayOfMonth * 0x100) + hour);
             #endregion
             if (clsMain.GetHistoricalHourDataTimeStamps(timestamp1, timestamp2, out listTimStamps, out msgError))
             {
                 if (listTimStamps.Count > 0) dataFound = true;
                 #region create new rows and add date to collection
                 lock (tempLock)
-                foreach (DateTime change in listTimStamps)
+                foreach (DateTime timeStamp in listTimStamps)
                 {
                     // Ids run over the whole read in arrival order, newest day first, and restart
                     // at 1 on each read.
                     IdCounter += 1;
                     regRow = this.Registers_Temp.NewRegistersRow();
                     regRow.Id = IdCounter;
-                    regRow.Date = change;
+                    regRow.Date = timeStamp;
                     this.Registers_Temp.AddRegistersRow(regRow);
                     rowList.Add(regRow);
                 }
