@@ -399,14 +399,14 @@ namespace LogView.MC602
             List<double> listDate = new List<double>();
             List<double> listTime = new List<double>();
             List<InfoLogDataSet.RegistersRow> rowArray = new List<InfoLogDataSet.RegistersRow>();
-            string RegisterUnit = "";
-            byte numberOfInfoLogReceived = 0;
+            string errorMessage = "";
+            byte unit = 0;
 
 
             // Find dato og tid for logs.
-            bool b = clsMain.GetHistInfoData(1003, fromInfoLog, numberOfInfoLogs, listDate, out numberOfInfoLogReceived, out RegisterUnit);
+            bool b = clsMain.GetHistInfoData(1003, fromInfoLog, numberOfInfoLogs, listDate, out unit, out errorMessage);
             if (b)
-                b = clsMain.GetHistInfoData(1002, fromInfoLog, (byte)listDate.Count, listTime, out numberOfInfoLogReceived, out RegisterUnit);
+                b = clsMain.GetHistInfoData(1002, fromInfoLog, (byte)listDate.Count, listTime, out unit, out errorMessage);
 
             numberOfInfoLogs = (byte)listDate.Count;
 
@@ -495,9 +495,9 @@ namespace LogView.MC602
         private void ReadInfoLogRegister(UInt16 RegisterId, string RegisterName1, List<InfoLogDataSet.RegistersRow> rowArray, UInt16 fromInfoLog, UInt16 numberOfInfoLogs)
         {
             byte byRegisterUnit = 0;
-            string RegisterUnit = "";
+            string errorMessage = "";
             List<double> listValue = new List<double>();
-            bool b = clsMain.GetHistInfoData(RegisterId, fromInfoLog, (byte)numberOfInfoLogs, listValue, out byRegisterUnit, out RegisterUnit);
+            bool b = clsMain.GetHistInfoData(RegisterId, fromInfoLog, (byte)numberOfInfoLogs, listValue, out byRegisterUnit, out errorMessage);
             if (b)
             {
                 if (listValue.Count > 0)

@@ -418,10 +418,10 @@ namespace LogView.MC602
         private bool ReadCustomerNo()
         {
             // The out string is stored as the customer number whether or not the read succeeded.
-            string errorMessage = "";
-            bool blnSuccess = clsMain.ReadCustomerNo(out errorMessage);
-            m_LLDS.CustomerNo.SetCustomerNo(errorMessage);
-            ucData.CustomerNo = errorMessage;
+            string customerNo = "";
+            bool blnSuccess = clsMain.ReadCustomerNo(out customerNo);
+            m_LLDS.CustomerNo.SetCustomerNo(customerNo);
+            ucData.CustomerNo = customerNo;
             return blnSuccess;
         }
 

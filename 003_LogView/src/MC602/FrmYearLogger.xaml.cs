@@ -190,10 +190,10 @@ namespace LogView.MC602
                 {
                     if (Registers_Temp.Count > i)
                     {
-                        YearLogDataSet.RegisterRow row = (YearLogDataSet.RegisterRow)m_YLDS.Register.NewRegisterRow();
+                        YearLogDataSet.RegisterRow row = m_YLDS.Register.NewRegisterRow();
                         // Rows are copied from the worker's table, so Registers_Temp keeps the raw
                         // INFO code while the grid shows its text.
-                        row.ItemArray = (object[])Registers_Temp[i].ItemArray;
+                        row.ItemArray = Registers_Temp[i].ItemArray;
                         row.INFO = Common.clsUtils.InfoCodeToString(row.INFO);
                         m_YLDS.Register.AddRegisterRow(row);
                         // The grid is rebound after the first row so that columns and headers
@@ -211,7 +211,7 @@ namespace LogView.MC602
             m_YLDS = new YearLogDataSet();
             // There is exactly one unit row. ReadYearRegister and UpdateUnits address it as
             // RegisterUnit[0], so it must exist before reading starts.
-            YearLogDataSet.RegisterUnitRow row = (YearLogDataSet.RegisterUnitRow)m_YLDS.RegisterUnit.NewRegisterUnitRow();
+            YearLogDataSet.RegisterUnitRow row = m_YLDS.RegisterUnit.NewRegisterUnitRow();
             m_YLDS.RegisterUnit.AddRegisterUnitRow(row);
             btnRead.IsEnabled = btnSelectAll.IsEnabled = btnSelectNone.IsEnabled = false;
             imgReading.Visibility = Visibility.Visible;
@@ -222,7 +222,7 @@ namespace LogView.MC602
         {
             // There is a single row recording which registers were checked. It is saved with the
             // data set.
-            YearLogDataSet.RegisterInUseRow newRegisterInUseRow = (YearLogDataSet.RegisterInUseRow)m_YLDS.RegisterInUse.NewRegisterInUseRow();
+            YearLogDataSet.RegisterInUseRow newRegisterInUseRow = m_YLDS.RegisterInUse.NewRegisterInUseRow();
             m_YLDS.RegisterInUse.AddRegisterInUseRow(newRegisterInUseRow);
 
             listRegisterName1 = new List<string>();
@@ -359,7 +359,7 @@ namespace LogView.MC602
                 if (dateArray.Count == 0) bDone = true;
                 for (int n = 0; n < yearsToRead; n++)
                 {
-                    double date = (double)dateArray[n];
+                    double date = dateArray[n];
                     if (date != 0)
                     {
                         // The date entry is read as YYMMDD: integer division by 10000 gives the
@@ -371,7 +371,7 @@ namespace LogView.MC602
                         DateTime dt = new DateTime(register_year, register_month, register_day);
                         lock (tempLock)
                         {
-                            YearLogDataSet.RegisterRow row = (YearLogDataSet.RegisterRow)Registers_Temp.NewRegisterRow();
+                            YearLogDataSet.RegisterRow row = Registers_Temp.NewRegisterRow();
                             row.Id = fromYear + n;
                             row.Date = dt;
                             Registers_Temp.AddRegisterRow(row);
@@ -418,7 +418,7 @@ namespace LogView.MC602
             string localized = "";
             List<Double> dataArray = new List<Double>();
 
-            bool readRegisterOk = clsMain.GetHistYearData((UInt16)RegisterId, fromYear, (byte)numberOfYears, dataArray, out unitId, out localized);
+            bool readRegisterOk = clsMain.GetHistYearData(RegisterId, fromYear, (byte)numberOfYears, dataArray, out unitId, out localized);
 
             if (readRegisterOk)
             {

@@ -564,7 +564,7 @@ namespace LogView.MC602
             {
                 for (int i = 0; i < numberOfDays; i++)
                 {
-                    double date = (double)dateTime[i];
+                    double date = dateTime[i];
                     
                     // A zero date marks the first day without a log. No day after it in this batch
                     // gets a row.

@@ -490,13 +490,13 @@ namespace LogView.MC602
             Byte numberOfrecords = (byte)Math.Min(16, endMonth - fromMonth + 1);
             List<double> foundTimes = new List<double>();
             List<MonthLogDataSet.RegisterRow> rowArray = new List<MonthLogDataSet.RegisterRow>();
-            String nowString = "";
-            Byte nowLanguage = 0;
+            String errorMessage = "";
+            Byte unit = 0;
             MonthLogDataSet.RegisterRow rowTemp;
 
             // The times of the logged months are fetched through the same call as register values,
             // with register id 1003. The unit outputs of this call are not used.
-            Boolean bFound = clsMain.GetHistMonthData((UInt16)1003, fromMonth, numberOfrecords, foundTimes, out nowLanguage, out nowString);
+            Boolean bFound = clsMain.GetHistMonthData((UInt16)1003, fromMonth, numberOfrecords, foundTimes, out unit, out errorMessage);
 
             // The meter may return fewer times than were asked for, so the count that came back is
             // used from here on.
@@ -575,13 +575,13 @@ namespace LogView.MC602
 
         private void ReadMonthRegister(UInt16 RegisterId, String RegisterName1, UCRegisterCheckBox.ERegisterType RegisterType, List<MonthLogDataSet.RegisterRow> rowArray, ushort fromMonth, ushort numberOfMonth)
         {
-            byte language = 0;
-            string unitString = "";
+            byte unit = 0;
+            string errorMessage = "";
             List<double> values = new List<double>();
 
             // The same fromMonth and count as the time request are used here, so values[j] belongs
             // to the month in rowArray[j].
-            bool bSuccess = clsMain.GetHistMonthData(RegisterId, fromMonth, (byte)numberOfMonth, values, out language, out unitString);
+            bool bSuccess = clsMain.GetHistMonthData(RegisterId, fromMonth, (byte)numberOfMonth, values, out unit, out errorMessage);
             if(bSuccess)
             {
                 if (values.Count > 0)
@@ -590,7 +590,7 @@ namespace LogView.MC602
                     // UpdateUnits later turns it into header text.
                     lock (registersLock)
                     {
-                        m_MLDS.RegisterUnit[0][RegisterName1] = language;
+                        m_MLDS.RegisterUnit[0][RegisterName1] = unit;
                     }
                     for (byte j = 0; j < values.Count; j++)
                     {
@@ -598,7 +598,7 @@ namespace LogView.MC602
                         decimal rawValue = (decimal)values[j];
                         lock (registersLock)
                         {
-                            r[RegisterName1] = Common.clsUtils.GetRegisterValue(rawValue, (byte)language, RegisterType);
+                            r[RegisterName1] = Common.clsUtils.GetRegisterValue(rawValue, unit, RegisterType);
                         }
                     }
                 }
