@@ -496,7 +496,7 @@ namespace LogView.MC603
 
         private void ValidateNumbers()
         {
-            bool blnEnabled = false;
+            bool blnError = false;
 
             mtbInterval.Background = new SolidColorBrush(Colors.White);
             mtbNumberOfReadings.Background = new SolidColorBrush(Colors.White);
@@ -505,7 +505,7 @@ namespace LogView.MC603
             if (!(int.TryParse(mtbInterval.Text, out x) && 1440 >= x) || x < 1)
             {
                 mtbInterval.Background = new SolidColorBrush(Colors.Red);
-                blnEnabled = true;
+                blnError = true;
             }
 
             int y = 0;
@@ -514,11 +514,11 @@ namespace LogView.MC603
             if (!(int.TryParse(mtbNumberOfReadings.Text, out y) && 9999 >= y) || y < 1)
             {
                 mtbNumberOfReadings.Background = new SolidColorBrush(Colors.Red);
-                blnEnabled = true;
+                blnError = true;
             }
 
             // Any invalid field disables Start.
-            btnStart.IsEnabled = !blnEnabled;
+            btnStart.IsEnabled = !blnError;
         }
 
         private bool IsAnyRCBChecked()
