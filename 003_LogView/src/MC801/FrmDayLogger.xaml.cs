@@ -208,8 +208,8 @@ namespace LogView.MC801
 
                 // Dates become offsets counted back from today, so yesterday is 1. The later date
                 // gives the smaller offset, hence the swap below.
-                this.day1 = Math.Abs(((TimeSpan)(System.DateTime.Today - (dtpFrom.SelectedDate ?? DisplayDateEnd))).Days);
-                this.day2 = Math.Abs(((TimeSpan)(System.DateTime.Today - (dtpTo.SelectedDate ?? DisplayDateEnd))).Days);
+                this.day1 = Math.Abs((System.DateTime.Today - (dtpFrom.SelectedDate ?? DisplayDateEnd)).Days);
+                this.day2 = Math.Abs((System.DateTime.Today - (dtpTo.SelectedDate ?? DisplayDateEnd)).Days);
 
                 //Day 1 is always lower then Day 2
                 if (day1 > day2)
@@ -487,11 +487,11 @@ namespace LogView.MC801
             // 1-16, 17-32 and 33-40. The byte cast is safe because the value never exceeds 16.
             byte noOfDays = (byte)Math.Min(16, endDay - fromDay + 1);
             bool bFoundData;
-            string strCustomerNo = "";
+            string strErrorMessage = "";
             byte RegisterUnit = 0;
             // The values returned by this first call are used as the dates of the batch and decide
             // how many rows are created.
-            bFoundData = clsMain.GetHistDayData(1003, fromDay, noOfDays, dayHistory, out RegisterUnit, out strCustomerNo);
+            bFoundData = clsMain.GetHistDayData(1003, fromDay, noOfDays, dayHistory, out RegisterUnit, out strErrorMessage);
 
             lastFoundDay = fromDay;
             noOfDays = (byte)dayHistory.Count;
@@ -565,10 +565,10 @@ namespace LogView.MC801
 
         private void ReadDayRegister(ushort RegisterId, string RegisterName1, List<DayLogDataSet.RegisterRow> rowArray, ushort fromDay, ushort numberOfDays)
         {
-            byte U_R = 0;
-            string strCustomerNo = "";
+            byte unit = 0;
+            string strErrorMessage = "";
             List<double> dayHistory = new List<double> { };
-            bool bFoundData = clsMain.GetHistDayData(RegisterId, fromDay, (byte)numberOfDays, dayHistory, out U_R, out strCustomerNo);
+            bool bFoundData = clsMain.GetHistDayData(RegisterId, fromDay, (byte)numberOfDays, dayHistory, out unit, out strErrorMessage);
 
             if (bFoundData)
             {
@@ -577,7 +577,7 @@ namespace LogView.MC801
                     // The unit is kept per register name in the single RegisterUnit row.
                     lock (registersLock)
                     {
-                        m_DLDS.RegisterUnit[0][RegisterName1] = U_R;
+                        m_DLDS.RegisterUnit[0][RegisterName1] = unit;
                     }
 
                     for (byte curDay = 0; curDay < dayHistory.Count; curDay++)

@@ -447,7 +447,7 @@ namespace LogView.MC801
             {
                 for (int i = 0; i < numberOfInfoLogs; i++)
                 {
-                    double d = (double)dateArray[i];
+                    double d = dateArray[i];
                     if (d != 0)
                     {
                         // The date is packed as YYMMDD from 2000. For example, 240315 gives 2000 +

@@ -501,14 +501,14 @@ namespace LogView.MC801
             List<YearLogDataSet.RegisterRow> rowArray = new List<YearLogDataSet.RegisterRow>();
             string info;
             const byte maxNumberOfYearsToRead = 16;
-            byte receivedNumberOfYears;
+            byte unit;
 
             // At most 16 years are asked for per request, e.g. a range of 20 years is read as 16
             // and then 4 in a second pass of the loop in ReadData.
             numberOfYears = (byte)Math.Min(maxNumberOfYearsToRead, endYear - fromYear + 1);
             List<double> lst = new List<double>();
 
-            bool connection = clsMain.GetHistYearData(1003, fromYear, numberOfYears, lst, out receivedNumberOfYears, out info);
+            bool connection = clsMain.GetHistYearData(1003, fromYear, numberOfYears, lst, out unit, out info);
             // From here on the count is what the meter actually returned, not what was asked for.
             numberOfYears = (byte)lst.Count;
             if (connection && lst.Count == 0)

@@ -160,20 +160,20 @@ namespace LogView.MC801
 
         public void SetCmbMonths()
         {
-            var daysOptions = new List<clsCmbItems>();
+            var monthOptions = new List<clsCmbItems>();
             // Value i means i months before the current month, from 1 (last month) to 24.
             for (int i = 1; i <= 24; i++)
             {
                 DateTime previous_Month = DateTime.Today.AddMonths(-i);
 
-                daysOptions.Add(new clsCmbItems(i.ToString(), previous_Month.ToString("MMMM") + " " + previous_Month.Year));
+                monthOptions.Add(new clsCmbItems(i.ToString(), previous_Month.ToString("MMMM") + " " + previous_Month.Year));
             }
 
-            cmbFrom.ItemsSource = daysOptions;
+            cmbFrom.ItemsSource = monthOptions;
             cmbFrom.DisplayMemberPath = "Description";
             cmbFrom.SelectedValuePath = "Value";
 
-            cmbTo.ItemsSource = daysOptions;
+            cmbTo.ItemsSource = monthOptions;
             cmbTo.DisplayMemberPath = "Description";
             cmbTo.SelectedValuePath = "Value";
         }
@@ -534,11 +534,11 @@ namespace LogView.MC801
 
             List<double> results = new List<double>();
             List<MonthLogDataSet.RegisterRow> rowArray = new List<MonthLogDataSet.RegisterRow>();
-            string strUnit = "";
+            string strErrorMessage = "";
             byte iUnit = 0;
             MonthLogDataSet.RegisterRow registerRow;
 
-            bool ret = clsMain.GetHistMonthData(1003, fromMonth, numberOfMonth, results, out iUnit, out strUnit);
+            bool ret = clsMain.GetHistMonthData(1003, fromMonth, numberOfMonth, results, out iUnit, out strErrorMessage);
 
             /* Just in case it retrieves only a few months worth of data. It will usually retrieve 16 months at a time */
             numberOfMonth = (byte)results.Count;
@@ -555,7 +555,7 @@ namespace LogView.MC801
             {
                 for (int i = 0; i < numberOfMonth; i++)
                 {
-                    double d = (double)results[i];
+                    double d = results[i];
                     if (d != 0.0F)
                     {
                         // The meter packs each month's date into one number as YYMMDD after 2000.
@@ -622,10 +622,10 @@ namespace LogView.MC801
         private void ReadMonthRegister(ushort RegisterId, string RegisterName1, UCRegisterCheckBox.ERegisterType RegisterType, List<MonthLogDataSet.RegisterRow> rowArray, ushort fromMonth, ushort numberOfMonth)
         {
             byte iUnit = 0;
-            string strUnit = "";
+            string strErrorMessage = "";
 
             List<double> results = new List<double>();
-            bool ret = clsMain.GetHistMonthData(RegisterId, fromMonth, (byte)numberOfMonth, results, out iUnit, out strUnit);
+            bool ret = clsMain.GetHistMonthData(RegisterId, fromMonth, (byte)numberOfMonth, results, out iUnit, out strErrorMessage);
 
             if (ret == true)
             {
