@@ -276,11 +276,11 @@ namespace LogView.PressureSensor
           {
             try
             {
-              int iniii = ((UCRegisterCheckBox)child).ColumnNumber;
+              int columnNumber = ((UCRegisterCheckBox)child).ColumnNumber;
               string RegisterName1 = ((UCRegisterCheckBox)child).RegisterName1;
               // The header gets the unit stored in RegisterUnit row 0. The catch skips checkboxes
               // whose unit was never set, since a DBNull cast to byte throws.
-              headerListWithUnits[iniii] = headerList[iniii] + " " + clsUtils.UnitsForRegisters2((byte)m_ILDS.RegisterUnit[0][RegisterName1]);
+              headerListWithUnits[columnNumber] = headerList[columnNumber] + " " + clsUtils.UnitsForRegisters2((byte)m_ILDS.RegisterUnit[0][RegisterName1]);
             }
             catch { }
           }
@@ -387,30 +387,30 @@ namespace LogView.PressureSensor
 
       const ushort DateId = 1003;
       const ushort TimeId = 1002;
-      bool bErrorNr1 = clsMain.GetHistInfoData(DateId, (ushort)fromInfoLog, (byte)recordsToRead, arrValuesDate, out UnitId, out ErrorMessage);
-      if (bErrorNr1)
-        bErrorNr1 = clsMain.GetHistInfoData(TimeId, (ushort)fromInfoLog, (byte)arrValuesDate.Count, arrValuesTime, out UnitId, out ErrorMessage);
+      bool bSuccess = clsMain.GetHistInfoData(DateId, fromInfoLog, recordsToRead, arrValuesDate, out UnitId, out ErrorMessage);
+      if (bSuccess)
+        bSuccess = clsMain.GetHistInfoData(TimeId, fromInfoLog, (byte)arrValuesDate.Count, arrValuesTime, out UnitId, out ErrorMessage);
 
       // The batch size shrinks to what the meter returned for dates. The time request already
       // asked for that many. Example: start 17 with 16 returned gives lastFoundInfoLog 32.
       recordsToRead = (byte)arrValuesDate.Count;
       lastFoundInfoLog = fromInfoLog;
-      lastFoundInfoLog = (ushort)((int)lastFoundInfoLog + (int)arrValuesDate.Count - 1);
-      if (bErrorNr1)
+      lastFoundInfoLog = (ushort)((int)lastFoundInfoLog + arrValuesDate.Count - 1);
+      if (bSuccess)
       {
         for (int index = 0; index < (int)recordsToRead; ++index)
         {
-          double number1 = (double)arrValuesDate[index];
-          double number2 = (double)arrValuesTime[index];
+          double number1 = arrValuesDate[index];
+          double number2 = arrValuesTime[index];
 
           // Date is decimal YYMMDD with years counted from 2000. Time is HHMMSS, e.g. 134501 gives
           // 13:45:01.
-          int Year = 2000 + Convert.ToInt32((double)(number1)) / 10000;
-          int Month = (Convert.ToInt32((double)(number1) % 10000) / 100);
-          int Day = (Convert.ToInt32((double)(number1) % 100));
-          int Hour = Convert.ToInt32((double)(number2)) / 10000;
-          int Minute = (Convert.ToInt32((double)(number2) % 10000) / 100);
-          int Second = (Convert.ToInt32((double)(number2) % 100));
+          int Year = 2000 + Convert.ToInt32(number1) / 10000;
+          int Month = (Convert.ToInt32(number1 % 10000) / 100);
+          int Day = (Convert.ToInt32(number1 % 100));
+          int Hour = Convert.ToInt32(number2) / 10000;
+          int Minute = (Convert.ToInt32(number2 % 10000) / 100);
+          int Second = (Convert.ToInt32(number2 % 100));
 
           // A zero month or day marks the end of the log. lastFoundInfoLog points at that empty
           // entry, recordsToRead is cut so the value registers ask only for filled entries, and
@@ -450,7 +450,7 @@ namespace LogView.PressureSensor
           for (int index = 0; index < listRegisterName1.Count; ++index)
           {
             if (!bConnectionLost)
-              ReadInfoRegister((ushort)listRegisterId[index], listRegisterName1[index], rowArray, fromInfoLog, recordsToRead);
+              ReadInfoRegister(listRegisterId[index], listRegisterName1[index], rowArray, fromInfoLog, recordsToRead);
           }
         }
         else
@@ -473,9 +473,9 @@ namespace LogView.PressureSensor
       string ErrorMessage = "";
       List<double> arrValues = new List<double>();
 
-      bool bErrorNr1 = clsMain.GetHistInfoData((ushort)RegisterId, (ushort)fromInfo, (byte)numberOfInfos, arrValues, out UnitId, out ErrorMessage);
+      bool bSuccess = clsMain.GetHistInfoData(RegisterId, fromInfo, (byte)numberOfInfos, arrValues, out UnitId, out ErrorMessage);
 
-      if (bErrorNr1)
+      if (bSuccess)
       {
         if (arrValues.Count > 0)
         {

@@ -407,10 +407,10 @@ namespace LogView.PressureSensor
 
         private bool ReadSerialNo()
         {
-            String sErrorMessage;
-            bool b = clsMain.ReadSerialNo(out sErrorMessage);
+            String sSerialNo;
+            bool b = clsMain.ReadSerialNo(out sSerialNo);
 
-            m_LLDS.SerialNo.SetSerialNo(sErrorMessage);
+            m_LLDS.SerialNo.SetSerialNo(sSerialNo);
 
             return b;
         }
@@ -523,7 +523,7 @@ namespace LogView.PressureSensor
             lock (registersTempLock)
             {
                 m_LLDS.RegisterUnit[0][RegisterName1] = Unit;
-                dr[RegisterName1] = clsUtils.GetRegisterValue((decimal)registerValue, Unit, RegisterType);
+                dr[RegisterName1] = clsUtils.GetRegisterValue(registerValue, Unit, RegisterType);
             }
         }
 
@@ -542,7 +542,7 @@ namespace LogView.PressureSensor
 
         void ValidateNumbers()
         {
-            Boolean nxtOk = false;
+            Boolean blnError = false;
             mtbInterval.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.White);
             mtbNumberOfReadings.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.White);
 
@@ -550,19 +550,19 @@ namespace LogView.PressureSensor
             if (!(int.TryParse(mtbInterval.Text, out txt) && txt <= 1440) || txt < 1)
             {
                 mtbInterval.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red);
-                nxtOk = true;
+                blnError = true;
             }
 
             txt = 0;
             if (!(int.TryParse(mtbNumberOfReadings.Text, out txt) && txt <= 9999) || txt < 1)
             {
                 mtbNumberOfReadings.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red);
-                nxtOk = true;
+                blnError = true;
             }
 
             // Start stays disabled while either field is out of range. The bad field is shown in
             // red.
-            btnStart.IsEnabled = !nxtOk;
+            btnStart.IsEnabled = !blnError;
         }
         #endregion
 

@@ -396,8 +396,8 @@ namespace LogView.PressureSensor
             ushort iInfocode;
             double dAvgPmax, dAvgPmin, dAmpPmax, dAmpPmin, dAvgVarSkew, dAvgAmpVar;
             List<ushort> lstusSamples;
-            string timeZone;
-            bool ok = clsMain.GetPressureEvents(currentRow, out bInfo, out dtTimestamp, out iInfocode, out dAvgPmax, out dAvgPmin, out dAmpPmax, out dAmpPmin, out dAvgVarSkew, out dAvgAmpVar, out lstusSamples, out timeZone);
+            string errorMessage;
+            bool ok = clsMain.GetPressureEvents(currentRow, out bInfo, out dtTimestamp, out iInfocode, out dAvgPmax, out dAvgPmin, out dAmpPmax, out dAmpPmin, out dAvgVarSkew, out dAvgAmpVar, out lstusSamples, out errorMessage);
             // Both default to true, so a failed call counts as an empty, oldest entry and ends the
             // loop.
             logIsEmpty = true;

@@ -139,18 +139,18 @@ namespace LogView.PressureSensor
 
         string ErrorMessage = "";
 
-        bool bErrorNr1 = pressureMeterFunctions.GetData(PressureMeterDeviceId, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
+        bool bSuccess = pressureMeterFunctions.GetData(PressureMeterDeviceId, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
 
         // If the first read fails, a wake-up call is sent through the optical head and the read is
         // repeated once. Only the second attempt decides the result, and the wake-up's
         // ErrorMessage is overwritten by it.
-        if (!bErrorNr1)
+        if (!bSuccess)
         {
           pressureMeterFunctions.OpticaleEyeWakeUpCall(ref ErrorMessage);
-          bErrorNr1 = pressureMeterFunctions.GetData(PressureMeterDeviceId, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
+          bSuccess = pressureMeterFunctions.GetData(PressureMeterDeviceId, (byte)arrRegisters.Count, arrRegisters, out arrValues, out arrUnits, out ErrorMessage);
         }
 
-        if (bErrorNr1)
+        if (bSuccess)
         {
           // The meter returns register 1001 as a double, which is turned into whole-number text,
           // e.g. 12345678.0 gives "12345678". A negative or too large value makes Convert.ToUInt32

@@ -268,20 +268,20 @@ namespace LogView.PressureSensor
 
         private void UpdateData()
         {
-            int updatedCount_1 = m_MLDS.Register.Count;
+            int registerCount = m_MLDS.Register.Count;
 
             // Only the rows added since the last tick are copied, from index Register.Count up to
             // updatedCount; Registers_Temp stays with the reader thread.
-            if (updatedCount > updatedCount_1)
+            if (updatedCount > registerCount)
             {
                 // Units are stored while reading, so headers get their units once the first batch
                 // is there, before any row is shown.
-                if (updatedCount_1 == 0)
+                if (registerCount == 0)
                     lock (registersTempLock)
                         UpdateUnits();
 
                 lock (registersTempLock)
-                for (int i = updatedCount_1; i < updatedCount; i++)
+                for (int i = registerCount; i < updatedCount; i++)
                 {
                     if (Registers_Temp.Count > i)
                     {
@@ -387,7 +387,7 @@ namespace LogView.PressureSensor
 
         private void ReadData()
         {
-            ushort firstMonth1 = month1;
+            ushort fromMonth = month1;
             ushort lastMonth = month2;
 
             bConnectionLost = false;
@@ -405,19 +405,19 @@ namespace LogView.PressureSensor
             }
 
             // E.g. months 5 to 12 give 8, which becomes the progress maximum.
-            var NumberOfMonths = (lastMonth - firstMonth1 + 1);
+            var NumberOfMonths = (lastMonth - fromMonth + 1);
 
-            int offset = firstMonth1;
+            int offset = fromMonth;
 
             ProgressMax = NumberOfMonths;
 
-            ushort firstMonth2 = 0;
+            ushort lastFoundMonth = 0;
             bool bDone = false;
 
             bool dataFoundInPreviousRead = false;
             while (!bDone && !bConnectionLost)
             {
-                ReadSetOfMonths(firstMonth1, lastMonth, ref firstMonth2, ref bDone, dataFoundInPreviousRead);
+                ReadSetOfMonths(fromMonth, lastMonth, ref lastFoundMonth, ref bDone, dataFoundInPreviousRead);
 
                 // updatedCount is published only after ReadSetOfMonths has filled the register
                 // values of the batch, so the rows the timer copies already hold them.
@@ -427,15 +427,15 @@ namespace LogView.PressureSensor
                 // Reading stops when a batch ends at the last requested month or returns just one
                 // month. E.g. months 1 to 40 are read as 1-16, 17-32 and 33-40, and the last batch
                 // ends on 40.
-                if (firstMonth1 == firstMonth2 || lastMonth == firstMonth2)//I found it
+                if (fromMonth == lastFoundMonth || lastMonth == lastFoundMonth)//I found it
                 {
                     blnFinishedReading = true;
                     bDone = true;
                 }
                 else
                 {
-                    firstMonth1 = firstMonth2;
-                    firstMonth1++;
+                    fromMonth = lastFoundMonth;
+                    fromMonth++;
                 }
 
 
@@ -443,7 +443,7 @@ namespace LogView.PressureSensor
                 {
                     // Progress counts months already read, e.g. 17 - 1 = 16 after the first batch
                     // of a range starting at month 1.
-                    Progress = firstMonth1 - offset;
+                    Progress = fromMonth - offset;
                 }
                 catch
                 {
@@ -485,10 +485,10 @@ namespace LogView.PressureSensor
             MonthLogDataSet.RegisterRow row;
             List<MonthLogDataSet.RegisterRow> rowArray = new List<MonthLogDataSet.RegisterRow>();  //deze moet geinitialiseerd worden voor de readmonth
 
-            string unitString = "";
-            byte status = 0;
+            string errorMessage = "";
+            byte unit = 0;
 
-            bool b = clsMain.GetHistMonthData(1003, fromMonth, numberOfMonths, registers, out status, out unitString);
+            bool b = clsMain.GetHistMonthData(1003, fromMonth, numberOfMonths, registers, out unit, out errorMessage);
             numberOfMonths = (byte)registers.Count;
 
             // lastFoundMonth becomes the index of the last month the meter returned; ReadData
@@ -504,7 +504,7 @@ namespace LogView.PressureSensor
 
                 for (int i = 0; i < numberOfMonths; i++)
                 {
-                    double rVal = (double)registers[i];
+                    double rVal = registers[i];
                     // Each date register holds the date as a YYMMDD number counted from 2000, e.g.
                     // 240315 gives year 2024, month 3, day 15.
                     year = 2000 + Convert.ToInt32(rVal) / 10000;
@@ -570,19 +570,19 @@ namespace LogView.PressureSensor
 
         private void ReadMonthRegister(ushort RegisterId, string RegisterName1, UCRegisterCheckBox.ERegisterType RegisterType, List<MonthLogDataSet.RegisterRow> rowArray, ushort fromMonth, ushort numberOfMonth)
         {
-            byte status = 0;
-            string unitString = "";
+            byte unit = 0;
+            string errorMessage = "";
             List<double> registers = new List<double>();
-            bool b = clsMain.GetHistMonthData(RegisterId, fromMonth, (byte)numberOfMonth, registers, out status, out unitString);
+            bool b = clsMain.GetHistMonthData(RegisterId, fromMonth, (byte)numberOfMonth, registers, out unit, out errorMessage);
 
             if (b)
             {
                 if (registers.Count > 0)
                 {
-                    // The status byte returned with a register is stored as its unit code and
+                    // The unit byte returned with a register is stored as its unit code and
                     // later turned into the header unit.
                     lock (registersTempLock)
-                        m_MLDS.RegisterUnit[0][RegisterName1] = status;
+                        m_MLDS.RegisterUnit[0][RegisterName1] = unit;
 
                     for (byte i = 0; i < registers.Count; i++)
                     {
@@ -592,7 +592,7 @@ namespace LogView.PressureSensor
                         decimal Value = (decimal)registers[i];
 
                         lock (registersTempLock)
-                            rr[RegisterName1] = clsUtils.GetRegisterValue(Value, status, RegisterType);
+                            rr[RegisterName1] = clsUtils.GetRegisterValue(Value, unit, RegisterType);
                     }
                 }
             }
