@@ -162,8 +162,8 @@ namespace LogView.READyGateway
             // Both dates become day offsets back from today, so the later date gives the smaller
             // number. The swap keeps day1 <= day2 whichever picker holds the later date. The
             // pickers limit offsets to 1..460, which fits the ushort casts in ReadData.
-            day1 = Math.Abs(((TimeSpan)(DateTime.Today - (dtpFrom.SelectedDate ?? DisplayDateEnd))).Days);
-            day2 = Math.Abs(((TimeSpan)(DateTime.Today - (dtpTo.SelectedDate ?? DisplayDateEnd))).Days);
+            day1 = Math.Abs((DateTime.Today - (dtpFrom.SelectedDate ?? DisplayDateEnd)).Days);
+            day2 = Math.Abs((DateTime.Today - (dtpTo.SelectedDate ?? DisplayDateEnd)).Days);
             if (day1 > day2)
             {
                 int temp = day1;

@@ -331,8 +331,8 @@ namespace LogView.READyGateway
             this.m_HLDS = new HourLogDataSet();
 
             // Add to RegisterUnit row so that a row exists
-            HourLogDataSet.RegisterUnitRow RForNUnitRow = m_HLDS.RegisterUnit.NewRegisterUnitRow();
-            m_HLDS.RegisterUnit.AddRegisterUnitRow(RForNUnitRow);
+            HourLogDataSet.RegisterUnitRow unitRow = m_HLDS.RegisterUnit.NewRegisterUnitRow();
+            m_HLDS.RegisterUnit.AddRegisterUnitRow(unitRow);
 
             // Disable buttons
             btnRead.IsEnabled = btnSelectNone.IsEnabled = btnSelectAll.IsEnabled = false;
@@ -522,7 +522,7 @@ namespace LogView.READyGateway
             byte numberOfHours = (byte)Math.Min(16, (endHour - fromHour + 1));
 
             List<double> listDateTime = new List<double>();
-            List<double> listEnergy = new List<double>();
+            List<double> listTime = new List<double>();
 
             List<HourLogDataSet.RegisterRow> rowArray = new List<HourLogDataSet.RegisterRow>();
 
@@ -535,7 +535,7 @@ namespace LogView.READyGateway
 
             if (getHistHourDataResult)
             {
-                getHistHourDataResult = clsMain.GetHistHourData(clsMain.enumDestinationAddress.Meter, 1002, fromHour, ((byte)listDateTime.Count), listEnergy, out bUnit, out Info);
+                getHistHourDataResult = clsMain.GetHistHourData(clsMain.enumDestinationAddress.Meter, 1002, fromHour, ((byte)listDateTime.Count), listTime, out bUnit, out Info);
             }
 
             // The count is what the meter actually returned. It can be lower than the 16 that were
@@ -551,8 +551,8 @@ namespace LogView.READyGateway
                 // Read each value that was read from meter and put into row of table for UI.
                 for (int i = 0; i < numberOfHours; i++)
                 {
-                    double tempDateTime = (double)listDateTime[i];
-                    double tempEnergy = (double)listEnergy[i];
+                    double tempDateTime = listDateTime[i];
+                    double tempTime = listTime[i];
 
                     // A zero date marks an hour with no record. Reading stops at the first such
                     // hour.
@@ -566,9 +566,9 @@ namespace LogView.READyGateway
 
                         // The second value is decoded as hhmmss. For example, 143005 gives
                         // 14:30:05.
-                        int iHour = Convert.ToInt32(tempEnergy) / 10000;
-                        int iMinutes = (Convert.ToInt32(tempEnergy) % 10000) / 100;
-                        int iSeconds = Convert.ToInt32(tempEnergy) % 100;
+                        int iHour = Convert.ToInt32(tempTime) / 10000;
+                        int iMinutes = (Convert.ToInt32(tempTime) % 10000) / 100;
+                        int iSeconds = Convert.ToInt32(tempTime) % 100;
 
                         DateTime dateTime = new DateTime(iYear, iMonth, iDay, iHour, iMinutes, iSeconds);
 

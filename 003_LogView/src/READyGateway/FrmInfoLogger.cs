@@ -110,8 +110,7 @@ namespace LogView.READyGateway
 					}), LogView.Common.Language.Language.Default.SaveData, MessageBoxButton.YesNo);
 					bool? flag = y.ShowDialog();
 					// This is true only when the user answers Yes.
-					bool flag2 = flag.GetValueOrDefault() == true & flag.HasValue;
-					if (flag2)
+					if (flag.GetValueOrDefault() == true & flag.HasValue)
 					{
 						this.btnSave_Click(null, null);
 					}
@@ -299,7 +298,7 @@ namespace LogView.READyGateway
 				this.blnFinishedReading = true;
 				return;
 			}
-			int count = (int)(endInfo - fromInfo + 1);
+			int count = endInfo - fromInfo + 1;
 			int start = (int)fromInfo;
 			this.ProgressMax = count;
 			ushort lastFoundInfo = 0;
@@ -330,7 +329,7 @@ namespace LogView.READyGateway
 				{
 					// Progress counts entries passed against a maximum of 50. Starting at 17 from
 					// 1 gives 16.
-					this.Progress = (int)(fromInfo - start);
+					this.Progress = fromInfo - start;
 				}
 				catch
 				{

@@ -447,11 +447,11 @@ namespace LogView.READyGateway
         /// </summary>
         private bool ReadSerialNo()
         {
-            string sErrorMessage;
-            bool Ack = clsMain.ReadSerialNo(clsMain.enumDestinationAddress.Meter, out sErrorMessage);
+            string sSerialNo;
+            bool Ack = clsMain.ReadSerialNo(clsMain.enumDestinationAddress.Meter, out sSerialNo);
             // The out text is stored as the serial number whether or not the read was
             // acknowledged.
-            m_LLDS.SerialNo.SetSerialNo(sErrorMessage);
+            m_LLDS.SerialNo.SetSerialNo(sSerialNo);
             return Ack;
         }
 
@@ -528,7 +528,7 @@ namespace LogView.READyGateway
             if (Ack && registerValues.Count > 0)
             {  
                 //Convert the data:
-                PlaceIntoRow(logData, RegisterName1, RegisterType, (decimal)registerValues[0], (byte)registerUnits[0]);
+                PlaceIntoRow(logData, RegisterName1, RegisterType, (decimal)registerValues[0], registerUnits[0]);
             }
             else
             {
