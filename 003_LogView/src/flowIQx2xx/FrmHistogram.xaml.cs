@@ -219,7 +219,7 @@ namespace LogView.flowIQx2xx
             byte regNoStrt = 0;
             DateTime dteStartTime = new DateTime();
             DateTime dteEndTime = new DateTime();
-            List<decimal> lLimetValues = new List<decimal>();
+            List<decimal> lValues = new List<decimal>();
             List<decimal> lLimits = new List<decimal>();
             byte bytLimitUnit = 0;
             byte bytLimitDecimals = 0;
@@ -231,7 +231,7 @@ namespace LogView.flowIQx2xx
             // message from the call that failed.
             bool returnVar = clsMain.GetHistogramLimits(out typeCode, out regNoStrt, out lLimits, out bytLimitDecimals, out bytLimitUnit, out strErrorString, out strDebugString);
             if (returnVar) {
-                returnVar = clsMain.GetHistogramValues(out typeCode, out regNoStrt, out dteStartTime, out dteEndTime, out lLimetValues, out bytValueDecimals, out bytValueUnit, out strErrorString, out strDebugString);
+                returnVar = clsMain.GetHistogramValues(out typeCode, out regNoStrt, out dteStartTime, out dteEndTime, out lValues, out bytValueDecimals, out bytValueUnit, out strErrorString, out strDebugString);
             }
             if (returnVar) {
                 returnVar = clsMain.ReadSerialNo(out serialNo);
@@ -239,7 +239,7 @@ namespace LogView.flowIQx2xx
             if (returnVar) {
                 // Limits are the range edges, so N values need N+1 limits, e.g. 5 limits give 4
                 // rows. The loop below reads lLimits[i + 1], which this check keeps in range.
-                if (lLimits.Count != lLimetValues.Count + 1) {
+                if (lLimits.Count != lValues.Count + 1) {
                     returnVar = false;
                     strErrorString = "HistogramLimits and HistogramValues does not match";
                 }
@@ -256,11 +256,11 @@ namespace LogView.flowIQx2xx
                 m_HistDS.HistogramData.AddHistogramDataRow(theDataRow);
 
                 // Add data to dataset
-                for (int i = 0; i < lLimetValues.Count; i++) {
+                for (int i = 0; i < lValues.Count; i++) {
                     HistogramDataSet.RegisterRow theRow = m_HistDS.Register.NewRegisterRow();
                     theRow.HistogramLimitMin = lLimits[i];
                     theRow.HistogramLimitMax = lLimits[i + 1];
-                    theRow.HistogramValue = lLimetValues[i]; 
+                    theRow.HistogramValue = lValues[i]; 
                     m_HistDS.Register.AddRegisterRow(theRow);
                 }
             }

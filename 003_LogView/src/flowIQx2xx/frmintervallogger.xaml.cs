@@ -112,7 +112,7 @@ namespace LogView.flowIQx2xx
             List<ulong> ltmp = null;
             clsCommon.GetCmbSettings(wrapPanel, out ltmp);
 
-            Properties.Settings.Default.flowIQx2xxCmbIntervalLow = (ulong)ltmp[0];
+            Properties.Settings.Default.flowIQx2xxCmbIntervalLow = ltmp[0];
             Properties.Settings.Default.flowIQx2xxCmbIntervalHigh = (ulong) 0;// Always save as 0 since we dont use more than 64 registers
             Properties.Settings.Default.Save();
         }
@@ -517,7 +517,7 @@ namespace LogView.flowIQx2xx
 
         private void ValidateNumbers()
         {
-            bool blnEnabled = false;
+            bool blnError = false;
 
             mtbInterval.Background = new SolidColorBrush(Colors.White);
             mtbNumberOfReadings.Background = new SolidColorBrush(Colors.White);
@@ -526,7 +526,7 @@ namespace LogView.flowIQx2xx
             if (!(int.TryParse(mtbInterval.Text, out x) && 1440 >= x) || x < 1)
             {
                 mtbInterval.Background = new SolidColorBrush(Colors.Red);
-                blnEnabled = true;
+                blnError = true;
             }
 
             int y = 0;
@@ -535,11 +535,11 @@ namespace LogView.flowIQx2xx
             if (!(int.TryParse(mtbNumberOfReadings.Text, out y) && 9999 >= y) || y < 1)
             {
                 mtbNumberOfReadings.Background = new SolidColorBrush(Colors.Red);
-                blnEnabled = true;
+                blnError = true;
             }
 
             // Any invalid field disables Start.
-            btnStart.IsEnabled = !blnEnabled;
+            btnStart.IsEnabled = !blnError;
         }
 
         private bool IsAnyRCBChecked()
