@@ -11,8 +11,6 @@ namespace Keystone.Utilities.Registers
     {
         public static Register ToKmpClock(this DateTime dt)
         {
-            var ret = false;
-
             var reg = new Register();
             {
                 reg.Unit = 0x2f;
@@ -27,8 +25,6 @@ namespace Keystone.Utilities.Registers
         }
         public static Register ToKmpDato1(this DateTime dt)
         {
-            var ret = false;
-
             var reg = new Register();
             {
                 reg.Unit = 0x30;
