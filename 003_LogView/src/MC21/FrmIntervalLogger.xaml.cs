@@ -447,10 +447,9 @@ namespace LogView.MC21
             }
 
             DateTime now = DateTime.Now;
-            // The stored timestamp is local time plus the local offset from UTC. For example, a
-            // reading at 10:00 local time at UTC+2 is stored as 12:00.
+            // The reading is stamped with the local time at which it was taken.
             lock (registersTempLock)
-            logData.Date = now.Add(now - now.ToUniversalTime());
+            logData.Date = now;
             Progress++;
 
             // The run ends when Progress reaches twice the reading count, after the last reading,

@@ -458,10 +458,9 @@ namespace LogView.MC402
             }
             
             DateTime st = DateTime.Now;
-            // The local UTC offset is added to the local time before storing. For example, with an
-            // offset of +2 h, 10:00 local is stored as 12:00.
+            // The reading is stamped with the local time at which it was taken.
             lock (tempLock)
-                logData.Date = st.Add((st - st.ToUniversalTime()));
+                logData.Date = st;
 
             this.Progress++;
 

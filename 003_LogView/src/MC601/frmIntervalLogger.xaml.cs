@@ -515,10 +515,9 @@ namespace LogView.MC601
 			}
 
 			DateTime dt = DateTime.Now;
-			// Adds the local UTC offset to local time once more. At UTC+1, 12:00 local is stored
-			// as 13:00.
+			// The reading is stamped with the local time at which it was taken.
 			lock (tempLock)
-				row.Date = dt.Add(dt - dt.ToUniversalTime());
+				row.Date = dt;
 
 			Progress++;
 

@@ -472,11 +472,10 @@ namespace LogView.MC602
             }
 
             DateTime dt = DateTime.Now;
-            // The stored time is local time shifted once more by the local UTC offset. For
-            // example, 12:00 at UTC+1 is stored as 13:00.
+            // The reading is stamped with the local time at which it was taken.
             lock (m_TableLock)
             {
-                logData.Date = dt.Add(dt - dt.ToUniversalTime()); ;
+                logData.Date = dt;
             }
 
             Progress += 1;

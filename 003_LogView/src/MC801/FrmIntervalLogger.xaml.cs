@@ -585,7 +585,7 @@ namespace LogView.MC801
             DateTime timeNow = DateTime.Now;
             lock (registersTempLock)
             {
-                registersRow.Date = timeNow.Add(timeNow - timeNow.ToUniversalTime());   // Convert from UTC to local time
+                registersRow.Date = timeNow;   // DateTime.Now is already local time
             }
 
             // Last event

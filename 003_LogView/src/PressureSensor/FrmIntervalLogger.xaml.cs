@@ -467,10 +467,9 @@ namespace LogView.PressureSensor
             }
             
             DateTime currentTime = DateTime.Now;
-            // Adds the local offset from UTC to the local time once more, so at UTC+2 a reading
-            // taken at 14:00 local is stored as 16:00.
+            // The reading is stamped with the local time at which it was taken.
             lock (registersTempLock)
-                dr.Date = currentTime.Add(currentTime - currentTime.ToUniversalTime());
+                dr.Date = currentTime;
 
             Progress++;
 

@@ -486,10 +486,9 @@ namespace LogView.READyGateway
 
             //Insert the date
             DateTime now = System.DateTime.Now;
-            // Local time is shifted once more by the UTC offset before storing. At UTC+2, a
-            // reading taken at 10:00 local is stored as 12:00.
+            // The reading is stamped with the local time at which it was taken.
             lock (registersTempLock)
-                RegisterRow.Date = now.Add(now - now.ToUniversalTime()); //Add the timezone difference so that the sorting get right
+                RegisterRow.Date = now;
 
             Progress++;
 

@@ -447,10 +447,9 @@ namespace LogView.flowIQx2xx
             }
 
             DateTime dtLocalTime = DateTime.Now;
-            // Adds the local UTC offset once more to local time, so at UTC+2 a reading taken at
-            // 10:00 is stored as 12:00.
+            // The reading is stamped with the local time at which it was taken.
             lock (registersTempLock)
-                sl.Date = dtLocalTime.Add(dtLocalTime - dtLocalTime.ToUniversalTime());
+                sl.Date = dtLocalTime;
             Progress++;
 
             // Ends the run on the last planned reading or on the first failed read. The row for
